@@ -1,0 +1,10 @@
+namespace Alsavex.Core.Logging
+{
+    /// <summary>
+    /// Hands out a retry log per use.
+    /// </summary>
+    public interface IRetryLogger
+    {
+        IRetriedFunctionLog GetLogger();
+    }
+}

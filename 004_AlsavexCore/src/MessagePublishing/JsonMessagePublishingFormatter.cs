@@ -1,0 +1,23 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Serialization;
+using Alsavex.Messages.Events;
+
+namespace Alsavex.Core.MessagePublishing
+{
+    public class JsonMessagePublishingFormatter : IMessagePublishingFormatter
+    {
+        public string Format(IEvent message)
+        {
+            var settings = new JsonSerializerSettings
+            {
+                ContractResolver = new ShouldSerializeContractResolver()
+            };
+            // Enums are written by name, not number. For example, VideoFormat.Origin becomes
+            // "Origin".
+            settings.Converters.Add(new StringEnumConverter());
+
+            return JsonConvert.SerializeObject(message, settings);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Alsavex.Infrastructure
+{
+    using System.Data.Services.Client;
+
+    internal class References
+    {
+        internal References()
+        {
+            new DataServiceQueryException();
+        }
+    }
+}
