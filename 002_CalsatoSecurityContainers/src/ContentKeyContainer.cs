@@ -117,11 +117,11 @@ namespace Calsato.Security.Containers
                                 {
                                     EncryptedValue = new EncryptedValue
                                     {
-                                        EncryptionMethod = new EncryptionMethod
+                                        EncryptionMethod = new Calsato.Security.Containers.Common.EncryptionMethod
                                         {
                                             Algorithm = "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p"
                                         },
-                                        CipherData = new CipherData
+                                        CipherData = new Calsato.Security.Containers.Common.CipherData
                                         {
                                             CipherValue = encryptionCertPublicKey.Encrypt(documentKey, fOAEP: true)
                                         }
@@ -134,11 +134,11 @@ namespace Calsato.Security.Containers
                             Algorithm = "http://www.w3.org/2001/04/xmldsig-more#hmac-sha512",
                             Key = new EncryptedValue
                             {
-                                EncryptionMethod = new EncryptionMethod
+                                EncryptionMethod = new Calsato.Security.Containers.Common.EncryptionMethod
                                 {
                                     Algorithm = "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p"
                                 },
-                                CipherData = new CipherData
+                                CipherData = new Calsato.Security.Containers.Common.CipherData
                                 {
                                     CipherValue = encryptionCertPublicKey.Encrypt(macKey, fOAEP: true)
                                 }
@@ -195,11 +195,11 @@ namespace Calsato.Security.Containers
                         {
                             EncryptedValue = new EncryptedValue
                             {
-                                EncryptionMethod = new EncryptionMethod
+                                EncryptionMethod = new Calsato.Security.Containers.Common.EncryptionMethod
                                 {
                                     Algorithm = "http://www.w3.org/2001/04/xmlenc#aes256-cbc"
                                 },
-                                CipherData = new CipherData
+                                CipherData = new Calsato.Security.Containers.Common.CipherData
                                 {
                                     CipherValue = secretValue
                                 }

@@ -7,7 +7,7 @@ namespace Alsavex.Messages.Events
     /// <summary>
     /// Event raised once audio streams are encoded.
     /// </summary>
-    public interface IAudioStreamsEncoded : IEvent
+    public interface IAudioStreamsEncoded : IEvent, IMessage, IHaveBasicJobProperties
     {
         /// <summary>
         /// A list of files of encoded audio files.

@@ -11,6 +11,10 @@ namespace Alsavex.Messages.Events
         /// Optional, unlike ExceptionMessage, so validation passes when it is null.
         /// </summary>
         string PublicMessage { get; set; }
+        /// <summary>
+        /// The code read from the "ERROR CODE - nnnn" text of the exception, 0 when it has none.
+        /// </summary>
+        int ErrorCode { get; set; }
 
         /// <summary>
         /// Marked internal-only; stack trace and body carry diagnostics meant to stay on the

@@ -13,6 +13,7 @@ namespace Alsavex.Messages.Events
         /// </summary>
         StorageProvider ContentAcquisitionProvider { get; set; }
         string ContentAcquisitionUriPath { get; set; }
+        bool ContentMarkedAsEncrypted { get; set; }
 
         ContentPreProcessingSettings ContentPreProcessing { get; set; }
         DrmContentProcessingSettings ContentProcessing { get; set; }

@@ -1,0 +1,6 @@
+namespace Alsavex.Messages.Core
+{
+    public interface IStreamInfo
+    {
+    }
+}

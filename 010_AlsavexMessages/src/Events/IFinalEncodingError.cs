@@ -1,0 +1,6 @@
+namespace Alsavex.Messages.Events
+{
+    public interface IFinalEncodingError : IFinalError
+    {
+    }
+}

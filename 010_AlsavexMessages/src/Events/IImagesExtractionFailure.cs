@@ -1,0 +1,7 @@
+namespace Alsavex.Messages.Events
+{
+    public interface IImagesExtractionFailure : IEvent
+    {
+        string ErrorMessage { get; set; }
+    }
+}
