@@ -9,5 +9,7 @@ namespace Alsavex.Core.Encryption
     {
         public string Value { get; set; }
         public Byte[] ByteValue { get; set; }
+        public Guid KeyId { get; set; }
+        public Byte[] ContentKey { get; set; }
     }
 }

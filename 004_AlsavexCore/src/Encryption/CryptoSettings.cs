@@ -7,6 +7,30 @@ namespace Alsavex.Core.Encryption
     /// </summary>
     public class CryptoSettings
     {
+        public CryptoSettings()
+        {
+        }
+
+        /// <summary>
+        /// The key and IV that a caller hands in to decrypt a tenant's files.
+        /// </summary>
+        public CryptoSettings(byte[] key, byte[] iv)
+        {
+            Key = key;
+            InitializationVector = iv;
+        }
+
+        public byte[] Key { get; set; }
+        public byte[] Iv
+        {
+            get { return InitializationVector; }
+            set { InitializationVector = value; }
+        }
+        public bool HasKeyAndIv
+        {
+            get { return Key != null && Key.Length > 0 && InitializationVector != null && InitializationVector.Length > 0; }
+        }
+
         public string Cipher { get; set; }
         public string InnerCipher { get; set; } 
         /// <summary>

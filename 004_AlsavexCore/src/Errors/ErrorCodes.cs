@@ -27,6 +27,7 @@ namespace Alsavex.Core.Errors
         NoVideoStreamInManifest = 3001,
         NotMatchingAudioStreams = 3002,
         NotMatchingVideoFiles = 3003,
-        InternalError = 5000
+        InternalError = 5000,
+        ContractOperationFailed = 5001
     }
 }

@@ -17,8 +17,8 @@ namespace Alsavex.Core.MediaProcessing
                                                    VideoRepresentation desiredVideoRepresentation = null)
         {
             // Both source dimensions must be at least 1.
-            Validator.Argument.ValidateRange(streamInfo.Width, "Width", minimal: 1);
-            Validator.Argument.ValidateRange(streamInfo.Height, "Height", minimal: 1);
+            Validator.Argument.ValidateRange(streamInfo.Width, "Width", min: 1);
+            Validator.Argument.ValidateRange(streamInfo.Height, "Height", min: 1);
 
             var width = streamInfo.Width;
             var height = streamInfo.Height;

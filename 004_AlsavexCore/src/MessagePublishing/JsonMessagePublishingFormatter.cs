@@ -13,8 +13,8 @@ namespace Alsavex.Core.MessagePublishing
             {
                 ContractResolver = new ShouldSerializeContractResolver()
             };
-            // Enums are written by name, not number. For example, VideoFormat.Origin becomes
-            // "Origin".
+            // Enums are written by name, not number. For example, VideoFormat.H264 becomes
+            // "H264".
             settings.Converters.Add(new StringEnumConverter());
 
             return JsonConvert.SerializeObject(message, settings);

@@ -110,9 +110,9 @@ namespace Alsavex.Core.Reporting
             }
             else
             {
-                jobReporting.VideoFormat = VideoFormat.Origin;
-                jobReporting.OutputFormat = OutputFormat.OriginalContainer;
-                jobReporting.EncodingOptimizedFor = OptimizeFor.CostsInformation;
+                jobReporting.VideoFormat = VideoFormat.H264;
+                jobReporting.OutputFormat = OutputFormat.Dash;
+                jobReporting.EncodingOptimizedFor = OptimizeFor.Balance;
             }
             return jobReporting;
         }

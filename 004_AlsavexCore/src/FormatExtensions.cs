@@ -1,0 +1,13 @@
+namespace Alsavex
+{
+    public static class FormatExtensions
+    {
+        /// <summary>
+        /// string.Format with this text as the format.
+        /// </summary>
+        public static string FormatWith(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
+    }
+}
