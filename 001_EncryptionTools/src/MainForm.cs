@@ -30,6 +30,7 @@ namespace EncryptionTools
             manualEncryptionKeyTextBox.Text = ConfigurationManager.AppSettings["RijndaelEncryptionKey"];
             connectedEncryptionKeyTextBox.Text = ConfigurationManager.AppSettings["RijndaelEncryptionKey"];
             connectionStringTextBox.Text = ConfigurationManager.AppSettings["ServiceBusConnectionString"];
+            baseApiUrlTextBox.Text = ConfigurationManager.AppSettings["KeyServerBaseApiUrl"] ?? baseApiUrlTextBox.Text;
         }
 
         private void DecryptButtonClick(object sender, EventArgs e)
@@ -166,10 +167,18 @@ namespace EncryptionTools
             // fails.
             this.certThumbprintLabel.Text = cert.Thumbprint;
 
-            var keyServerService = new KeyServerService();
-            var doc = await keyServerService.GetCpixDocument(this.baseApiUrlTextBox.Text, this.tenantIdTextBox.Text,
-                this.mgmtKeyTextBox.Text, this.keySeedIdTextBox.Text, cert);
-            this.keyServerCpixTextBox.Text = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(doc));
+            try
+            {
+                var keyServerService = new KeyServerService();
+                var doc = await keyServerService.GetCpixDocument(this.baseApiUrlTextBox.Text, this.tenantIdTextBox.Text,
+                    this.mgmtKeyTextBox.Text, this.keySeedIdTextBox.Text, cert);
+                this.keyServerCpixTextBox.Text = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(doc));
+            }
+            catch (Exception ex)
+            {
+                // An async void handler's exception would otherwise be lost under Mono.
+                MessageBox.Show("Could not get the CPIX document from the key server: " + ex.Message);
+            }
         }
 
         private void protectCredentialsButton_Click(object sender, EventArgs e)
@@ -190,9 +199,16 @@ namespace EncryptionTools
 
         private string DecryptMessage(string key, string encryptedMessage)
         {
-            var stringEncryptionService = new RijndaelStringEncryptionService(key, KeyFormat.Base64);
-            var deserialized = this.DeserializeToDictionary(encryptedMessage, stringEncryptionService);
-            return Newtonsoft.Json.JsonConvert.SerializeObject(deserialized, Newtonsoft.Json.Formatting.Indented);
+            try
+            {
+                var stringEncryptionService = new RijndaelStringEncryptionService(key, KeyFormat.Base64);
+                var deserialized = this.DeserializeToDictionary(encryptedMessage, stringEncryptionService);
+                return Newtonsoft.Json.JsonConvert.SerializeObject(deserialized, Newtonsoft.Json.Formatting.Indented);
+            }
+            catch (Exception ex)
+            {
+                return "Could not decrypt the message: " + ex.Message;
+            }
         }
 
         /// <summary>
@@ -389,7 +405,7 @@ namespace EncryptionTools
 
             if (string.IsNullOrEmpty(this.encryptFileIvTextBox.Text))
             {
-                MessageBox.Show("Please enter an iv that should be used for decryption.");
+                MessageBox.Show("Please enter an iv that should be used for encryption.");
                 return;
             }
 
@@ -469,7 +485,7 @@ namespace EncryptionTools
             var outputFileDialog = new SaveFileDialog
             {
                 Filter = "All files (*.*)|*.*",
-                Title = "Save the encrypted file"
+                Title = "Save the decrypted file"
             };
 
             if (outputFileDialog.ShowDialog() == DialogResult.OK)
