@@ -44,12 +44,12 @@ namespace Alsavex.Init
         {
             switch (provider)
             {
-                case StorageProvider.Ftp:
+                case StorageProvider.Ftps:
                     Validator.Argument.ValidateIsNotNull(uri, nameof(uri));
                     return new FtpsClient(uri, credentialsName, credentialsSecret, cryptoSettings);
-                case StorageProvider.Azure:
+                case StorageProvider.AzureBlob:
                     return new AzureBlobExternalFilesClient(uri, credentialsName, credentialsSecret, cryptoSettings);
-                case StorageProvider.AsperaFasp:
+                case StorageProvider.Fasp:
                     return new AsperaFaspExternalFilesClient(uri, credentialsName, credentialsSecret);
                 default:
                     throw new ContractException("External file clients are only available for Ftps and Azure Blob Storage.");

@@ -28,7 +28,7 @@ namespace Alsavex.Init
 
             AlsavexConfigurationManager.Strategy = configurationStrategy ?? new CloudConfigurationManagerStrategy();
 
-            NLogSetup.Configure(LogLevel.Info, serviceName);
+            NLogSetup.Configure(Infrastructure.Logging.LogLevel.Info, serviceName);
 
             _isBaseComponentsInitialized = true;
         }
@@ -125,8 +125,8 @@ namespace Alsavex.Init
                 "alsavex-jobsworkerrole-timeoutsdispatcher",
                 "alsavex-packagingpublishingworkerrole",
                 "alsavex-packagingpublishingworkerrole-retries",
-                "alsavex-web",
-                "alsavex-web-retries",
+                "alsavex-webapi",
+                "alsavex-webapi-retries",
                 "videoencodingmessage"
             };
 

@@ -147,7 +147,7 @@ namespace Alsavex.JobsWorkerRole
             acquisition.ContentLocation = message.ContentAcquisition;
             acquisition.ContentPreProcessing = message.ContentPreProcessing;
 
-            AcquisitionMessageQueuer.AddMessage(acquisition).Await();
+            AcquisitionMessageQueuer.AddMessage(acquisition, ProcessingToken.None).Await();
 
 
             Bus.Publish<IJobCreated>(evt =>
@@ -163,6 +163,8 @@ namespace Alsavex.JobsWorkerRole
                     : null;
                 evt.ContentAcquisitionProvider = message.ContentAcquisition.Provider;
                 evt.ContentAcquisitionUriPath = message.ContentAcquisition.UriPath;
+                // As for the download, the content counts as encrypted only with both key and IV.
+                evt.ContentMarkedAsEncrypted = !string.IsNullOrEmpty(message.ContentAcquisition.Base64AesKey) && !string.IsNullOrEmpty(message.ContentAcquisition.Base64AesIv);
                 evt.ContentPreProcessing = message.ContentPreProcessing;
                 evt.ContentProcessing = new DrmContentProcessingSettings(message.ContentProcessing);
                 evt.ContentPublishingProvider = message.ContentPublishing.Provider;
@@ -205,7 +207,7 @@ namespace Alsavex.JobsWorkerRole
             {
                 evt.SetBasicJobProperties(message);
                 evt.Progress = 0;
-                evt.EncodingState = EncodingState.Encoding;
+                evt.EncodingState = EncodingState.Queued;
             });
         }
 
@@ -235,7 +237,7 @@ namespace Alsavex.JobsWorkerRole
                     OptimizeFor = Data.ContentProcessing.OptimizeFor
                 };
 
-                VideoEncodingMessageQueuer.AddMessage(videoEncoding).Await();
+                VideoEncodingMessageQueuer.AddMessage(videoEncoding, ProcessingToken.None).Await();
 
                 // The id is recorded only after the queue call returns, so a failed enqueue leaves
                 // no pending entry that could never complete.
@@ -267,7 +269,7 @@ namespace Alsavex.JobsWorkerRole
                 Info = audio.StreamInfo
             }).ToList();
 
-            AudioEncodingMessageQueuer.AddMessage(audioEncoding).Await();
+            AudioEncodingMessageQueuer.AddMessage(audioEncoding, ProcessingToken.None).Await();
 
             Bus.Publish<IAudioEncodingStarted>(evt =>
             {
@@ -294,7 +296,7 @@ namespace Alsavex.JobsWorkerRole
                     // 100 / 3 gives 33. Finished is always below the count here, so the value
                     // stays under 100 and fits a ushort.
                     evt.Progress = (ushort)(finished * 100 / Data.VideoEncodingsDone.Count);
-                    evt.EncodingState = EncodingState.Packaging;
+                    evt.EncodingState = EncodingState.Processing;
                 });
             }
 
@@ -326,7 +328,7 @@ namespace Alsavex.JobsWorkerRole
             {
                 evt.SetBasicJobProperties(message);
                 evt.Progress = 100;
-                evt.EncodingState = EncodingState.Done;
+                evt.EncodingState = EncodingState.Finished;
             });
 
             var publishing = new PackagingPublishingMessage();
@@ -340,7 +342,7 @@ namespace Alsavex.JobsWorkerRole
             publishing.SourceVideoStreamInfo = Data.SourceVideoStreamInfo;
             publishing.SourceAudioStreamInfos = Data.SourceAudioStreamInfos;
 
-            PackagingPublishingMessageQueuer.AddMessage(publishing).Await();
+            PackagingPublishingMessageQueuer.AddMessage(publishing, ProcessingToken.None).Await();
         }
 
 
@@ -380,6 +382,7 @@ namespace Alsavex.JobsWorkerRole
             var finalError = new FinalError
             {
                 ExceptionMessage = $"{message.ExceptionMessage}{ Environment.NewLine }{ message.PublicMessage }",
+                ErrorCode = message.ErrorCode,
                 MessageBody = "Not included for security reasons. Administrators can view the full message in the audit log."
             };
             finalError.SetBasicJobProperties(message);
@@ -463,7 +466,7 @@ namespace Alsavex.JobsWorkerRole
 
                 using (var filesClient = FileStorageFactory.GetExternalFilesClient(acquisitionInfo.Provider, acquisitionInfo.CredentialsName, acquisitionInfo.CredentialsSecret, url))
                 {
-                    filesClient.DeleteFilesInDirectory(WebUtility.UrlDecode(url.AbsolutePath), ".txt", ".log");
+                    filesClient.DeleteFilesInDirectory(WebUtility.UrlDecode(url.AbsolutePath), new[] { ".txt", ".log" });
                 }
             }
         }
@@ -508,6 +511,7 @@ namespace Alsavex.JobsWorkerRole
 
             public string ExceptionMessage { get; set; }
             public string PublicMessage { get; set; }
+            public int ErrorCode { get; set; }
             public string StackTrace { get; set; }
             public string MessageBody { get; set; }
         }

@@ -5,6 +5,7 @@ using Microsoft.WindowsAzure.ServiceRuntime;
 using NServiceBus;
 using Alsavex.Core.Configuration;
 using Alsavex.Core.Logging;
+using Alsavex.Core.NServiceBus;
 using Alsavex.Core.Text;
 using Alsavex.Init;
 
@@ -53,7 +54,11 @@ namespace Alsavex.JobsWorkerRole
 
         private void InitJobsWorker()
         {
+            // A re-init after a configuration change first stops the bus of the previous resolver.
+            _dependencyResolver?.Dispose();
             _dependencyResolver = InfrastructureInitializer.InitWithFullServiceBus(typeof (WorkerRole).Namespace, _configStrategy);
+            // Resolved so the resolver's scope owns the bus and disposing the resolver stops it.
+            _dependencyResolver.Resolve<IFullServiceBus>();
         }
 
         private void CurrentDomainUnhandledException(object sender, UnhandledExceptionEventArgs e)

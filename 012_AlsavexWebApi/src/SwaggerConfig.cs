@@ -6,6 +6,8 @@ using System.Web.Http.Description;
 using Alsavex.WebApi.Swagger;
 using WebActivatorEx;
 
+[assembly: PreApplicationStartMethod(typeof(Alsavex.WebApi.SwaggerConfig), "Register")]
+
 namespace Alsavex.WebApi
 {
 	/// <summary>

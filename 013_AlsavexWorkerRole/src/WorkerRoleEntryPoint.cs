@@ -55,6 +55,8 @@ namespace Alsavex.WorkerRole
             {
                 if (!IdleInstanceManager.CanContinue)
                 {
+                    // Waits for the shutdown answer one second at a time instead of spinning.
+                    await Task.WhenAny(Task.Delay(1000, cancellationToken));
                     continue;
                 }
 
@@ -76,8 +78,9 @@ namespace Alsavex.WorkerRole
                     IdleInstanceManager.ResetIdleTime(true);
                 }
 
-                // One-second pause between rounds. The token also cuts the pause short on stop.
-                await Task.Delay(1000, cancellationToken);
+                // One-second pause between rounds. The token also cuts the pause short on stop,
+                // and the loop then ends without an exception.
+                await Task.WhenAny(Task.Delay(1000, cancellationToken));
             }
         }
 

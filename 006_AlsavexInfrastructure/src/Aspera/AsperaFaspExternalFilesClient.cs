@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading;
 using Aspera.Transfer;
 using Alsavex.Core.FileStorage;
-using Alsavex.Core.Models;
+using Alsavex.Core.Logging;
 using Alsavex.Core.Processing;
 using Alsavex.Core.Validation;
 
@@ -151,7 +151,7 @@ namespace Alsavex.Infrastructure.Aspera
 		/// completed; blocks until the session ends.
 		/// </summary>
 		public List<FileInfo> DownloadEverything(DirectoryInfo targetDirectory, ILocalStorageClient localStorageClient,
-			Action<ushort, string> progress, ProcessingToken token)
+			Action<ushort, string> progress, ProcessingToken token, IMeasurementLogger measurementLogger = null, string transactionId = null)
 		{
 			localStorageClient.CreateDirectory(targetDirectory);
 
@@ -202,7 +202,7 @@ namespace Alsavex.Infrastructure.Aspera
 			var job = new JobOrder(source, destination, new XferParams
 			                                            {
 				                                            resumeCheck = Resume.SPARSE_CHECKSUM,
-				                                            tcpPort = _host.Port == 22 ? 22 : _host.Port,
+				                                            tcpPort = _host.Port <= 0 ? 22 : _host.Port,
 				                                            overwritePolicy = OverwritePolicy.FASP_OVWT_DIFF
 				                                            //overwriting: if and only if (iff) the timestamps or the file sizes are different
 			                                            });

@@ -7,6 +7,7 @@ using System.Text;
 using Alsavex.Core.Encryption;
 using Alsavex.Core.Extensions;
 using Alsavex.Core.FileStorage;
+using Alsavex.Core.Logging;
 using Alsavex.Core.Processing;
 using Alsavex.Core.Validation;
 using Alsavex.Messages.Core;
@@ -43,7 +44,10 @@ namespace Alsavex.Infrastructure.Blob
         private IEnumerable<string> GetFilesInFolder(string remoteRelativeFolder)
         {
             var blobRelativeFolderPath = new BlobLocation(remoteRelativeFolder);
-            return StorageClient.GetFiles(blobRelativeFolderPath).Select(location => location.FileName);
+            // The listing is flat, so only the folder's direct files are taken, as on FTP.
+            return StorageClient.GetFiles(blobRelativeFolderPath)
+                .Where(location => location.FolderName == blobRelativeFolderPath.FolderName)
+                .Select(location => location.FileName);
         }
 
         public void CreateDirectory(string remoteDirectoryPath)
@@ -151,7 +155,7 @@ namespace Alsavex.Infrastructure.Blob
             return WebUtility.UrlDecode(_source.AbsolutePath.Trim('/'));
         }
 
-        public List<FileInfo> DownloadEverything(DirectoryInfo targetDirectory, ILocalStorageClient localStorageClient, Action<ushort, string> progress, ProcessingToken token)
+        public List<FileInfo> DownloadEverything(DirectoryInfo targetDirectory, ILocalStorageClient localStorageClient, Action<ushort, string> progress, ProcessingToken token, IMeasurementLogger measurementLogger = null, string transactionId = null)
         {
             var relativePath = ExtractRelativePath();
             var result = new List<FileInfo>();

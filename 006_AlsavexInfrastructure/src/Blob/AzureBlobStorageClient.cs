@@ -6,6 +6,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Azure;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Blob;
 using Alsavex.Core.Encryption;
@@ -44,6 +45,11 @@ namespace Alsavex.Infrastructure.Blob
 
 			var azureStorageConnectionString = string.Format(
 				"DefaultEndpointsProtocol=https;AccountName={0};AccountKey={1};", credentialsName, credentialsSecret);
+			// ExternalBlobEndpoint (e.g. "http://127.0.0.1:10000/{0}" for the storage emulator) replaces
+			// the Azure blob host of external accounts; {0} is the account name.
+			var externalBlobEndpoint = CloudConfigurationManager.GetSetting("ExternalBlobEndpoint");
+			if (!string.IsNullOrEmpty(externalBlobEndpoint))
+				azureStorageConnectionString += "BlobEndpoint=" + string.Format(externalBlobEndpoint, credentialsName) + ";";
 			Init(azureStorageConnectionString);
 		}
 
@@ -147,9 +153,7 @@ namespace Alsavex.Infrastructure.Blob
 							blobFilePath /*prefix*/, true /*useFlatBlobListing*/, BlobListingDetails.None,
 							100 /*max items, value between 1 and 5000, maximum number of URLs allowed in a REST headers is 8K bytes*/,
 							new BlobContinuationToken(), new BlobRequestOptions {MaximumExecutionTime = TimeSpan.FromMinutes(1), ServerTimeout = TimeSpan.FromMinutes(1)}, null);
-						// Blob URIs are percent-encoded, so the path is URL-decoded to recover the
-						// original file name.
-						return result.Results.ToList().Select(item => new BlobFileLocation(WebUtility.UrlDecode(item.Uri.AbsolutePath))).ToList();
+						return result.Results.ToList().Select(ToFileLocation).ToList();
 					}
 					catch (Exception)
 					{
@@ -162,18 +166,27 @@ namespace Alsavex.Infrastructure.Blob
 
 							waitHandle.WaitOne();
 							var result = blobContainer.EndListBlobsSegmented(operation);
-							return result.Results.ToList().Select(item => new BlobFileLocation(WebUtility.UrlDecode(item.Uri.AbsolutePath))).ToList();
+							return result.Results.ToList().Select(ToFileLocation).ToList();
 						}
 						catch (Exception)
 						{
 							// This fallback lists non-flat, so it returns only the top level under
 							// the prefix, including directory entries, and has no item limit.
 							var results = blobContainer.ListBlobs(blobFilePath /*prefix*/, false /*useFlatBlobListing*/, BlobListingDetails.None);
-							return results.Select(item => new BlobFileLocation(WebUtility.UrlDecode(item.Uri.AbsolutePath))).ToList();
+							return results.Select(ToFileLocation).ToList();
 						}
 					}
 				}
 			}, TimeSpan.FromSeconds(180), "Download from blob location could not be completed for this location: " + blobLocation);
+		}
+
+		/// <summary>
+		/// The location from the container and blob name, not from the URI path, which on the
+		/// storage emulator starts with the account name.
+		/// </summary>
+		private static BlobFileLocation ToFileLocation(IListBlobItem item)
+		{
+			return new BlobFileLocation(item.Container.Name + "/" + ((item as CloudBlob)?.Name ?? ((CloudBlobDirectory) item).Prefix));
 		}
 
 		/// <summary>
@@ -182,7 +195,7 @@ namespace Alsavex.Infrastructure.Blob
 		/// </summary>
 		private static async Task DoCopyFile(CloudBlockBlob sourceBlob, CloudBlockBlob targetBlob)
 		{
-			await targetBlob.StartCopyFromBlobAsync(sourceBlob);
+			await targetBlob.StartCopyAsync(sourceBlob);
 			while (targetBlob.CopyState.Status == CopyStatus.Pending)
 			{
 				await Task.Delay(100);

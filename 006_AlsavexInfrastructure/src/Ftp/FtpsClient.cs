@@ -14,6 +14,7 @@ using Alsavex.Core.Encryption;
 using Alsavex.Core.Extensions;
 using Alsavex.Core.FileStorage;
 using Alsavex.Core.IO;
+using Alsavex.Core.Logging;
 using Alsavex.Core.Processing;
 using Alsavex.Core.Text;
 using Alsavex.Infrastructure.Events;
@@ -217,7 +218,7 @@ namespace Alsavex.Infrastructure.Ftp
 		/// neither exists the list is empty.
 		/// </summary>
 		public List<FileInfo> DownloadEverything(DirectoryInfo targetDirectory, ILocalStorageClient localStorageClient,
-			Action<ushort, string> progress, ProcessingToken token)
+			Action<ushort, string> progress, ProcessingToken token, IMeasurementLogger measurementLogger = null, string transactionId = null)
 		{
 			string relativePath = ExtractRelativePath();
 			var downloadedFiles = new List<FileInfo>();

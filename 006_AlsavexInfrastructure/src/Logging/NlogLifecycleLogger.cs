@@ -80,7 +80,7 @@ namespace Alsavex.Infrastructure.Logging
                 LoggingConfiguration configuration = LogManager.Configuration;
                 string name = string.Format("Lifecycle_{0}", _processingUnit);
                 configuration.AddTarget(name, target);
-                configuration.LoggingRules.Add(new LoggingRule(name, LogLevel.Trace, target));
+                configuration.LoggingRules.Add(new LoggingRule(name, NLog.LogLevel.Trace, target));
                 // Reassigning the configuration makes NLog apply the target and rule just added.
                 LogManager.Configuration = configuration;
 

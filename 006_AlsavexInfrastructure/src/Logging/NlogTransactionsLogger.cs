@@ -83,7 +83,7 @@ namespace Alsavex.Infrastructure.Logging
                 LoggingConfiguration configuration = LogManager.Configuration;
                 string name = $"Transactions_{_processingUnit}";
                 configuration.AddTarget(name, target);
-                configuration.LoggingRules.Add(new LoggingRule(name, LogLevel.Trace, target));
+                configuration.LoggingRules.Add(new LoggingRule(name, NLog.LogLevel.Trace, target));
                 LogManager.Configuration = configuration;
 
                 _logger = LogManager.GetLogger(name);

@@ -22,8 +22,9 @@ namespace Alsavex.Infrastructure.NServiceBus
         {
             Defaults(s =>
             {
+                // Without the config section the sagas are kept in the service's storage account.
                 var storageConfig = s.GetConfigSection<AzureSagaPersisterConfig>() 
-                    ?? new AzureSagaPersisterConfig();
+                    ?? new AzureSagaPersisterConfig { ConnectionString = Core.Configuration.AlsavexConfigurationManager.AzureStorageConnection };
 
                 s.SetDefault("AzureSagaStorage.ConnectionString", storageConfig.ConnectionString);
                 s.SetDefault("AzureSagaStorage.CreateSchema", storageConfig.CreateSchema);

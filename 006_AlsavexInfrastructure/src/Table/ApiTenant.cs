@@ -16,6 +16,18 @@ namespace Alsavex.Infrastructure.Table
 
         public string TrustedCertificateThumbprints { get; set; }
 
+        [IgnoreProperty]
+        public TenantRole TenantRole
+        {
+            get => (TenantRole)Role;
+            set => Role = (int)value;
+        }
+
+        /// <summary>
+        /// The table keeps the role as its number.
+        /// </summary>
+        public int Role { get; set; }
+
         public IEnumerable<string> GetTrustedCertificateThumbprints()
         {
             if (TrustedCertificateThumbprints == null)

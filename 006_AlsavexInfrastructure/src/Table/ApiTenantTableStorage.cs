@@ -24,17 +24,45 @@ namespace Alsavex.Infrastructure.Table
                 var newUserEntity = new ApiTenant
                 {
                     PartitionKey = "2e545e0b-31cd-4b4c-a702-2d583f0b59f0",
-                    RowKey = "tenant1"
+                    RowKey = "tenant1",
+                    // Files/tenant-trusted-signing.pfx, the development certificate that signs the test tenant's CPIX.
+                    TrustedCertificateThumbprints = "01AEFE11A5AE641526B7C93708301A577876D125"
                 };
                 _table.Execute(TableOperation.Insert(newUserEntity));
             }
         }
 
-        public ITenant GetTenant(Guid tenantGuid)
+        public Core.Tenant.ApiTenant GetTenant(Guid tenantGuid)
         {
             var query = new TableQuery<ApiTenant>()
                 .Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, tenantGuid.ToString()));
-            return _table.ExecuteQuery(query).Select(entity => entity).FirstOrDefault();
+            return _table.ExecuteQuery(query).Select(entity => new Core.Tenant.ApiTenant
+            {
+                Name = entity.Name,
+                TenantId = new Guid(entity.PartitionKey),
+                TenantRole = entity.TenantRole,
+                TrustedCertificateThumbprints = entity.TrustedCertificateThumbprints
+            }).FirstOrDefault();
+        }
+
+        public void Add(Core.Tenant.ApiTenant tenant)
+        {
+            var entity = new ApiTenant
+            {
+                PartitionKey = tenant.TenantId.ToString(),
+                RowKey = tenant.Name,
+                TenantRole = tenant.TenantRole,
+                TrustedCertificateThumbprints = tenant.TrustedCertificateThumbprints
+            };
+            _table.Execute(TableOperation.InsertOrReplace(entity));
+        }
+
+        public void RemoveAllItems()
+        {
+            foreach (var entity in _table.ExecuteQuery(new TableQuery<ApiTenant>()))
+            {
+                _table.Execute(TableOperation.Delete(entity));
+            }
         }
     }
 }

@@ -20,8 +20,8 @@ namespace Alsavex.Infrastructure.Table
                 PublishedFilesSizeInBytes = entity.PublishedFilesSizeInBytes,
                 JobStartTime = entity.JobStartTime,
                 JobFinishedTime = entity.JobFinishedTime,
-                VideoFormat = EnumConverter.ConvertToEnum(entity.VideoFormat, VideoFormat.Mpeg4),
-                OutputFormat = EnumConverter.ConvertToEnum(entity.OutputFormat, OutputFormat.AdaptiveStreaming),
+                VideoFormat = EnumConverter.ConvertToEnum(entity.VideoFormat, VideoFormat.H264),
+                OutputFormat = EnumConverter.ConvertToEnum(entity.OutputFormat, OutputFormat.Dash),
                 EncodingOptimizedFor = EnumConverter.ConvertToEnum(entity.EncodingOptimizedFor, OptimizeFor.Quality),
                 Success = entity.Success
             };

@@ -48,6 +48,15 @@ namespace Alsavex.Infrastructure.Table
             return _table.ExecuteQuery(query).Select(JobReportingMapper.Convert);
         }
 
+        public IEnumerable<JobReporting> Get(DateTimeOffset startPeriod, DateTimeOffset endPeriod)
+        {
+            var startDate = TableQuery.GenerateFilterConditionForDate("JobFinishedTime", QueryComparisons.GreaterThanOrEqual, startPeriod);
+            var endDate = TableQuery.GenerateFilterConditionForDate("JobFinishedTime", QueryComparisons.LessThan, endPeriod);
+            var query = new TableQuery<JobReportingEntity>().Where(TableQuery.CombineFilters(startDate, TableOperators.And, endDate));
+
+            return _table.ExecuteQuery(query).Select(JobReportingMapper.Convert);
+        }
+
         public JobReporting Get(string tenantId, Guid jobId)
         {
             var retrieveOperation = TableOperation.Retrieve<JobReportingEntity>(tenantId, jobId.ToString());
@@ -67,8 +76,16 @@ namespace Alsavex.Infrastructure.Table
             var jobReportingEntity = JobReportingMapper.Convert(jobReporting);
             jobReportingEntity.ETag = "*";
 
-            var insertOperation = TableOperation.Replace(jobReportingEntity);
+            var insertOperation = TableOperation.InsertOrReplace(jobReportingEntity);
             _table.Execute(insertOperation);
+        }
+
+        public void RemoveAllItems()
+        {
+            foreach (var entity in _table.ExecuteQuery(new TableQuery<JobReportingEntity>()))
+            {
+                _table.Execute(TableOperation.Delete(entity));
+            }
         }
 
         private static string GetTenantFilter(string tenantId)

@@ -22,13 +22,13 @@ namespace Alsavex.MediaProcessing.Encoders
 
 
         /// <summary>
-        /// The paths are relative, and the folder name must match the extraction directory above.
+        /// The folder name must match the extraction directory above.
         /// </summary>
-        internal static string AacGainExePath = @"Encoders\aacgain.exe";
-        internal static string FfmpegExePath = @"Encoders\ffmpeg.exe";
-        internal static string FfprobeExePath = @"Encoders\ffprobe.exe";
-        internal static string Mp4BoxExePath = @"Encoders\mp4box.exe";
-        internal static string H264ExePath = @"Encoders\x264.exe";
-        internal static string H265ExePath = @"Encoders\x265-10.exe";
+        internal static string AacGainExePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Encoders", "aacgain.exe");
+        internal static string FfmpegExePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Encoders", "ffmpeg.exe");
+        internal static string FfprobeExePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Encoders", "ffprobe.exe");
+        internal static string Mp4BoxExePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Encoders", "mp4box.exe");
+        internal static string H264ExePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Encoders", "x264.exe");
+        internal static string H265ExePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Encoders", "x265-10.exe");
     }
 }

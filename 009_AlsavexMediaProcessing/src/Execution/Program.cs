@@ -4,7 +4,6 @@ using System.Threading;
 using Alsavex.MediaProcessing.CommandlineParser;
 using Alsavex.Core;
 using Alsavex.Core.Processing;
-using Alsavex.Core.Threading;
 
 namespace Alsavex.MediaProcessing.Execution
 {

@@ -113,7 +113,7 @@ namespace Alsavex.MediaProcessing.Metadata
                     result.Add(new MediaStream
                     {
                         Index = 0,
-                        MediaType = MediaType.Track,
+                        MediaType = MediaType.Subtitle,
                         Language = GetValue(language, "und"),
                         CodecName = "Pac",
                         Duration = TimeSpan.FromMilliseconds(generalInfoDuration)
@@ -124,8 +124,8 @@ namespace Alsavex.MediaProcessing.Metadata
                 {
                     result.Add(new MediaStream()
                     {
-                        Index = 0,
-                        MediaType = MediaType.Track,
+                        Index = GetStreamIndex(stream, ffprobeResult.streams.Where(stream1 => stream1.codec_type == "subtitle").ToList()),
+                        MediaType = MediaType.Subtitle,
                         Language = GetValue(stream.Language, "und"),
                         CodecName = stream.Format ?? string.Empty,
                         Duration = TimeSpan.FromMilliseconds(GetValue(stream.Duration, generalInfoDuration))
@@ -289,7 +289,7 @@ namespace Alsavex.MediaProcessing.Metadata
                 result.Add(new MediaStream()
                                {
                                    Index = 0,
-                                   MediaType = MediaType.Track,
+                                   MediaType = MediaType.Subtitle,
                                    Language = t.Element.GetSubelementValue("Language", "und"),
                                    CodecName = t.Element.GetSubelementValue("Format", string.Empty),
                                    Duration = TimeSpan.FromMilliseconds(t.Element.GetSubelementValue("Duration", generalInfoDuration))

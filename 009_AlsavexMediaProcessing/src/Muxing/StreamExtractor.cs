@@ -69,7 +69,7 @@ namespace Alsavex.MediaProcessing.Muxing
 				targetFile,
 				streamIndex,
 				"-analyzeduration 2147483647 -probesize 2147483647 -i \"{0}\" -map 0:{2} -c:a -vn -an -codec:s:0 ttml \"{1}\" -y -nostats -loglevel debug",
-				@"Output stream .+ \(subtitle\): [0-9][0-9]+ packets muxed \([0-9][0-9]+ bytes\)", // -loglevel debug THIS NEEDS TO BE DEBUG TO END UP IN THE STDERR!!!
+				@"Output stream .+ \(subtitle\): [0-9]+ frames encoded; [0-9]+ packets muxed \([0-9]+ bytes\)", // -loglevel debug THIS NEEDS TO BE DEBUG TO END UP IN THE STDERR!!!
 				token
 				);
 

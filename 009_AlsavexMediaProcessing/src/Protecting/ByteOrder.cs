@@ -1,6 +1,4 @@
-using Alsavex.Core.Streaming;
 using Calsato.Security.Containers;
-using Calsato.Security.Containers.Streaming;
 
 namespace Alsavex.MediaProcessing.Protecting
 {

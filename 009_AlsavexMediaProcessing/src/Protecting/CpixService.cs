@@ -48,7 +48,7 @@ namespace Alsavex.MediaProcessing.Protecting
 
             // A document that parses but yields no keys is rejected too, so callers always get at
             // least one element.
-            Validator.Contract.ValidateLength(container.ContentKeys, "ContentKeys", minimum: 1,
+            Validator.Contract.ValidateLength(container.ContentKeys, "ContentKeys", min: 1,
                 message: "No content keys could be extracted from the CPIX document. {0}".FormatWith(
                     "This can happen if the CPIX document was not well formed, the CPIX signature was not valid or the content key encryption was not done with the correct ALSAVEX certificate."));
             // One element per key, in container order.

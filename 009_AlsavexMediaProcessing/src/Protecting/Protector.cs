@@ -6,7 +6,6 @@ using System.Text;
 using System.Xml.Linq;
 using Calsato.Security.Containers;
 using Alsavex.Core;
-using Alsavex.Core.Encryption.Commands;
 using Alsavex.Core.Errors;
 using Alsavex.Core.MediaProcessing;
 using Alsavex.Core.Processing;
@@ -437,7 +436,7 @@ namespace Alsavex.MediaProcessing.Protecting
 		private static UInt32 BoxTypeToTypeCode(string type)
 		{
 			Validator.Argument.ValidateIsNotNullOrWhitespace(type, "type");
-			Validator.Argument.ValidateRange(type.Length, "type", minimum: 4, maximum: 4);
+			Validator.Argument.ValidateRange(type.Length, "type", min: 4, max: 4);
 
 			var cc = (int)(byte)type[3];
 			cc |= ((byte)type[2] << 8);

@@ -17,7 +17,7 @@ namespace Alsavex.WebApi.Controllers
     {
         [Route("{jobId}")]
         [HttpGet]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return the reporting entry for a specific job from the calling API tenant.", type: typeof(List<JobReporting>))]
+        [SwaggerResponse(HttpStatusCode.OK, Description = "Return the reporting entry for a specific job from the calling API tenant.", Type = typeof(List<JobReporting>))]
         [SwaggerResponse(HttpStatusCode.NotFound, "No reporting was found.")]
         public IHttpActionResult Get(System.Guid jobId)
         {
@@ -34,7 +34,7 @@ namespace Alsavex.WebApi.Controllers
 
         [HttpGet]
         [Route("")]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return the reporting entries from the calling API tenant.", type: typeof(List<JobReporting>))]
+        [SwaggerResponse(HttpStatusCode.OK, Description = "Return the reporting entries from the calling API tenant.", Type = typeof(List<JobReporting>))]
         [SwaggerResponse(HttpStatusCode.NotFound, "No reporting was found.")]
         public IHttpActionResult Get()
         {
@@ -53,7 +53,7 @@ namespace Alsavex.WebApi.Controllers
 
         [HttpGet]
         [Route("{year}/{month}")]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return the reporting entries from the calling API tenant for the given month.", type: typeof(List<JobReporting>))]
+        [SwaggerResponse(HttpStatusCode.OK, Description = "Return the reporting entries from the calling API tenant for the given month.", Type = typeof(List<JobReporting>))]
         [SwaggerResponse(HttpStatusCode.NotFound, "No reporting was found.")]
         public IHttpActionResult Get(int year, int month)
         {

@@ -79,6 +79,7 @@ namespace NServiceBus
 
             var registrations = new ComponentRegistrations();
             var settings = new SettingsHolder { ScannedTypes = types };
+            settings.SetDefault("AzureSagaStorage.ConnectionString", configuration.ConnectionString);
             if (configuration.Persistence != null)
                 foreach (var supported in configuration.Persistence.Supported.Values) supported(settings);
             var features = settings.EnabledFeatures.Except(configuration.DisabledFeatures)
@@ -111,15 +112,16 @@ namespace NServiceBus
             foreach (var eventType in _handlerTypes.SelectMany(HandledTypes).Distinct().Where(_configuration.ConventionsBuilder.IsEvent))
                 _subscriptions.Execute(TableOperation.InsertOrReplace(new DynamicTableEntity(eventType.FullName, _inputQueue)));
 
+            // Startables run before receiving, so none misses a failed message.
+            _startables = _startableTypes.Select(t => (IWantToRunWhenBusStartsAndStops)_scope.Resolve(t)).ToList();
+            _startables.ForEach(startable => startable.Start());
+
             for (var i = 0; i < Math.Max(1, _transportConfig.MaximumConcurrencyLevel); i++)
             {
                 var receiver = new Thread(Receive) { IsBackground = true, Name = $"{_inputQueue} receiver {i}" };
                 _receivers.Add(receiver);
                 receiver.Start();
             }
-
-            _startables = _startableTypes.Select(t => (IWantToRunWhenBusStartsAndStops)_scope.Resolve(t)).ToList();
-            _startables.ForEach(startable => startable.Start());
             Logger.InfoFormat("Endpoint {0} started on queue {1}", _configuration.Name, _inputQueue);
             return this;
         }
@@ -243,7 +245,7 @@ namespace NServiceBus
             var delay = TimeSpan.MinValue;
             try
             {
-                delay = _configuration.RetryPolicy(new TransportMessage(envelope.Id, headers, envelope.Body));
+                delay = _configuration.RetryPolicy(new TransportMessage(headers));
             }
             catch (Exception e)
             {

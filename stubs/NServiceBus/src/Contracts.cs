@@ -34,18 +34,15 @@ namespace NServiceBus
         void Stop();
     }
 
+    /// <summary>What the retry policy sees of a failed message.</summary>
     public class TransportMessage
     {
-        public TransportMessage(string id, Dictionary<string, string> headers, byte[] body)
+        internal TransportMessage(Dictionary<string, string> headers)
         {
-            Id = id;
             Headers = headers;
-            Body = body;
         }
 
-        public string Id { get; }
         public Dictionary<string, string> Headers { get; }
-        public byte[] Body { get; }
     }
 
     public class BusNotifications

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Linq;
 using System.Reflection;
 
 namespace NServiceBus.Config.ConfigurationSource
@@ -43,38 +42,27 @@ namespace NServiceBus.Config
         protected override object GetElementKey(ConfigurationElement element)
         {
             var m = (MessageEndpointMapping)element;
-            return $"{m.Messages}|{m.AssemblyName}|{m.TypeFullName}|{m.Namespace}|{m.Endpoint}";
+            return $"{m.AssemblyName}|{m.TypeFullName}|{m.Endpoint}";
         }
     }
 
     public class MessageEndpointMapping : ConfigurationElement
     {
-        /// <summary>A type's assembly-qualified name or an assembly name.</summary>
-        [ConfigurationProperty("Messages", IsRequired = false)]
-        public string Messages { get { return (string)this["Messages"]; } set { this["Messages"] = value; } }
-
         [ConfigurationProperty("Endpoint", IsRequired = true)]
         public string Endpoint { get { return (string)this["Endpoint"]; } set { this["Endpoint"] = value; } }
 
-        [ConfigurationProperty("Assembly", IsRequired = false)]
+        [ConfigurationProperty("Assembly", IsRequired = true)]
         public string AssemblyName { get { return (string)this["Assembly"]; } set { this["Assembly"] = value; } }
 
+        /// <summary>Without a type, every type of the assembly.</summary>
         [ConfigurationProperty("Type", IsRequired = false)]
         public string TypeFullName { get { return (string)this["Type"]; } set { this["Type"] = value; } }
 
-        [ConfigurationProperty("Namespace", IsRequired = false)]
-        public string Namespace { get { return (string)this["Namespace"]; } set { this["Namespace"] = value; } }
-
         internal IEnumerable<Type> MessageTypes()
         {
-            if (!string.IsNullOrEmpty(Messages))
-            {
-                var type = Type.GetType(Messages, false);
-                return type != null ? new[] { type } : Assembly.Load(Messages).GetTypes();
-            }
-            if (!string.IsNullOrEmpty(TypeFullName))
-                return new[] { Type.GetType($"{TypeFullName}, {AssemblyName}", true) };
-            return Assembly.Load(AssemblyName).GetTypes().Where(t => string.IsNullOrEmpty(Namespace) || t.Namespace == Namespace);
+            return string.IsNullOrEmpty(TypeFullName)
+                ? Assembly.Load(AssemblyName).GetTypes()
+                : new[] { Type.GetType($"{TypeFullName}, {AssemblyName}", true) };
         }
     }
 
@@ -86,12 +74,10 @@ namespace NServiceBus.Config
         public int MaxRetries { get; set; } = 5;
     }
 
-    public class AzureSagaPersisterConfig : ConfigurationSection
+    /// <summary>Without a connection string the saga store uses the transport's storage account.</summary>
+    public class AzureSagaPersisterConfig
     {
-        [ConfigurationProperty("ConnectionString", DefaultValue = "UseDevelopmentStorage=true")]
-        public string ConnectionString { get { return (string)this["ConnectionString"]; } set { this["ConnectionString"] = value; } }
-
-        [ConfigurationProperty("CreateSchema", DefaultValue = true)]
-        public bool CreateSchema { get { return (bool)this["CreateSchema"]; } set { this["CreateSchema"] = value; } }
+        public string ConnectionString { get; set; }
+        public bool CreateSchema { get; set; } = true;
     }
 }

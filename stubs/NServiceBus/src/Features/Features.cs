@@ -65,9 +65,10 @@ namespace NServiceBus.Settings
             _values[key] = value;
         }
 
+        /// <summary>A null default leaves an earlier default in place.</summary>
         public void SetDefault(string key, object value)
         {
-            _defaults[key] = value;
+            if (value != null || !_defaults.ContainsKey(key)) _defaults[key] = value;
         }
 
         public void EnableFeatureByDefault<T>() where T : Feature

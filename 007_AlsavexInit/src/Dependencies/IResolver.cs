@@ -1,0 +1,10 @@
+namespace Alsavex.Init.Dependencies
+{
+    /// <summary>
+    /// A registration handed to DependencyResolver; only IInternalResolver entries change the
+    /// container.
+    /// </summary>
+    public interface IResolver
+    {
+    }
+}
