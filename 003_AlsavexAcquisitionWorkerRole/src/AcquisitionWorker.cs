@@ -194,7 +194,7 @@ namespace Alsavex.AcquisitionWorkerRole
 												// therefore be attempted many times, and files
 												// already uploaded are sent again when the whole
 												// step is retried.
-												return await Retry.Execute(async () =>
+												return await Retry.ExecuteAsync(async () =>
 																			{
 																			var targetFile = new BlobFileLocation(targetLocation, fileInfo.Name);
 																			// The read stream is opened inside the retried
@@ -205,7 +205,7 @@ namespace Alsavex.AcquisitionWorkerRole
 																				return await _blobStorageClient.UploadFile(targetFile, stream, token);
 																				}
 																			},
-																			retryLogger: retryLogger.GetLogger());
+																			logger: retryLogger.GetLogger());
 												});
 
 			// The video stream is required here. PrepareFiles must always return one, or this
@@ -276,7 +276,7 @@ namespace Alsavex.AcquisitionWorkerRole
 										if (directory.Exists)
 											localStorageClient.Delete(directory);
 										},
-										retryLogger: retryLogger.GetLogger());
+										logger: retryLogger.GetLogger());
 						}
 					},
 					cancellationToken);

@@ -38,7 +38,7 @@ namespace Alsavex.AcquisitionWorkerRole
         {
             // Analysis and mapping are retried up to 3 times with 250 ms between attempts; a
             // failure on the last attempt is not caught here.
-            MappingResult mappings = Retry.Execute(() => FileMapper.Map(settings, downloadedFiles, mediaInfoAnalyzer, token), attempts: 3, retrySleepInMilliseconds: 250, logger: _retryLogger.GetLogger());
+            MappingResult mappings = Retry.Execute(() => FileMapper.Map(settings, downloadedFiles, mediaInfoAnalyzer, token), maxRetries: 3, delayInMilliseconds: 250, logger: _retryLogger.GetLogger());
 
             try
             {
@@ -82,7 +82,7 @@ namespace Alsavex.AcquisitionWorkerRole
 
             foreach (Mapping mapping in mappings.AudioMappings)
             {
-                FileInfo preparedFile = Retry.Execute(() => PrepareFile(mapping, workingDirectory, textStreamEncoder, token), attempts: 3, retrySleepInMilliseconds: 250, logger: _retryLogger.GetLogger());
+                FileInfo preparedFile = Retry.Execute(() => PrepareFile(mapping, workingDirectory, textStreamEncoder, token), maxRetries: 3, delayInMilliseconds: 250, logger: _retryLogger.GetLogger());
                 // A stream that fails after its retries is dropped, so the result may hold fewer
                 // audio or subtitle streams than were mapped.
                 if (preparedFile != null)
@@ -95,7 +95,7 @@ namespace Alsavex.AcquisitionWorkerRole
 
             foreach (Mapping mapping in mappings.SubtitleMappings)
             {
-                FileInfo preparedFile = Retry.Execute(() => PrepareFile(mapping, workingDirectory, textStreamEncoder, token), attempts: 3, retrySleepInMilliseconds: 250, logger: _retryLogger.GetLogger());
+                FileInfo preparedFile = Retry.Execute(() => PrepareFile(mapping, workingDirectory, textStreamEncoder, token), maxRetries: 3, delayInMilliseconds: 250, logger: _retryLogger.GetLogger());
                 if (preparedFile != null)
                 {
                     // Only the language is kept for subtitles, because no subtitle details are
@@ -157,7 +157,7 @@ namespace Alsavex.AcquisitionWorkerRole
                         case MediaType.Audio:
                             result = _streamExtractor.ExtractAudioStream(source, target, mapping.StreamIndex, mapping.AudioStreamInfo.ChannelCount, mapping.AudioStreamInfo.SamplingRate, token);
                             break;
-                        case MediaType.Text:
+                        case MediaType.Subtitle:
                             result = _streamExtractor.ExtractSubtitleStream(source, target, mapping.StreamIndex, token);
                             break;
                         default:
@@ -167,7 +167,7 @@ namespace Alsavex.AcquisitionWorkerRole
                 // For subtitles this is chosen when the file holds a single stream, meaning a
                 // separate subtitle file; it is re-encoded to the video's duration.
                 case MappingAction.Transform:
-                    if (mapping.MediaType == MediaType.Text)
+                    if (mapping.MediaType == MediaType.Subtitle)
                         result = textStreamEncoder.Encode(source, target, tempDirectoy, mapping.Language, mapping.CodecName, mapping.SubtitleTargetDuration, token);
                     else
                     {
@@ -191,7 +191,7 @@ namespace Alsavex.AcquisitionWorkerRole
         }
 
         /// <summary>
-        /// Builds a name such as "Audio-en.wav" or "Text-fr.mp4"; audio alone gets .wav.
+        /// Builds a name such as "Audio-en.wav" or "Subtitle-fr.mp4"; audio alone gets .wav.
         /// </summary>
         private static string GetGenericFileName(Mapping mapping)
         {

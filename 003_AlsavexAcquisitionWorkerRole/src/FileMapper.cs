@@ -72,7 +72,7 @@ namespace Alsavex.AcquisitionWorkerRole
                             HandleAudioMapping(info, audioFileMatch, language, preMapping.StreamMappings, file);
                             fileMapping.UsedAudioStreams += 1;
                             break;
-                        case MediaType.Text:
+                        case MediaType.Subtitle:
                             bool added = HandleSubtitleMapping(info, subtitleFileMatch, language, preMapping.StreamMappings, file, mpegStreamInfos);
                             if (added)
                                 fileMapping.UsedSubtitleStreams += 1;
@@ -136,7 +136,7 @@ namespace Alsavex.AcquisitionWorkerRole
             
             string handledLanguage = subtitleFileMatch.IsMatch ? subtitleFileMatch.Language : language;
 
-            mappings.Add(new Mapping(file.FullName, MediaType.Text, info.Index)
+            mappings.Add(new Mapping(file.FullName, MediaType.Subtitle, info.Index)
             {
                 SelectedViaRegex = subtitleFileMatch.IsMatch,
                 Action = streams.Count > 1 ? MappingAction.Extract : MappingAction.Transform,
@@ -154,7 +154,7 @@ namespace Alsavex.AcquisitionWorkerRole
 
             List<Mapping> bestAudioMappings = FindBestAudioMappingPerLanguage(mappings.Where(mapping => mapping.MediaType == MediaType.Audio).ToList());
 
-            List<Mapping> bestSubtitleMappings = FindBestSubtitleMappingPerLanguage(mappings.Where(mapping => mapping.MediaType == MediaType.Text).ToList(), bestVideoMapping);
+            List<Mapping> bestSubtitleMappings = FindBestSubtitleMappingPerLanguage(mappings.Where(mapping => mapping.MediaType == MediaType.Subtitle).ToList(), bestVideoMapping);
 
             return new MappingResult
             {
