@@ -108,7 +108,7 @@ namespace Alsavex.Tests.Jobs
             _fixture = fixture;
         }
 
-        private static SubmitJob NewJob(string sourceFolder)
+        internal static SubmitJob NewJob(string sourceFolder)
         {
             var container = "jobs-tests";
             var source = Storage.CreateCloudBlobClient().GetContainerReference(container);
@@ -151,7 +151,7 @@ namespace Alsavex.Tests.Jobs
         /// <summary>
         /// The queued work messages are JSON, encrypted as a whole.
         /// </summary>
-        private static T TakeWork<T>(Guid jobId) where T : IHaveBasicJobProperties
+        internal static T TakeWork<T>(Guid jobId) where T : IHaveBasicJobProperties
         {
             T Read(string text)
             {
@@ -176,7 +176,7 @@ namespace Alsavex.Tests.Jobs
             throw new TimeoutException("The job report was not written.");
         }
 
-        private static bool SagaExists(Guid jobId) =>
+        internal static bool SagaExists(Guid jobId) =>
             Storage.CreateCloudTableClient().GetTableReference("BasicJobSagaData")
                 .ExecuteQuery(new TableQuery().Where(TableQuery.GenerateFilterConditionForGuid("JobId", QueryComparisons.Equal, jobId))).Any();
 

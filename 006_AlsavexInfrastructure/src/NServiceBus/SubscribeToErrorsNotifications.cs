@@ -212,13 +212,14 @@ Software Version: {typeof(Const).Assembly.GetName().Version}
         }
 
         /// <summary>
-        /// The rules are: a budget of zero or less gives an empty string; text under the budget is
-        /// kept and its size is subtracted; otherwise the text is trimmed until its encrypted size
-        /// fits and the remaining budget becomes 0.
+        /// The rules are: a budget smaller than an encrypted empty string (about 49 bytes) gives an
+        /// empty string, as no trimmed text could fit it; text under the budget is kept and its size
+        /// is subtracted; otherwise the text is trimmed until its encrypted size fits and the
+        /// remaining budget becomes 0.
         /// </summary>
         private string GetText(string text, int remainingBytes, out int futureRemainingBytes)
         {
-            if (remainingBytes <= 0)
+            if (remainingBytes < GetTextSizeInBytes(string.Empty))
             {
                 futureRemainingBytes = 0;
                 return string.Empty;
