@@ -47,7 +47,9 @@ namespace Alsavex.Tests.Acquisition
             File.WriteAllText(Path.Combine(Media, "movie_en.srt"), "1\n00:00:00,500 --> 00:00:02,000\nHello\n\n2\n00:00:03,000 --> 00:00:05,000\nWorld\n");
 
             // Work left on the acquisition queue by other tests would come before this class's jobs.
-            CloudStorageAccount.Parse(StorageQueues.Connection).CreateCloudQueueClient().GetQueueReference("acquisitionmessage").Clear();
+            var acquisitionQueue = CloudStorageAccount.Parse(StorageQueues.Connection).CreateCloudQueueClient().GetQueueReference("acquisitionmessage");
+            acquisitionQueue.CreateIfNotExists();
+            acquisitionQueue.Clear();
             _roles.Add(StartRole("008_AlsavexJobsWorkerRole", "Alsavex.JobsWorkerRole", "started on queue alsavex-jobsworkerrole"));
             _roles.Add(StartRole("003_AlsavexAcquisitionWorkerRole", "Alsavex.AcquisitionWorkerRole", "Running worker for Alsavex.AcquisitionWorkerRole"));
             Bus = InfrastructureInitializer.InitWithServiceBusForWeb("Alsavex.WebApi", new ConfigFileConfigurationStrategy()).Resolve<IFullServiceBus>();
