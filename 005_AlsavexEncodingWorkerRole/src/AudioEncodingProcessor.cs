@@ -79,8 +79,8 @@ namespace Alsavex.EncodingWorkerRole
 			catch (Exception exception)
 			{
 				jobLogger.Error(
-					message: encodeAudio, 
-					text: "Audio encoding exception '{0}'.".FormatWith(exception.Message), 
+					job: encodeAudio, 
+					message: "Audio encoding exception '{0}'.".FormatWith(exception.Message), 
 					exception: exception);
 				// Rethrown after logging so the caller's retry and error notification still apply.
 				throw;
@@ -114,8 +114,8 @@ namespace Alsavex.EncodingWorkerRole
 						audioStream.Info.ChannelCount,
 						audioStream.Info.Language,
 						token),
-				maxRetryCount: 1,
-				retryLogger: retryLogger.GetLogger());
+				maxRetries: 1,
+				logger: retryLogger.GetLogger());
 
 			if (!encodingResult.Success)
 			{
@@ -136,7 +136,7 @@ namespace Alsavex.EncodingWorkerRole
 		{
 			var info = mediaInfoAnalyzer.Analyze(encodedFile, token);
 
-			var audioStreamInfo = info.FirstOrDefault(stream => stream.MediaType == MediaType.AUDIO);
+			var audioStreamInfo = info.FirstOrDefault(stream => stream.MediaType == MediaType.Audio);
 
 			// A missing audio stream fails the job; a duration mismatch beyond 10 seconds only
 			// raises a warning.

@@ -33,12 +33,12 @@ namespace Alsavex.EncodingWorkerRole
 		{
 			var downloadFile = localStorageClient.GetNewFileInfo(downloadFolder, fileStream.FileName);
 
-			await Retry.Execute(
+			await Retry.ExecuteAsync(
 				async () =>
 					{
 						await blobStorageClient.DownloadFile(fileStream, downloadFile.FullName, token);
 					}, 
-				retryLogger: retryLogger.GetLogger());
+				logger: retryLogger.GetLogger());
 
 			// Wrapping in Task.FromResult adds nothing; the FileInfo is already available here.
 			return await Task.FromResult(downloadFile);
@@ -52,7 +52,7 @@ namespace Alsavex.EncodingWorkerRole
 			ProcessingToken token, 
 			IRetryLogger retryLogger)
 		{
-			await Retry.Execute(
+			await Retry.ExecuteAsync(
 				async () =>
 					{
 						// The read stream is opened again on each retry, so a failed attempt never
@@ -62,7 +62,7 @@ namespace Alsavex.EncodingWorkerRole
 							await blobStorageClient.UploadFile(fileStream, uploadStream, token);
 						}
 					}, 
-				retryLogger: retryLogger.GetLogger());
+				logger: retryLogger.GetLogger());
 
 			// Returns the location passed in so callers can record where the file was uploaded.
 			return fileStream;
@@ -91,7 +91,7 @@ namespace Alsavex.EncodingWorkerRole
 											localStorageClient.Delete(directory);
 										}
 									}, 
-								retryLogger: retryLogger.GetLogger());
+								logger: retryLogger.GetLogger());
 						}
 					});
 		}

@@ -60,8 +60,7 @@ namespace Alsavex.EncodingWorkerRole
 		private const int MaxRetries = 1;
 
 		/// <summary>
-		/// Stays Guid.Empty until the first job arrives; once set it is never reset, so every later
-		/// warning is logged against the first job's id.
+		/// Stays Guid.Empty until the first job arrives; then it is the id of the job being worked on.
 		/// </summary>
 		private Guid _currentTransactionId = Guid.Empty;
 
@@ -115,11 +114,7 @@ namespace Alsavex.EncodingWorkerRole
 
 		private void InitGlobalTransactionId(IHaveBasicJobProperties message)
 		{
-			// Only the first message sets the id; later messages leave it unchanged.
-			if (this._currentTransactionId == Guid.Empty)
-			{
-				this._currentTransactionId = message.JobId;
-			}
+			this._currentTransactionId = message.JobId;
 		}
 
 		public async Task<bool> StartNewWorkIfThereIsAny(CancellationToken token)

@@ -85,8 +85,8 @@ namespace Alsavex.EncodingWorkerRole
 			catch (Exception exception)
 			{
 				jobLogger.Error(
-					message: videoMessage, 
-					text: "Video encoding exception '{0}'.".FormatWith(exception.Message), 
+					job: videoMessage, 
+					message: "Video encoding exception '{0}'.".FormatWith(exception.Message), 
 					exception: exception);
 				// Rethrown after logging so the caller's retry and final error handling still see
 				// the failure.
@@ -121,8 +121,8 @@ namespace Alsavex.EncodingWorkerRole
 						encodingSettings.Format, 
 						encodingSettings.OptimizeFor,
 						token),
-				maxRetryCount: 1,
-				retryLogger: retryLogger.GetLogger());
+				maxRetries: 1,
+				logger: retryLogger.GetLogger());
 
 			if (!encodingResult.Success)
 			{
@@ -141,7 +141,7 @@ namespace Alsavex.EncodingWorkerRole
 		{
 			var info = mediaInfoAnalyzer.Analyze(encodedFile, token);
 
-			var videoStreamInfo = info.FirstOrDefault(stream => stream.MediaType == MediaType.VIDEO);
+			var videoStreamInfo = info.FirstOrDefault(stream => stream.MediaType == MediaType.Video);
 			// A missing video stream in the output fails the job; a duration mismatch only raises
 			// a warning.
 			Validator.Contract.ValidateIsNotNull(videoStreamInfo, "videoStream", "No video stream could be found after encoding.");
