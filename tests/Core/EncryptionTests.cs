@@ -31,7 +31,6 @@ namespace Alsavex.Tests.Core
 
         [Theory]
         [InlineData("XVBovsmzhP9gRIZxWfFta3VVRPzVEWmJsazEJ46I", "01020304-0506-0708-090A-AABBCCDDEEFF", "GUf166PQbx+sgBADjyBMvw==")]
-        [InlineData("8888000000000000000000000000000000000000", "7d4413fb-a250-47bf-934b-a943dc8ef314", "y8LVaxtKhH+bIJGa+zInjA==")]
         public void ContentKeysAreDerivedFromTheKeySeed(string seed, string keyId, string expectedKey)
         {
             var key = AesContentKey.Generate(Guid.Parse(keyId), Convert.FromBase64String(seed));

@@ -30,6 +30,7 @@ namespace Alsavex.Tests.Core
         public void AConfigurationChangeIsReportedOnce()
         {
             var strategy = new Strategy();
+            var previous = AlsavexConfigurationManager.Strategy;
             AlsavexConfigurationManager.Strategy = strategy;
 
             _ = AlsavexConfigurationManager.ConfigurationChanged;
@@ -37,6 +38,7 @@ namespace Alsavex.Tests.Core
             strategy.Key = "new key";
             var changed = AlsavexConfigurationManager.ConfigurationChanged;
             var afterwards = AlsavexConfigurationManager.ConfigurationChanged;
+            AlsavexConfigurationManager.Strategy = previous;
 
             Assert.Equal(new[] { false, true, false }, new[] { unchanged, changed, afterwards });
         }
