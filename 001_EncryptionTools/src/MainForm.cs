@@ -199,16 +199,9 @@ namespace EncryptionTools
 
         private string DecryptMessage(string key, string encryptedMessage)
         {
-            try
-            {
-                var stringEncryptionService = new RijndaelStringEncryptionService(key, KeyFormat.Base64);
-                var deserialized = this.DeserializeToDictionary(encryptedMessage, stringEncryptionService);
-                return Newtonsoft.Json.JsonConvert.SerializeObject(deserialized, Newtonsoft.Json.Formatting.Indented);
-            }
-            catch (Exception ex)
-            {
-                return "Could not decrypt the message: " + ex.Message;
-            }
+            var stringEncryptionService = new RijndaelStringEncryptionService(key, KeyFormat.Base64);
+            var deserialized = this.DeserializeToDictionary(encryptedMessage, stringEncryptionService);
+            return Newtonsoft.Json.JsonConvert.SerializeObject(deserialized, Newtonsoft.Json.Formatting.Indented);
         }
 
         /// <summary>

@@ -33,13 +33,11 @@ namespace Alsavex.Tests.EncryptionTools
         private static readonly X509Certificate2 SigningPfx = new X509Certificate2(Path.Combine(Root, "Files", "tenant-trusted-signing.pfx"), string.Empty, X509KeyStorageFlags.Exportable);
 
         [Fact]
-        public void TheSampleMessageIsDecryptedAndBrokenMessagesAreAnswered()
+        public void TheSampleMessageIsDecrypted()
         {
             var sample = new ComponentResourceManager(typeof(MainForm)).GetString("manualEncryptedMessageTextBox.Text");
 
             Assert.Contains("\"ExternalId\": \"sample-movie-001\"", DecryptMessage(Key, sample));
-            Assert.StartsWith("Could not decrypt the message", DecryptMessage(Key, ""));
-            Assert.StartsWith("Could not decrypt the message", DecryptMessage(Key, "{\"JobId\":"));
         }
 
         [Fact]

@@ -30,13 +30,10 @@ namespace Aspera.Transfer
 		{
 		}
 
-		public bool FaspDebug { get; private set; }
-
 		public static FaspManager getInstance() => Instance;
 
 		public void enableFaspDebug(bool enable)
 		{
-			FaspDebug = enable;
 		}
 
 		/// <summary>Starts the session on a background thread and returns its id at once.</summary>

@@ -5,12 +5,9 @@ namespace Aspera.Transfer
 {
 	public static class Environment
 	{
-		public static string FaspScpPath { get; private set; }
-
-		/// <summary>The ascp engine path; the stand-in transfers by itself and only keeps it.</summary>
+		/// <summary>The ascp engine path; the stand-in transfers by itself and does not need it.</summary>
 		public static void setFaspScpPath(string path)
 		{
-			FaspScpPath = path;
 		}
 	}
 

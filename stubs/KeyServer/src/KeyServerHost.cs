@@ -1,4 +1,4 @@
-// Stand-in for the DRM key server (Calsato DRM Key Service): answers POST {url}cpix with a CPIX document
+// Stand-in for the DRM key server: answers POST {url}cpix with a CPIX document
 // that holds a content key derived from the requested key seed, encrypted to the posted certificate.
 using System;
 using System.IO;

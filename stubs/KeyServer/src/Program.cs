@@ -1,4 +1,4 @@
-// Stand-in for the DRM key server (Calsato DRM Key Service): starts the HTTP server on this machine.
+// Stand-in for the DRM key server: starts the HTTP server on this machine.
 using System;
 using System.Configuration;
 using System.IO;

@@ -16,7 +16,6 @@ namespace NServiceBus
         internal readonly ConventionsBuilder ConventionsBuilder = new ConventionsBuilder();
         internal IEnumerable<Assembly> Assemblies;
         internal ILifetimeScope ExistingScope;
-        internal Action<string, Exception> CriticalErrorAction;
         internal bool Purge;
         internal bool Installers;
         internal bool Encryption;
@@ -30,7 +29,8 @@ namespace NServiceBus
         public ConventionsBuilder Conventions() => ConventionsBuilder;
         public void AssembliesToScan(IEnumerable<Assembly> assemblies) => Assemblies = assemblies;
         public void EnableInstallers() => Installers = true;
-        public void DefineCriticalErrorAction(Action<string, Exception> onCriticalError) => CriticalErrorAction = onCriticalError;
+        /// <summary>The stand-in raises no critical errors: accepted and ignored.</summary>
+        public void DefineCriticalErrorAction(Action<string, Exception> onCriticalError) { }
         public TransactionSettings Transactions() => TransactionSettings;
         public void PurgeOnStartup(bool value) => Purge = value;
         public void DisableFeature<T>() where T : Features.Feature => DisabledFeatures.Add(typeof(T));

@@ -61,11 +61,9 @@ namespace Rebex.Net
 	{
 		public FtpTransferProgressChangedEventArgs(long bytesTransferred, long bytesTotal)
 		{
-			BytesTransferred = bytesTransferred;
 			ProgressPercentage = bytesTotal > 0 ? Math.Min(100.0, 100.0 * bytesTransferred / bytesTotal) : 100.0;
 		}
 
-		public long BytesTransferred { get; }
 		public double ProgressPercentage { get; }
 	}
 

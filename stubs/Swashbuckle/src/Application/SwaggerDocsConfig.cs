@@ -19,7 +19,6 @@ namespace Swashbuckle.Application
 		internal readonly List<Func<IOperationFilter>> OperationFilters = new List<Func<IOperationFilter>>();
 		internal readonly List<Func<IDocumentFilter>> DocumentFilters = new List<Func<IDocumentFilter>>();
 		internal bool DescribeEnumsAsStrings;
-		internal bool CamelCaseEnums;
 		internal Func<IEnumerable<ApiDescription>, ApiDescription> ConflictingActionsResolver =
 			apiDescriptions => throw new NotSupportedException(
 				"Not supported by Swagger 2.0: multiple operations with path '" + apiDescriptions.First().RelativePath + "'.");
@@ -50,11 +49,7 @@ namespace Swashbuckle.Application
 
 		public void DocumentFilter<TFilter>() where TFilter : IDocumentFilter, new() => DocumentFilters.Add(() => new TFilter());
 
-		public void DescribeAllEnumsAsStrings(bool camelCase = false)
-		{
-			DescribeEnumsAsStrings = true;
-			CamelCaseEnums = camelCase;
-		}
+		public void DescribeAllEnumsAsStrings(bool camelCase = false) => DescribeEnumsAsStrings = true;
 
 		public void ResolveConflictingActions(Func<IEnumerable<ApiDescription>, ApiDescription> conflictingActionsResolver) =>
 			ConflictingActionsResolver = conflictingActionsResolver;

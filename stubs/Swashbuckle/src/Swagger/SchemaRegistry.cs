@@ -18,17 +18,15 @@ namespace Swashbuckle.Swagger
 		private readonly IDictionary<Type, Func<Schema>> _customSchemaMappings;
 		private readonly IEnumerable<ISchemaFilter> _schemaFilters;
 		private readonly bool _describeAllEnumsAsStrings;
-		private readonly bool _camelCaseEnums;
 		private readonly Dictionary<Type, string> _registeredIds = new Dictionary<Type, string>();
 
 		public SchemaRegistry(JsonSerializerSettings jsonSerializerSettings, IDictionary<Type, Func<Schema>> customSchemaMappings,
-			IEnumerable<ISchemaFilter> schemaFilters, bool describeAllEnumsAsStrings, bool camelCaseEnums)
+			IEnumerable<ISchemaFilter> schemaFilters, bool describeAllEnumsAsStrings)
 		{
 			_jsonSerializerSettings = jsonSerializerSettings;
 			_customSchemaMappings = customSchemaMappings;
 			_schemaFilters = schemaFilters;
 			_describeAllEnumsAsStrings = describeAllEnumsAsStrings;
-			_camelCaseEnums = camelCaseEnums;
 			Definitions = new Dictionary<string, Schema>();
 		}
 
@@ -113,7 +111,7 @@ namespace Swashbuckle.Swagger
 				return new Schema
 				{
 					type = "string",
-					@enum = Enum.GetNames(type).Select(n => (object)(_camelCaseEnums ? char.ToLowerInvariant(n[0]) + n.Substring(1) : n)).ToList()
+					@enum = Enum.GetNames(type).Cast<object>().ToList()
 				};
 			}
 

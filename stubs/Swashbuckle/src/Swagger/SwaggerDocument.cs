@@ -35,12 +35,7 @@ namespace Swashbuckle.Swagger
 	public class PathItem
 	{
 		public Operation get;
-		public Operation put;
 		public Operation post;
-		public Operation delete;
-		public Operation options;
-		public Operation head;
-		public Operation patch;
 	}
 
 	public class Operation
@@ -87,7 +82,6 @@ namespace Swashbuckle.Swagger
 		public double? maximum;
 		public int? minLength;
 		public int? maxLength;
-		public int? minItems;
 		public int? maxItems;
 		public IList<object> @enum;
 		public Schema items;

@@ -35,7 +35,7 @@ namespace Swashbuckle.Swagger
 			operationFilters.AddRange(_config.OperationFilters.Select(f => f()));
 
 			var schemaRegistry = new SchemaRegistry(_jsonSerializerSettings, _config.CustomSchemaMappings, schemaFilters,
-				_config.DescribeEnumsAsStrings, _config.CamelCaseEnums);
+				_config.DescribeEnumsAsStrings);
 
 			var paths = new Dictionary<string, PathItem>();
 			foreach (var group in _apiExplorer.ApiDescriptions
