@@ -24,8 +24,16 @@ namespace Alsavex.Tests.Infrastructure
                 foreach (var message in queue.GetMessages(32, TimeSpan.FromSeconds(2)))
                 {
                     if (!matches(message.AsString)) continue;
-                    queue.DeleteMessage(message);
-                    return message.AsString;
+                    try
+                    {
+                        queue.DeleteMessage(message);
+                        return message.AsString;
+                    }
+                    catch (StorageException e) when (e.RequestInformation.HttpStatusCode == 404)
+                    {
+                        // Seen again after its two seconds ran out: take it on the next round.
+                        break;
+                    }
                 }
                 Thread.Sleep(500);
             }
