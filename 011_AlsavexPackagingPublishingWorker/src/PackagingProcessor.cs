@@ -140,7 +140,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
             var downloadFile = localStorageClient.GetNewFileInfo(downloadFolder, sourceFileLocation.FileName);
             // The whole download is retried, and the token is passed so a cancellation can stop a
             // transfer in progress.
-            await Retry.Execute(async () => { await blobStorageClient.DownloadFile(sourceFileLocation, downloadFile.FullName, token); }, null, retryLogger: retryLogger.GetLogger());
+            await Retry.ExecuteAsync(async () => { await blobStorageClient.DownloadFile(sourceFileLocation, downloadFile.FullName, token); }, null, logger: retryLogger.GetLogger());
 
             return await Task.FromResult(downloadFile);
         }
@@ -155,11 +155,11 @@ namespace Alsavex.PackagingPublishingWorkerRole
             var contentKey = Convert.FromBase64String(message.Base64ContentKey);
             // An encryption description file is built for every stream, not once per job. It lives
             // in the protected folder and is deleted only after a successful encryption.
-            var encryptionXmlFile = Retry.Execute(() => _protector.CreateEncryptionFile(protectionFolder, message.KeyId.Value, contentKey, token), null, retryLogger: _retryLogger.GetLogger());
+            var encryptionXmlFile = Retry.Execute(() => _protector.CreateEncryptionFile(protectionFolder, message.KeyId.Value, contentKey, token), null, logger: _retryLogger.GetLogger());
             // The encrypted output keeps the source file name inside the protected folder, so
             // source names must be unique across all video and audio streams of a job.
             var targetFile = _localStorageClient.GetNewFileInfo(protectionFolder, sourceFile.Name);
-            var result = Retry.Execute(() => _protector.Encrypt(sourceFile, encryptionXmlFile, targetFile, tempDirectory, token), null, retryLogger: _retryLogger.GetLogger());
+            var result = Retry.Execute(() => _protector.Encrypt(sourceFile, encryptionXmlFile, targetFile, tempDirectory, token), null, logger: _retryLogger.GetLogger());
             // Encrypt reports failure through its result rather than by throwing. The result is
             // attached to the exception so the tool output reaches the caller.
             if (!result.Success)
@@ -182,7 +182,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
             // otherwise. Whichever was chosen for the streams must match the DRM metadata step
             // below.
             var packagerResult = Retry.Execute(() => _packager.PackageDashVideo(videoFiles, audioFiles, subtitleFiles, outputDirectory, tempDirectory, token),
-                null, retryLogger: _retryLogger.GetLogger());
+                null, logger: _retryLogger.GetLogger());
             if (!packagerResult.Success)
             {
                 throw new EnvironmentException($"Could not package video with video files {videoFiles.ToSeparatedString(", ", "\"")}, audio files {audioFiles.ToSeparatedString(", ", "\"")} and subtitle files {subtitleFiles.ToSeparatedString(", ", "\"")}.", packagerResult);
@@ -202,7 +202,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
             {
                 // The manifest is rewritten in place with protection data for the same key id that
                 // was carried in the settings.
-                var protectionResult = Retry.Execute(() => _protector.UpdateDrmMetadata(manifestFilePath, keyId, token), null, retryLogger: _retryLogger.GetLogger());
+                var protectionResult = Retry.Execute(() => _protector.UpdateDrmMetadata(manifestFilePath, keyId, token), null, logger: _retryLogger.GetLogger());
                 if (!protectionResult.Success)
                 {
                     throw new EnvironmentException($"Could not update manifest file \"{manifestFilePath}\" with protection information.", protectionResult);
@@ -213,7 +213,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
                 // apply DRM fix for Widevine for iOS
                 foreach (var fileInfo in outputDirectory.EnumerateFiles("*.m4s"))
                 {
-                    Retry.Execute(() => _protector.HackEncryptedSegmentsForWidevineIos(fileInfo.FullName), null, retryLogger: _retryLogger.GetLogger());
+                    Retry.Execute(() => _protector.HackEncryptedSegmentsForWidevineIos(fileInfo.FullName), null, logger: _retryLogger.GetLogger());
                     // The log text from each step is appended to the packager log output; nothing
                     // is overwritten.
                     packagerResult.LogOutput += $"Applied iOS DRM fix to file {fileInfo.Name}";

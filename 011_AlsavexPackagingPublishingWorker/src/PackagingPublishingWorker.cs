@@ -45,8 +45,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
 		private readonly IWarningDispatcher _warningDispatcher;
 		private readonly IFinalErrorNotifier<IFinalContentPackagingPublishingError> _finalErrorNotifier;
 		/// <summary>
-		/// Set from the first job's id and never reset, so warnings from later jobs are logged
-		/// under that first id.
+		/// The id of the job being worked on; warnings are logged under it.
 		/// </summary>
 		private Guid _currentTransactionId = Guid.Empty;
 
@@ -83,9 +82,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
 
 		private void InitGlobalTransactionId(IHaveBasicJobProperties message)
 		{
-			// Only the first call assigns; later messages keep the id already set.
-			if (_currentTransactionId == Guid.Empty)
-				_currentTransactionId = message.JobId;
+			_currentTransactionId = message.JobId;
 		}
 
 		public async Task<bool> StartNewWorkIfThereIsAny(CancellationToken cancellationToken)
@@ -129,7 +126,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
 
 					// Throws on a missing video stream or a stream count or language mismatch,
 					// which aborts the job before anything is published.
-					ValidatePackaging(packagingResult.PackageDirectory, packagingResult.ManifestFileName, message.SourceVideoStreamInfo, message.SourceAudioStreamInfos, message.SubtitleFiles, token, _warningDispatcher);
+					ValidatePackaging(packagingResult.PackageDirectory, packagingResult.ManifestFileName, message.SourceVideoStreamInfo, message.SourceAudioStreamInfos, message.SubtitleFiles ?? new List<EncodedFile>(), token, _warningDispatcher);
 
 					_publishOnlyServiceBus.Publish(
 						(IContentPackaged e) =>

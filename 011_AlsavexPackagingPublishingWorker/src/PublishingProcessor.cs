@@ -76,14 +76,14 @@ namespace Alsavex.PackagingPublishingWorkerRole
 
 			switch (publishSettings.Provider)
 			{
-				case StorageProvider.Ftp:
+				case StorageProvider.Ftps:
 					// For FTP an absolute URI is required; a relative path fails validation here.
 					if (!Uri.TryCreate(publishSettings.UriPath, UriKind.Absolute, out uri))
 					{
 						Validator.Contract.ValidateIsTrue(false, "UriPath", "The URI is not a valid absolute URI.");
 					}
 					break;
-				case StorageProvider.AzureBlobStorage:
+				case StorageProvider.AzureBlob:
 					// For blob storage a value without a scheme is read as a container path under
 					// the account named by CredentialsName; an empty path uses the "published"
 					// container.
