@@ -27,13 +27,12 @@ namespace Alsavex.Tests.Infrastructure
                     try
                     {
                         queue.DeleteMessage(message);
-                        return message.AsString;
                     }
                     catch (StorageException e) when (e.RequestInformation.HttpStatusCode == 404)
                     {
-                        // Seen again after its two seconds ran out: take it on the next round.
-                        break;
+                        // The client sent the delete again after losing the emulator's answer to the first, which deleted it.
                     }
+                    return message.AsString;
                 }
                 Thread.Sleep(500);
             }
