@@ -176,6 +176,32 @@ namespace Alsavex.Tests.Jobs
             throw new TimeoutException("The job report was not written.");
         }
 
+        /// <summary>The Acquisition role's last event: one prepared video and one English audio stream.</summary>
+        internal static void PublishPreProcessed(IFullServiceBus bus, SubmitJob job)
+        {
+            var jobFolder = job.JobId.ToString();
+            bus.Publish<IContentPreProcessed>(e =>
+            {
+                e.SetBasicJobProperties(job);
+                e.VideoStream = new BlobStream<VideoStreamInfo>
+                {
+                    Blob = new BlobFileLocation(job.TenantId, "video.mp4", jobFolder, Const.BlobPreparedFolder),
+                    StreamInfo = new VideoStreamInfo { Width = 1280, Height = 720, Framerate = 25, SampleAspectRatio = 1, Duration = TimeSpan.FromSeconds(10) }
+                };
+                e.AudioStreams = new List<BlobStream<AudioStreamInfo>>
+                {
+                    new BlobStream<AudioStreamInfo>
+                    {
+                        Blob = new BlobFileLocation(job.TenantId, "audio-en.wav", jobFolder, Const.BlobPreparedFolder),
+                        StreamInfo = new AudioStreamInfo { Language = "en", ChannelCount = 2, SamplingRate = 48000, Duration = TimeSpan.FromSeconds(10) }
+                    }
+                };
+                e.SubtitleStreams = new List<BlobStream<SubtitleStreamInfo>>();
+                e.AudioLanguages = new List<string> { "en" };
+                e.SubtitleLanguages = new List<string>();
+            });
+        }
+
         internal static bool SagaExists(Guid jobId) =>
             Storage.CreateCloudTableClient().GetTableReference("BasicJobSagaData")
                 .ExecuteQuery(new TableQuery().Where(TableQuery.GenerateFilterConditionForGuid("JobId", QueryComparisons.Equal, jobId))).Any();
@@ -219,25 +245,7 @@ namespace Alsavex.Tests.Jobs
         public void TheWorkersEventsLeadThroughEncodingAndPackagingToSuccess()
         {
             var job = StartJob();
-            var jobFolder = job.JobId.ToString();
-            _fixture.Bus.Publish<IContentPreProcessed>(e =>
-            {
-                e.SetBasicJobProperties(job);
-                e.VideoStream = new BlobStream<VideoStreamInfo>
-                {
-                    Blob = new BlobFileLocation(job.TenantId, "video.mp4", jobFolder, Const.BlobPreparedFolder),
-                    StreamInfo = new VideoStreamInfo { Width = 1280, Height = 720, Framerate = 25, SampleAspectRatio = 1, Duration = TimeSpan.FromSeconds(10) }
-                };
-                e.AudioStreams = new List<BlobStream<AudioStreamInfo>>
-                {
-                    new BlobStream<AudioStreamInfo>
-                    {
-                        Blob = new BlobFileLocation(job.TenantId, "audio-en.wav", jobFolder, Const.BlobPreparedFolder),
-                        StreamInfo = new AudioStreamInfo { Language = "en", ChannelCount = 2, SamplingRate = 48000, Duration = TimeSpan.FromSeconds(10) }
-                    }
-                };
-                e.SubtitleStreams = new List<BlobStream<SubtitleStreamInfo>>();
-            });
+            PublishPreProcessed(_fixture.Bus, job);
 
             var videos = new[] { TakeWork<VideoEncodingMessage>(job.JobId), TakeWork<VideoEncodingMessage>(job.JobId) };
             Assert.Equal(new[] { 800, 2500 }, videos.SelectMany(v => v.TargetRepresentations).Select(r => r.BitrateInKbps).OrderBy(b => b));

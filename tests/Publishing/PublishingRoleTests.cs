@@ -93,7 +93,6 @@ namespace Alsavex.Tests.Publishing
         public void EveryEventOfAJobReachesEachPublisherInItsFormat()
         {
             var job = StartJob();
-            var jobFolder = job.JobId.ToString();
 
             _fixture.Bus.Publish<IContentAcquired>(e => { e.SetBasicJobProperties(job); e.FileCount = 1; e.TotalFilesSizeInBytes = 2048; });
             Delivered(job, "ContentAcquired", "Finished downloading 1 files with total of 2 KB");
@@ -112,26 +111,7 @@ namespace Alsavex.Tests.Publishing
                 "* Video stream to be extracted from file 'clip.mp4' at stream index 0. The stream was found via regular expression.",
                 json => Assert.Null(json["VideoStreamMapping"]["Action"]));
 
-            _fixture.Bus.Publish<IContentPreProcessed>(e =>
-            {
-                e.SetBasicJobProperties(job);
-                e.VideoStream = new BlobStream<VideoStreamInfo>
-                {
-                    Blob = new BlobFileLocation(job.TenantId, "video.mp4", jobFolder, Const.BlobPreparedFolder),
-                    StreamInfo = new VideoStreamInfo { Width = 1280, Height = 720, Framerate = 25, SampleAspectRatio = 1, Duration = TimeSpan.FromSeconds(10) }
-                };
-                e.AudioStreams = new List<BlobStream<AudioStreamInfo>>
-                {
-                    new BlobStream<AudioStreamInfo>
-                    {
-                        Blob = new BlobFileLocation(job.TenantId, "audio-en.wav", jobFolder, Const.BlobPreparedFolder),
-                        StreamInfo = new AudioStreamInfo { Language = "en", ChannelCount = 2, SamplingRate = 48000, Duration = TimeSpan.FromSeconds(10) }
-                    }
-                };
-                e.SubtitleStreams = new List<BlobStream<SubtitleStreamInfo>>();
-                e.AudioLanguages = new List<string> { "en" };
-                e.SubtitleLanguages = new List<string>();
-            });
+            JobsRoleTests.PublishPreProcessed(_fixture.Bus, job);
             Delivered(job, "ContentPreProcessed", "Finished pre processing content. Stored one video stream, 1 audio stream(s) with language(s) en and 0 subtitle stream(s)",
                 json => Assert.Null(json["VideoStream"]));
             Delivered(job, "VideoEncodingStarted", "Encoding video for bitrate(s) 800Kbps, 2500Kbps");
