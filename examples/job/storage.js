@@ -1,5 +1,5 @@
 // Reads the storage emulator (Azurite, the well-known development account) for the worked example of the README:
-//   node examples/job/storage.js events <jobId>             every event message of the job in any queue, oldest first
+//   node examples/job/storage.js events <jobId>             every event message of the job in the tenant's event queues, oldest first
 //   node examples/job/storage.js blobs <container> [prefix]  the blobs of a container
 //   node examples/job/storage.js get <container> <blob>      one blob to stdout
 const crypto = require('crypto');
@@ -22,7 +22,9 @@ const all = (xml, tag) => [...xml.matchAll(new RegExp(`<${tag}>([\\s\\S]*?)</${t
 const text = s => s.replace(/&lt;/g, '<').replace(/&gt;/g, '>').replace(/&quot;/g, '"').replace(/&apos;/g, "'").replace(/&amp;/g, '&');
 
 async function events(jobId) {
-  const queues = all(await (await request(10001, '', 'comp=list')).text(), 'Name');
+  // Only the queues the message publishers write ("…queue", and "…topic" for Service Bus topics): reading a
+  // message hides it, so the service's own work, bus, audit and error queues are left alone.
+  const queues = all(await (await request(10001, '', 'comp=list')).text(), 'Name').filter(name => /(queue|topic)$/.test(name));
   const found = [];
   for (const queue of queues) {
     // Peeking shows only the first 32 messages, so the queue is walked: each message read is hidden for 2 seconds.

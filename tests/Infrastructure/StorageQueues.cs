@@ -24,14 +24,7 @@ namespace Alsavex.Tests.Infrastructure
                 foreach (var message in queue.GetMessages(32, TimeSpan.FromSeconds(2)))
                 {
                     if (!matches(message.AsString)) continue;
-                    try
-                    {
-                        queue.DeleteMessage(message);
-                    }
-                    catch (StorageException e) when (e.RequestInformation.HttpStatusCode == 404)
-                    {
-                        // The client sent the delete again after losing the emulator's answer to the first, which deleted it.
-                    }
+                    queue.DeleteMessage(message);
                     return message.AsString;
                 }
                 Thread.Sleep(500);
