@@ -98,7 +98,13 @@ namespace MP4Box
         static int FfmpegInPlace(string input, string output, string arguments)
         {
             var temp = output + ".tmp" + Path.GetExtension(output);
-            var exitCode = Run("ffmpeg", $"-v error -y -i \"{input}\" {arguments} -f mp4 \"{temp}\"", null);
+            // ffmpeg draws a new IV on every run. An AAC track whose first encrypted sample happens to start like an
+            // ADTS header (one run in 4096) is taken for ADTS by ffmpeg in the DASH step, which then refuses it or cuts
+            // the supposed header off the sample, so it is encrypted anew.
+            int exitCode;
+            do
+                exitCode = Run("ffmpeg", $"-v error -y -i \"{input}\" {arguments} -f mp4 \"{temp}\"", null);
+            while (exitCode == 0 && StartsLikeAdts(temp));
             if (exitCode != 0)
             {
                 File.Delete(temp);
@@ -108,6 +114,20 @@ namespace MP4Box
             File.Delete(output);
             File.Move(temp, output);
             return 0;
+        }
+
+        /// <summary>Whether the first audio sample starts with the ADTS syncword (12 set bits).</summary>
+        static bool StartsLikeAdts(string file)
+        {
+            var output = new StringBuilder();
+            Run("ffprobe", $"-v fatal -select_streams a:0 -read_intervals %+#1 -show_entries packet=pos -of default=nw=1:nk=1 \"{file}\"", output);
+            if (!long.TryParse(output.ToString().Trim(), out var position))
+                return false;
+            using (var stream = File.OpenRead(file))
+            {
+                stream.Position = position;
+                return stream.ReadByte() == 0xFF && (stream.ReadByte() & 0xF0) == 0xF0;
+            }
         }
 
         /// <summary>
@@ -138,7 +158,7 @@ namespace MP4Box
                 sets.Add(videos);
             sets.AddRange(Enumerable.Range(0, media.Count).Where(i => media[i].Type == "audio").Select(i => new List<int> { i }));
 
-            var arguments = new StringBuilder(media.Any(t => t.DefaultKid != null) ? "-v fatal -y" : "-v error -y");
+            var arguments = new StringBuilder("-v error -y");
             foreach (var track in media)
                 arguments.Append($" -i \"{track.File}\"");
             for (var i = 0; i < media.Count; i++)
@@ -147,7 +167,9 @@ namespace MP4Box
             arguments.Append(" -init_seg_name \"stream$RepresentationID$_dashinit.mp4\" -media_seg_name \"stream$RepresentationID$_dash$Number$.m4s\"");
             arguments.Append(" -adaptation_sets \"" + string.Join(" ", sets.Select((s, i) => $"id={i},streams={string.Join(",", s)}")) + "\"");
             arguments.Append($" \"{manifest}\"");
-            var exitCode = Run("ffmpeg", arguments.ToString(), null);
+            // ffmpeg reports every encrypted sample it cannot parse, so for encrypted input only the last lines of its
+            // error output, where its refusal stands, are passed on, and only when it fails.
+            var exitCode = Run("ffmpeg", arguments.ToString(), null, media.Any(t => t.DefaultKid != null) ? 10 : 0);
             if (exitCode != 0)
             {
                 Console.Error.WriteLine($"Error: ffmpeg failed with exit code {exitCode}");
@@ -280,19 +302,37 @@ namespace MP4Box
             return value.StartsWith("0x") ? value.Substring(2) : value;
         }
 
-        /// <summary>Runs a tool, passing its error output on; standard output is captured when asked, else passed on.</summary>
-        static int Run(string tool, string arguments, StringBuilder output)
+        /// <summary>
+        /// Runs a tool, passing its error output on, or with errorLines only its last that many lines and only when it
+        /// fails; standard output is captured when asked, else passed on.
+        /// </summary>
+        static int Run(string tool, string arguments, StringBuilder output, int errorLines = 0)
         {
             var startInfo = new ProcessStartInfo(tool, arguments)
             {
                 UseShellExecute = false,
-                RedirectStandardOutput = output != null
+                RedirectStandardOutput = output != null,
+                RedirectStandardError = errorLines > 0
             };
+            var lastErrors = new Queue<string>();
             using (var process = Process.Start(startInfo))
             {
+                process.ErrorDataReceived += (sender, e) =>
+                {
+                    if (e.Data == null)
+                        return;
+                    lastErrors.Enqueue(e.Data);
+                    if (lastErrors.Count > errorLines)
+                        lastErrors.Dequeue();
+                };
+                if (errorLines > 0)
+                    process.BeginErrorReadLine();
                 if (output != null)
                     output.Append(process.StandardOutput.ReadToEnd());
                 process.WaitForExit();
+                if (process.ExitCode != 0)
+                    foreach (var line in lastErrors)
+                        Console.Error.WriteLine(line);
                 return process.ExitCode;
             }
         }
