@@ -182,7 +182,12 @@ namespace Rebex.Net
 
 		public bool FileExists(string path) => Execute(() => Client.FileExists(path));
 
-		public void CreateDirectory(string path) => Execute(() => Client.CreateDirectory(path, false));
+		/// <summary>FluentFTP answers a refused MKD (550) with false; here it is a negative reply like any other.</summary>
+		public void CreateDirectory(string path) => Execute(() =>
+		{
+			if (!Client.CreateDirectory(path, false))
+				throw new FtpCommandException(Client.LastReply);
+		});
 
 		public void DeleteFile(string path) => Execute(() => Client.DeleteFile(path));
 
