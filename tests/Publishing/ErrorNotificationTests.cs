@@ -68,12 +68,7 @@ namespace Alsavex.Tests.Publishing
             var bus = new PublishingBus();
             var subscription = new SubscribeToErrorsNotifications<IFinalJobsError>();
             subscription.Start(notifications, bus, encryption);
-            // The bus stand-in raises this after moving a message to the error queue.
-            var sentToErrorQueue = typeof(ErrorsNotifications).GetField("SentToErrorQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(notifications.Errors);
-            sentToErrorQueue.GetType().GetMethod("OnNext").Invoke(sentToErrorQueue, new object[]
-            {
-                new FailedMessage(new Dictionary<string, string>(), Encoding.UTF8.GetBytes("\uFEFF" + body), exception)
-            });
+            SendToErrorQueue(notifications, body, exception);
 
             Assert.True(bus.Published.TryTake(out var published, TimeSpan.FromSeconds(30)));
             subscription.Dispose();
@@ -83,6 +78,36 @@ namespace Alsavex.Tests.Publishing
             Assert.Equal("The saga failed.", published.ExceptionMessage);
             Assert.Equal(body, published.MessageBody);
             Assert.Equal(string.Empty, published.StackTrace);
+        }
+
+        [Fact]
+        public void AFailedMessageThatIsNoJobEventPublishesNothingAndTheNextOneIsStillPublished()
+        {
+            var encryption = new RijndaelStringEncryptionService(System.Configuration.ConfigurationManager.AppSettings["RijndaelEncryptionKey"], string.Empty);
+            var notifications = new BusNotifications();
+            var bus = new PublishingBus();
+            var subscription = new SubscribeToErrorsNotifications<IFinalJobsError>();
+            subscription.Start(notifications, bus, encryption);
+            var jobId = Guid.NewGuid();
+
+            SendToErrorQueue(notifications, "not json", new InvalidOperationException("Unreadable."));
+            SendToErrorQueue(notifications, JsonConvert.SerializeObject(new { JobId = jobId, TenantId = "tenant1" }), new InvalidOperationException("The saga failed."));
+
+            Assert.True(bus.Published.TryTake(out var published, TimeSpan.FromSeconds(30)));
+            subscription.Dispose();
+            Assert.Equal(jobId, published.JobId);
+        }
+
+        /// <summary>
+        /// What the bus stand-in raises after moving a message to the error queue.
+        /// </summary>
+        private static void SendToErrorQueue(BusNotifications notifications, string body, Exception exception)
+        {
+            var sentToErrorQueue = typeof(ErrorsNotifications).GetField("SentToErrorQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(notifications.Errors);
+            sentToErrorQueue.GetType().GetMethod("OnNext").Invoke(sentToErrorQueue, new object[]
+            {
+                new FailedMessage(new Dictionary<string, string>(), Encoding.UTF8.GetBytes("\uFEFF" + body), exception)
+            });
         }
     }
 }

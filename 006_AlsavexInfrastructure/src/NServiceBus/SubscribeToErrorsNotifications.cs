@@ -56,7 +56,16 @@ namespace Alsavex.Infrastructure.NServiceBus
 
         private void LogOnFailure(global::NServiceBus.Faults.FailedMessage message)
         {
-            HandleFailure(message.Body, message.Headers, message.Exception);
+            // An exception thrown here would end the subscription and, on the pool thread, the
+            // process; it is logged instead.
+            try
+            {
+                HandleFailure(message.Body, message.Headers, message.Exception);
+            }
+            catch (Exception exception)
+            {
+                Logger.Error("No final error event was published for a message sent to the error queue.", exception);
+            }
         }
 
         /// <summary>
