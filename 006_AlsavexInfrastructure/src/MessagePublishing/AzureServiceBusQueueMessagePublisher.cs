@@ -32,8 +32,16 @@ namespace Alsavex.Infrastructure.MessagePublishing
             // body holds only the formatted text.
             queueMessage.Properties["OriginalMessageType"] = messageType;
 
+            // The client opens its own messaging connection, which is closed once the message is sent.
             var client = QueueClient.CreateFromConnectionString(settings.Connection, locationName);
-            client.Send(queueMessage);
+            try
+            {
+                client.Send(queueMessage);
+            }
+            finally
+            {
+                client.Close();
+            }
         }
 
         protected override string LocationPostfix

@@ -31,8 +31,16 @@ namespace Alsavex.Infrastructure.MessagePublishing
             var queueMessage = new BrokeredMessage(messageBody);
             queueMessage.Properties["OriginalMessageType"] = messageType;
 
+            // The client opens its own messaging connection, which is closed once the message is sent.
             var client = TopicClient.CreateFromConnectionString(settings.Connection, locationName);
-            client.Send(queueMessage);
+            try
+            {
+                client.Send(queueMessage);
+            }
+            finally
+            {
+                client.Close();
+            }
         }
 
         protected override string LocationPostfix

@@ -3,6 +3,7 @@ using Alsavex.Core.Validation;
 using Alsavex.Messages.Core;
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Alsavex.Infrastructure.MessagePublishing
 {
@@ -31,7 +32,7 @@ namespace Alsavex.Infrastructure.MessagePublishing
 
         /// <summary>
         /// Picks the interface of the event that inherits the most of its other interfaces, then
-        /// drops leading 'I' characters and adds the postfix. For example, IJobCreated plus "Topic"
+        /// drops its leading 'I' and adds the postfix. For example, IJobCreated plus "Topic"
         /// gives "jobcreatedtopic".
         /// </summary>
         private string GetLocationName(Type eventType)
@@ -51,7 +52,7 @@ namespace Alsavex.Infrastructure.MessagePublishing
             if (typeWithMostImplementedInterfaces == null)
                 return ("Generic" + LocationPostfix).ToLower();
 
-            return (typeWithMostImplementedInterfaces.Name.TrimStart('I') + LocationPostfix).ToLower();
+            return (Regex.Replace(typeWithMostImplementedInterfaces.Name, "^I", string.Empty) + LocationPostfix).ToLower();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Transactions;
 using Alsavex.Core.MessagePublishing;
 using Alsavex.Core.Validation;
@@ -56,12 +57,12 @@ namespace Alsavex.Infrastructure.MessagePublishing
         }
 
         /// <summary>
-        /// Removes "__impl" and then any leading 'I' characters. For example, "IJobCreated__impl"
+        /// Removes "__impl" and then the leading 'I'. For example, "IJobCreated__impl"
         /// gives "JobCreated".
         /// </summary>
         private static string GetTypeName(Type type)
         {
-            return type.Name.Replace("__impl", string.Empty).TrimStart('I');
+            return Regex.Replace(type.Name.Replace("__impl", string.Empty), "^I", string.Empty);
         }
     }
 }

@@ -15,6 +15,13 @@ namespace Microsoft.ServiceBus.Messaging
         public static QueueClient CreateFromConnectionString(string connectionString, string path) => new QueueClient(connectionString, path);
 
         public void Send(BrokeredMessage message) => _queue.AddMessage(new CloudQueueMessage(message.ToEnvelope()));
+
+        /// <summary>
+        /// Closes the client's messaging connection; a storage queue keeps none open, so nothing is left to release.
+        /// </summary>
+        public void Close()
+        {
+        }
     }
 
     public class TopicClient : QueueClient
