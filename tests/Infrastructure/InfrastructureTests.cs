@@ -5,6 +5,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.WindowsAzure.Storage;
 using Newtonsoft.Json.Linq;
+using NLog;
+using NLog.Config;
 using NServiceBus.Saga;
 using Alsavex.Core.Configuration;
 using Alsavex.Core.Processing;
@@ -12,6 +14,7 @@ using Alsavex.Core.Reporting;
 using Alsavex.Core.Tenant;
 using Alsavex.Core.Validation;
 using Alsavex.Infrastructure.Blob;
+using Alsavex.Infrastructure.Logging;
 using Alsavex.Infrastructure.MessagePublishing;
 using Alsavex.Infrastructure.NServiceBus;
 using Alsavex.Infrastructure.Table;
@@ -204,6 +207,47 @@ namespace Alsavex.Tests.Infrastructure
             Assert.StartsWith("SUCCESS: Finished the job", (string)text["Body"]);
             var topic = JObject.Parse(StorageQueues.Take("jobsuccesstopic", m => m.Contains(jobId)));
             Assert.Equal(jobId, (string)JObject.Parse((string)topic["Body"])["JobId"]);
+        }
+
+        // Blob listing and blob logging
+
+        [Fact]
+        public void AFolderOfMoreBlobsThanOneListingSegmentHoldsIsListedWhole()
+        {
+            var container = Account.CreateCloudBlobClient().GetContainerReference("listing-" + Guid.NewGuid().ToString("N"));
+            container.Create();
+            for (var i = 0; i < 130; i++)
+                container.GetBlockBlobReference($"job/file{i}.ts").UploadText("x");
+
+            var files = new AzureBlobStorageClient(StorageQueues.Connection, AzureBlobEncryptionFactory.Internal()).GetFiles(new BlobLocation(container.Name, "job"));
+
+            Assert.Equal(130, files.Select(file => file.FileName).Distinct().Count());
+            container.Delete();
+        }
+
+        [Fact]
+        public void TwoServiceInstancesLoggingToTheSameBlobAtOnceKeepEachOthersLines()
+        {
+            var container = "logs" + Guid.NewGuid().ToString("N");
+            var instances = Enumerable.Range(0, 2).Select(_ => new LogFactory(new LoggingConfiguration())).ToList();
+            foreach (var instance in instances)
+            {
+                instance.Configuration.AddRuleForAllLevels(new AzureAppendBlobTarget { ConnectionString = StorageQueues.Connection, Container = container, BlobName = "20260101", Layout = "${message}" });
+                instance.ReconfigExistingLoggers();
+            }
+
+            Parallel.For(0, 2, i =>
+            {
+                var logger = instances[i].GetLogger("service");
+                for (var line = 0; line < 20; line++)
+                    logger.Info($"instance {i} line {line}");
+            });
+
+            var blob = Account.CreateCloudBlobClient().GetContainerReference(container).GetBlockBlobReference("20260101");
+            var lines = blob.DownloadText().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(40, lines.Distinct().Count());
+            instances.ForEach(instance => instance.Dispose());
+            blob.Container.Delete();
         }
     }
 }

@@ -123,10 +123,9 @@ namespace Alsavex.Infrastructure.Blob
 		{
 			var sourceBlob = GetFile(sourceFileLocation);
 			var targetBlob = GetFile(targetFileLocation);
-			// Blocks the caller until the server-side copy finishes or fails; the source location
-			// is returned, not the target.
+			// Blocks the caller until the server-side copy finishes or fails.
 			DoCopyFile(sourceBlob, targetBlob).Wait();
-			return sourceFileLocation;
+			return targetFileLocation;
 		}
 
 		public IEnumerable<BlobFileLocation> GetFiles(BlobLocation blobLocation)
@@ -147,26 +146,41 @@ namespace Alsavex.Infrastructure.Blob
 				{
 					try
 					{
-						// Only the first segment of at most 100 blobs is returned; no continuation
-						// is followed.
-						var result = blobContainer.ListBlobsSegmented(
-							blobFilePath /*prefix*/, true /*useFlatBlobListing*/, BlobListingDetails.None,
-							100 /*max items, value between 1 and 5000, maximum number of URLs allowed in a REST headers is 8K bytes*/,
-							new BlobContinuationToken(), new BlobRequestOptions {MaximumExecutionTime = TimeSpan.FromMinutes(1), ServerTimeout = TimeSpan.FromMinutes(1)}, null);
-						return result.Results.ToList().Select(ToFileLocation).ToList();
+						// Segments of at most 100 blobs are listed until no continuation is left.
+						var files = new List<BlobFileLocation>();
+						var continuationToken = new BlobContinuationToken();
+						do
+						{
+							var result = blobContainer.ListBlobsSegmented(
+								blobFilePath /*prefix*/, true /*useFlatBlobListing*/, BlobListingDetails.None,
+								100 /*max items, value between 1 and 5000, maximum number of URLs allowed in a REST headers is 8K bytes*/,
+								continuationToken, new BlobRequestOptions {MaximumExecutionTime = TimeSpan.FromMinutes(1), ServerTimeout = TimeSpan.FromMinutes(1)}, null);
+							files.AddRange(result.Results.Select(ToFileLocation));
+							continuationToken = result.ContinuationToken;
+						}
+						while (continuationToken != null);
+						return files;
 					}
 					catch (Exception)
 					{
 						try
 						{
-							var operation = blobContainer.BeginListBlobsSegmented(
-								blobFilePath /*prefix*/, true /*useFlatBlobListing*/, BlobListingDetails.None,
-								100, null /*BlobContinuationToken*/,
-								new BlobRequestOptions {MaximumExecutionTime = TimeSpan.FromMinutes(1), ServerTimeout = TimeSpan.FromMinutes(1)}, null, ar => waitHandle.Set(), null);
+							var files = new List<BlobFileLocation>();
+							BlobContinuationToken continuationToken = null;
+							do
+							{
+								var operation = blobContainer.BeginListBlobsSegmented(
+									blobFilePath /*prefix*/, true /*useFlatBlobListing*/, BlobListingDetails.None,
+									100, continuationToken,
+									new BlobRequestOptions {MaximumExecutionTime = TimeSpan.FromMinutes(1), ServerTimeout = TimeSpan.FromMinutes(1)}, null, ar => waitHandle.Set(), null);
 
-							waitHandle.WaitOne();
-							var result = blobContainer.EndListBlobsSegmented(operation);
-							return result.Results.ToList().Select(ToFileLocation).ToList();
+								waitHandle.WaitOne();
+								var result = blobContainer.EndListBlobsSegmented(operation);
+								files.AddRange(result.Results.Select(ToFileLocation));
+								continuationToken = result.ContinuationToken;
+							}
+							while (continuationToken != null);
+							return files;
 						}
 						catch (Exception)
 						{
@@ -262,7 +276,7 @@ namespace Alsavex.Infrastructure.Blob
 					var containerSize = blobs.OfType<CloudBlockBlob>().Sum(b => b.Properties.Length);
 
 					return new ExternalFolderInfo(container.Name, containerSize);
-				});
+				}).ToList();
 			}, TimeSpan.FromSeconds(30)); //List containers
 		}
 
@@ -314,7 +328,7 @@ namespace Alsavex.Infrastructure.Blob
 			// Lowercasing comes first so uppercase letters survive the filter below instead of
 			// being stripped.
 			containerName = containerName.ToLower(); // fix casing first
-			containerName = Regex.Replace(containerName, @"[^a-z0-9\\-]", ""); // replace invalid chars
+			containerName = Regex.Replace(containerName, @"[^a-z0-9-]", ""); // replace invalid chars
 			// Example: "A!" becomes "a", then is padded to "a00". Consecutive dashes and a leading
 			// dash are not corrected here.
 			if (containerName.Length < 3) containerName = containerName.PadRight(3, '0'); // fix min length

@@ -63,15 +63,29 @@ namespace Alsavex.Infrastructure.Logging
 
             var log = Layout.Render(logEvent) + Environment.NewLine;
 
-            // Each write downloads the whole blob and uploads it again. The blob grows without
-            // limit, and two writers at once can overwrite each other's lines.
-            if (_blob.Exists())
+            // Each write downloads the whole blob and uploads it again, so the blob grows without
+            // limit. The upload takes place only if no other writer has made or changed the blob
+            // since it was read; otherwise the write starts again on the blob as it now is.
+            while (true)
             {
-                var currentLogText = _blob.DownloadText(Encoding.UTF8);
-                log = currentLogText + log;
-            }
+                var text = log;
+                var condition = AccessCondition.GenerateIfNotExistsCondition();
+                if (_blob.Exists())
+                {
+                    var currentLogText = _blob.DownloadText(Encoding.UTF8);
+                    condition = AccessCondition.GenerateIfMatchCondition(_blob.Properties.ETag);
+                    text = currentLogText + log;
+                }
 
-            _blob.UploadText(log, Encoding.UTF8);
+                try
+                {
+                    _blob.UploadText(text, Encoding.UTF8, condition);
+                    return;
+                }
+                catch (StorageException e) when (e.RequestInformation.HttpStatusCode == 409 || e.RequestInformation.HttpStatusCode == 412)
+                {
+                }
+            }
         }
     }
 }

@@ -79,10 +79,15 @@ namespace Alsavex.Infrastructure.Logging
                 if (LogManager.Configuration == null) LogManager.Configuration = new LoggingConfiguration();
                 LoggingConfiguration configuration = LogManager.Configuration;
                 string name = string.Format("Lifecycle_{0}", _processingUnit);
-                configuration.AddTarget(name, target);
-                configuration.LoggingRules.Add(new LoggingRule(name, NLog.LogLevel.Trace, target));
-                // Reassigning the configuration makes NLog apply the target and rule just added.
-                LogManager.Configuration = configuration;
+                // Another logger of the same unit may have added them already; a second rule would
+                // write every entry twice.
+                if (configuration.FindTargetByName(name) == null)
+                {
+                    configuration.AddTarget(name, target);
+                    configuration.LoggingRules.Add(new LoggingRule(name, NLog.LogLevel.Trace, target));
+                    // Reassigning the configuration makes NLog apply the target and rule just added.
+                    LogManager.Configuration = configuration;
+                }
 
                 _logger = NLog.LogManager.GetLogger(name);
 
