@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -146,6 +147,21 @@ namespace Alsavex.Tests.Acquisition
             new AsperaFaspExternalFilesClient(new Uri("fasp://127.0.0.1/media/"), "alsavex", "secret").ValidateConnectivityAndDownloadability(true);
             Assert.Throws<IOException>(() => new AsperaFaspExternalFilesClient(new Uri("fasp://127.0.0.1/missing/"), "alsavex", "secret").ValidateConnectivityAndDownloadability(true));
             Assert.ThrowsAny<Exception>(() => new AsperaFaspExternalFilesClient(new Uri("fasp://127.0.0.1/media/"), "alsavex", "wrong").ValidateConnectivityAndDownloadability(false));
+        }
+
+        [Fact]
+        public void AnAsperaConnectivityCheckWhoseServerAnswersAfterTheTenSecondLimitFails()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "aspera-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "alsavex", "media"));
+            // The login answers late: the stand-in reads the password from a pipe written 11 s from now.
+            var password = Path.Combine(root, "alsavex.password");
+            Process.Start("mkfifo", password).WaitForExit();
+            Process.Start("sh", $"-c \"sleep 11; echo secret > {password}\"");
+            Environment.SetEnvironmentVariable("ASPERA_SERVER_ROOT", root);
+
+            var error = Assert.ThrowsAny<Exception>(() => new AsperaFaspExternalFilesClient(new Uri("fasp://127.0.0.1/media/"), "alsavex", "secret").ValidateConnectivityAndDownloadability(false));
+            Assert.Contains("timed out", error.Message);
         }
     }
 }

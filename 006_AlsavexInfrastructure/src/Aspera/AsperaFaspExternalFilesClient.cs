@@ -106,7 +106,9 @@ namespace Alsavex.Infrastructure.Aspera
 																						
 					                                                                    _faspManager.terminateTransfer(
 						                                                                                               session.Id);
-																						
+					                                                                    // The timeout stays the reason; the abort below
+					                                                                    // would report the failed check as success.
+					                                                                    return;
 				                                                                    }
 				
 				                                                                    if (session.State != targetSessionState)
@@ -126,6 +128,7 @@ namespace Alsavex.Infrastructure.Aspera
 			// Blocks until the listener reports session stop or error; no timeout applies to this
 			// wait itself.
 			signal.WaitOne();
+			signal.Dispose();
 
 			if (File.Exists(testFile))
 				File.Delete(testFile);
@@ -186,6 +189,7 @@ namespace Alsavex.Infrastructure.Aspera
 					}
 				}));
 			signal.WaitOne();
+			signal.Dispose();
 			if (asperaException != null)
 				throw asperaException;
 
