@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Net;
 using NServiceBus;
 using NServiceBus.Saga;
 using Alsavex.Core.Encryption;
@@ -466,7 +465,7 @@ namespace Alsavex.JobsWorkerRole
 
                 using (var filesClient = FileStorageFactory.GetExternalFilesClient(acquisitionInfo.Provider, acquisitionInfo.CredentialsName, acquisitionInfo.CredentialsSecret, url))
                 {
-                    filesClient.DeleteFilesInDirectory(WebUtility.UrlDecode(url.AbsolutePath), new[] { ".txt", ".log" });
+                    filesClient.DeleteFilesInDirectory(Uri.UnescapeDataString(url.AbsolutePath), new[] { ".txt", ".log" });
                 }
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using Alsavex.Core.FileStorage;
 using Alsavex.Core.Logging;
 using Alsavex.Core.Processing;
@@ -39,7 +38,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
 
 			// The storage path is the URI path without leading or trailing slashes and
 			// URL-decoded. Example: "/videos/my%20show/" gives "videos/my show".
-			var publishResult = new PublishResult { RelativePublishStoragePath = WebUtility.UrlDecode(uri.AbsolutePath.Trim('/', '\\')) };
+			var publishResult = new PublishResult { RelativePublishStoragePath = Uri.UnescapeDataString(uri.AbsolutePath.Trim('/', '\\')) };
 
 			using (var client = _fileStorageFactory.GetExternalFilesClient(publishSettings.Provider, publishSettings.CredentialsName, publishSettings.CredentialsSecret, uri))
 			{

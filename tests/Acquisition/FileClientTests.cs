@@ -6,13 +6,16 @@ using System.Linq;
 using System.Text;
 using Microsoft.WindowsAzure.Storage;
 using Alsavex.Core.Encryption;
+using Alsavex.Core.Events;
 using Alsavex.Core.FileStorage;
 using Alsavex.Core.Processing;
 using Alsavex.Infrastructure.Aspera;
 using Alsavex.Infrastructure.Blob;
+using Alsavex.Infrastructure.Events;
 using Alsavex.Infrastructure.Ftp;
 using Alsavex.Infrastructure.LocalStorage;
 using Xunit;
+using LogLevel = Rebex.LogLevel;
 
 namespace Alsavex.Tests.Acquisition
 {
@@ -107,6 +110,27 @@ namespace Alsavex.Tests.Acquisition
 
             Assert.Equal(new[] {"events.log"}, Directory.GetFiles(Path.Combine(FtpRoot, folder)).Select(Path.GetFileName));
             Assert.Equal("first;second", File.ReadAllText(Path.Combine(FtpRoot, folder, "events.log")).TrimStart('\uFEFF'));
+        }
+
+        [Fact]
+        public void TheFtpsLogWriterPassesWarningsFromItsSenderAndNoDebugBelowItsLevel()
+        {
+            var sender = new object();
+            var seen = new List<(object sender, string message)>();
+            EventHandler<IWarningMessageEventArgs> handler = (s, e) => seen.Add((s, e.Message));
+            WarningsDispatcher.Instance.OnWarningMessage += handler;
+            try
+            {
+                var writer = new RebexLogToWarningsWriter(sender, LogLevel.Warning);
+                writer.Write(LogLevel.Debug, typeof(object), 1, "FTP", "ftp debug line");
+                writer.Write(LogLevel.Warning, typeof(object), 1, "FTP", "ftp warning line");
+            }
+            finally
+            {
+                WarningsDispatcher.Instance.OnWarningMessage -= handler;
+            }
+
+            Assert.Equal(new[] {(sender, "ftp warning line")}, seen.Where(w => w.message.StartsWith("ftp ")));
         }
 
         [Fact]

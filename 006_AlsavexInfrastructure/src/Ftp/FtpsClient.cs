@@ -211,7 +211,7 @@ namespace Alsavex.Infrastructure.Ftp
 		/// The URI path is stored percent-encoded, so it is decoded to a server path without
 		/// leading or trailing slashes.
 		/// </summary>
-		private string ExtractRelativePath() => WebUtility.UrlDecode(_ftpUri.AbsolutePath.Trim('/'));
+		private string ExtractRelativePath() => Uri.UnescapeDataString(_ftpUri.AbsolutePath.Trim('/'));
 
 		/// <summary>
 		/// A file target gives one download and a folder target gives all its direct files; if
@@ -348,12 +348,15 @@ namespace Alsavex.Infrastructure.Ftp
 				{
 					FtpClient.Abort();
 					FtpClient.Disconnect();
-					// Dispose unhooks the progress handler and frees the old client; errors from a
-					// dead session are ignored so a fresh client can be built anyway.
-					this.Dispose();
 				}
 				catch (Exception)
 				{
+				}
+				finally
+				{
+					// Dispose unhooks the progress handler and frees the old client also when the
+					// dead session's Abort or Disconnect failed, so a fresh client can be built anyway.
+					this.Dispose();
 				}
 
 				_ftpClient = CreateFtpClient(_ftpUri, _username, _password);
@@ -373,16 +376,27 @@ namespace Alsavex.Infrastructure.Ftp
 
 			// A URI with no port and no known default has Port -1, so the library's default port
 			// is used.
-			if (ftpUri.Port > 0)
+			try
 			{
-				ftpClient.Connect(ftpUri.Host, ftpUri.Port, sslMode);
+				if (ftpUri.Port > 0)
+				{
+					ftpClient.Connect(ftpUri.Host, ftpUri.Port, sslMode);
+				}
+				else
+				{
+					ftpClient.Connect(ftpUri.Host, sslMode);
+				}
+
+				ftpClient.Login(username, password);
 			}
-			else
+			catch (Exception)
 			{
-				ftpClient.Connect(ftpUri.Host, sslMode);
+				// A client that failed to connect or log in is released, since nothing keeps it.
+				ftpClient.TransferProgressChanged -= TransferProgressChanged;
+				ftpClient.Dispose();
+				throw;
 			}
 
-			ftpClient.Login(username, password);
 			ftpClient.SecureTransfers = true;
 			// 5 minutes, in milliseconds: 300000.
 			ftpClient.Timeout = (int) TimeSpan.FromMinutes(5).TotalMilliseconds;

@@ -20,14 +20,13 @@ namespace Alsavex.Infrastructure.Ftp
 
 		public void Write(LogLevel level, Type objectType, int objectId, string area, string message)
 		{
-			// The writer itself, not the stored sender, is passed as the source.
-			LogToWarnings(level, this, message);
+			LogToWarnings(level, _sender, message);
 		}
 
 		public void Write(LogLevel level, Type objectType, int objectId, string area, string message, byte[] buffer,
 			int offset, int length)
 		{
-			LogToWarnings(level, this, message);
+			LogToWarnings(level, _sender, message);
 		}
 
 		public LogLevel Level { get; set; }
@@ -41,15 +40,15 @@ namespace Alsavex.Infrastructure.Ftp
 		}
 
 		/// <summary>
-		/// Debug messages always pass whatever the configured level is; Off never passes; other
-		/// levels pass when they are at least as severe as Level.
+		/// Off never passes; other levels, Debug too, pass when they are at least as severe as
+		/// Level.
 		/// </summary>
 		private bool CanLogAccordingToLevel(LogLevel level)
 		{
 			if (level == LogLevel.Off)
 				return false;
 
-			if (level == LogLevel.Debug)
+			if (Level == LogLevel.Debug)
 				return true;
 
 			return Level <= level;
