@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.WindowsAzure.Storage;
+using Microsoft.WindowsAzure.Storage.Queue;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NLog;
 using NLog.Config;
@@ -14,6 +16,7 @@ using Alsavex.Core.Reporting;
 using Alsavex.Core.Tenant;
 using Alsavex.Core.Validation;
 using Alsavex.Infrastructure.Blob;
+using Alsavex.Infrastructure.CloudManagement;
 using Alsavex.Infrastructure.Logging;
 using Alsavex.Infrastructure.MessagePublishing;
 using Alsavex.Infrastructure.NServiceBus;
@@ -23,6 +26,7 @@ using Alsavex.Messages;
 using Alsavex.Messages.Commands;
 using Alsavex.Messages.Core;
 using Alsavex.Messages.Events;
+using Alsavex.Messages.Queue;
 using Xunit;
 
 namespace Alsavex.Tests.Infrastructure
@@ -248,6 +252,33 @@ namespace Alsavex.Tests.Infrastructure
             Assert.Equal(40, lines.Distinct().Count());
             instances.ForEach(instance => instance.Dispose());
             blob.Container.Delete();
+        }
+
+        // The idle instance manager's shutdown request and answer queues.
+
+        [Fact]
+        public void AnIdleInstanceSendsOneShutdownRequestAndFindsItsAnswerBehindAnother()
+        {
+            var queues = Account.CreateCloudQueueClient();
+            var requests = queues.GetQueueReference("instance-remove-request");
+            var responses = queues.GetQueueReference("instance-remove-response");
+            requests.CreateIfNotExists();
+            requests.Clear();
+            responses.CreateIfNotExists();
+            responses.Clear();
+            var manager = new AzureIdleInstanceManager(TimeSpan.Zero, StorageQueues.Connection, "idle-test");
+
+            manager.NotifyIfIdle();
+            manager.NotifyIfIdle();
+            var request = JsonConvert.DeserializeObject<InstanceRemoveRequest>(requests.GetMessage().AsString);
+            Assert.Null(requests.GetMessage());
+
+            responses.AddMessage(new CloudQueueMessage(JsonConvert.SerializeObject(new InstanceRemoveResponse { Id = Guid.NewGuid().ToString(), CanShutdown = true })));
+            responses.AddMessage(new CloudQueueMessage(JsonConvert.SerializeObject(new InstanceRemoveResponse { Id = request.Id, CanShutdown = true })));
+            Assert.False(manager.CanContinue);
+            // Its own answer was taken and deleted; the other instance's stays.
+            responses.FetchAttributes();
+            Assert.Equal(1, responses.ApproximateMessageCount);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Queue;
 using Microsoft.WindowsAzure.ServiceRuntime;
@@ -85,9 +86,9 @@ namespace Alsavex.Infrastructure.CloudManagement
 
         public void NotifyIfIdle()
         {
-            // Nothing stops a second request while one is still pending; each call after the idle
-            // period sends a new request and replaces _lastShutdownRequestId.
-            if (_checkedAt.Add(_idleDuration) < DateTime.Now)
+            // No second request while one is still pending, so its answer can still match
+            // _lastShutdownRequestId.
+            if (!_shutdownRequested && _checkedAt.Add(_idleDuration) < DateTime.Now)
                 RequestForShutdown();
         }
 
@@ -142,17 +143,18 @@ namespace Alsavex.Infrastructure.CloudManagement
             if (_shuttingDown)
                 return true;
 
-            InstanceRemoveResponse response;
+            InstanceRemoveResponse response = null;
 
-            // We should first peek the message, not to duplicate the processing of other instances.
-            var peekedMessage = ResponseQueue.PeekMessage();
-            if ((peekedMessage == null) || !ResponseMessageMatched(peekedMessage, out response))
+            // We should first peek the messages, not to duplicate the processing of other instances;
+            // our response may wait behind responses for other instances or older requests.
+            var peekedMessage = ResponseQueue.PeekMessages(32).FirstOrDefault(m => ResponseMessageMatched(m, out response));
+            if (peekedMessage == null)
                 return false;
 
-            // If the peeked message is for current instance, we should get that message with serialized request and validate it.
+            // If a peeked message is for current instance, we should get that message with serialized request and validate it.
             // If it's valid, the shutdown can proceed.
-            var message = ResponseQueue.GetMessage(TimeSpan.FromSeconds(5));
-            if ((message == null) || !ResponseMessageMatched(message, out response))
+            var message = ResponseQueue.GetMessages(32, TimeSpan.FromSeconds(5)).FirstOrDefault(m => ResponseMessageMatched(m, out response));
+            if (message == null)
                 return false;
 
             Logger?.Info($"Received remove response (ID: {response.Id}) for {_currentRoleName} -> {_currentInstanceName}. " + $"Allowed to shutdown: {(response.CanShutdown ? "Yes" : "No")}");
@@ -183,8 +185,8 @@ namespace Alsavex.Infrastructure.CloudManagement
             RequestQueue.AddMessage(new CloudQueueMessage(JsonConvert.SerializeObject(request)), _shutdownResponseWaitDuration);
             Logger?.Info($"Requested shutdown for {request.RoleName} -> {request.InstanceName} with ID: {request.Id}");
 
-            // Only the latest request ID is kept; a response to an earlier request will not match
-            // and is left in the queue.
+            // Only the latest request ID is kept; a response to an earlier, timed-out request will
+            // not match and is left in the queue.
             _lastShutdownRequestId = request.Id;
             _shutdownRequested = true;
             _shutdownRequestedAt = DateTime.Now;
