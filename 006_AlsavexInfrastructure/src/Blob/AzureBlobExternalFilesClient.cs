@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
 using Alsavex.Core.Encryption;
 using Alsavex.Core.Extensions;
@@ -144,7 +143,7 @@ namespace Alsavex.Infrastructure.Blob
 
             // The file check uses the decoded absolute path with its leading slash, while the
             // directory check uses the trimmed relative path.
-            var containerPath = WebUtility.UrlDecode(_source.AbsolutePath);
+            var containerPath = Uri.UnescapeDataString(_source.AbsolutePath);
             var relativePath = ExtractRelativePath();
             if (!FileExists(containerPath) && !DirectoryExists(relativePath))
                 throw new IOException("Cannot find such file or directory!");
@@ -152,7 +151,7 @@ namespace Alsavex.Infrastructure.Blob
 
         private string ExtractRelativePath()
         {
-            return WebUtility.UrlDecode(_source.AbsolutePath.Trim('/'));
+            return Uri.UnescapeDataString(_source.AbsolutePath.Trim('/'));
         }
 
         public List<FileInfo> DownloadEverything(DirectoryInfo targetDirectory, ILocalStorageClient localStorageClient, Action<ushort, string> progress, ProcessingToken token, IMeasurementLogger measurementLogger = null, string transactionId = null)

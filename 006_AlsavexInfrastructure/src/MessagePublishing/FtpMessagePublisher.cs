@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 using Alsavex.Core.MessagePublishing;
 using Alsavex.Core.Validation;
 using Alsavex.Core.Processing;
@@ -30,7 +29,7 @@ namespace Alsavex.Infrastructure.MessagePublishing
 
             // The URI path, with its slashes trimmed and URL-decoded, is the folder that all files
             // go into.
-            var outputFolder = WebUtility.UrlDecode(uri.AbsolutePath.Trim('/'));
+            var outputFolder = Uri.UnescapeDataString(uri.AbsolutePath.Trim('/'));
 
             var ftpsClient = new FtpsClient(uri, settings.CredentialsName, settings.CredentialsSecret);
 
