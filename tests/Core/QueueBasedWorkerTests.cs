@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Alsavex.Core.Logging;
@@ -39,6 +40,16 @@ namespace Alsavex.Tests.Core
             Assert.Equal(1, attempts);
             Assert.IsType<NoRetriesException>(notifier.Exception);
             Assert.Equal(new[] { "delete" }, queue.Calls);
+        }
+
+        [Fact]
+        public void AFailureWithoutRetriesIsReportedWithItsPublicTextOnly()
+        {
+            var inner = new NoRetriesException("private detail", "Public reason.");
+
+            Assert.Equal("private detail", inner.Message);
+            Assert.Equal("Could not finish. Public reason.", new NoRetriesException("outer detail", "Could not finish.", inner).GetPublicMessage());
+            Assert.Equal("Could not finish.", new NoRetriesException("outer detail", "Could not finish.", new IOException("host detail")).GetPublicMessage());
         }
 
         [Fact]

@@ -3,22 +3,22 @@ using System;
 namespace Alsavex.Core.Validation
 {
     /// <summary>
-    /// GetPublicMessage treats this type on its own, building the outgoing text from Message and
-    /// the inner exception.
+    /// GetPublicMessage treats this type on its own, building the outgoing text from PublicMessage
+    /// and the inner exception.
     /// </summary>
     public class NoRetriesException : Exception, IPublicMessageException
     {
         public string PublicMessage { get; }
 
         //Only a public message for the first job state reporting
-        public NoRetriesException(string privateMessage, string publicMessage) : base(publicMessage)
+        public NoRetriesException(string privateMessage, string publicMessage) : base(privateMessage)
         {
-            PublicMessage = privateMessage;
+            PublicMessage = publicMessage;
         }
 
-        public NoRetriesException(string privateMessage, string publicMessage, Exception innerException) : base(publicMessage, innerException)
+        public NoRetriesException(string privateMessage, string publicMessage, Exception innerException) : base(privateMessage, innerException)
         {
-            PublicMessage = privateMessage;
+            PublicMessage = publicMessage;
         }
     }
 }

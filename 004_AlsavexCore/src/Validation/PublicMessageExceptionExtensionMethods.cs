@@ -6,16 +6,15 @@ namespace Alsavex.Core.Validation
     {
         public static string GetPublicMessage(this Exception exception)
         {
-            // The inner exception decides the text. Its public message is appended to this
-            // Message, or else its Message is used, or else this Message alone.
-            if (exception is NoRetriesException)
+            // The inner exception's public message is appended to this PublicMessage; the inner
+            // exception's Message is private and stays out.
+            var noRetriesException = exception as NoRetriesException;
+            if (noRetriesException != null)
             {
                 var ivmse = exception.InnerException as IPublicMessageException;
                 if (ivmse != null)
-                    return $"{exception.Message} {ivmse.PublicMessage}";
-                if (exception.InnerException != null)
-                    return exception.InnerException.Message;
-                return exception.Message;
+                    return $"{noRetriesException.PublicMessage} {ivmse.PublicMessage}";
+                return noRetriesException.PublicMessage;
             }
 
             var aggregatedException = exception as IPublicMessageException;
