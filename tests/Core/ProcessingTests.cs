@@ -1,6 +1,10 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using Alsavex.Core.Configuration;
+using Alsavex.Core.Extensions;
 using Alsavex.Core.Processing;
+using Alsavex.Core.Validation;
 using Xunit;
 
 namespace Alsavex.Tests.Core
@@ -24,6 +28,27 @@ namespace Alsavex.Tests.Core
             var calls = 0;
             Assert.Throws<InvalidOperationException>(() => Retry.Execute(() => { calls++; throw new InvalidOperationException(); }, e => e is TimeoutException, 3, 1));
             Assert.Equal(1, calls);
+        }
+
+        [Fact]
+        public async Task WaitingWithHeartbeatsCallsTheCancellationCallbackWhenCancelled()
+        {
+            var cancellation = new CancellationTokenSource(200);
+            var called = false;
+            var token = new ProcessingToken(wait => Task.FromResult(0), cancellation.Token);
+
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() =>
+                new TaskCompletionSource<int>().Task.AwaitAndSendHeartbeats(token, TimeSpan.FromSeconds(5), () => called = true));
+            Assert.True(called);
+        }
+
+        [Fact]
+        public void ValuesAndCollectionsOutsideEitherBoundAreRefused()
+        {
+            Assert.Throws<ValidatorArgumentOutOfRangeException>(() => Validator.Argument.ValidateRange<byte>(200, "value", max: 100));
+            Assert.Throws<ValidatorArgumentOutOfRangeException>(() => Validator.Argument.ValidateRange<short>(1, "value", min: 5));
+            Assert.Throws<ValidatorArgumentException>(() => Validator.Argument.ValidateLength(new int[5], "list", min: 1, max: 3));
+            Validator.Argument.ValidateLength(new int[3], "list", min: 1, max: 3);
         }
 
         [Fact]

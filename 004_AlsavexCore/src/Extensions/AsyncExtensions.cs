@@ -24,7 +24,8 @@ namespace Alsavex.Core.Extensions
             // already finished task sends no heartbeat.
             while (!task.IsCompleted)
             {
-                await Task.Delay(waitDelay, token.CancellationToken);
+                // WhenAny ends the wait on cancellation without throwing, so onCancellation runs.
+                await Task.WhenAny(Task.Delay(waitDelay, token.CancellationToken));
                 if (token.CancellationToken.IsCancellationRequested)
                 {
                     onCancellation?.Invoke();
@@ -36,6 +37,8 @@ namespace Alsavex.Core.Extensions
             // Failures surface wrapped in AggregateException.
             if (task.IsFaulted)
                 throw task.Exception ?? new Exception("Could not finish the task for an unkown reason.");
+            if (task.IsCanceled)
+                throw new TaskCanceledException(task);
         }
     }
 }

@@ -39,8 +39,8 @@ namespace Alsavex.Core.Processing
             {
                 // The message is appended after the fixed text. A null message adds nothing.
                 throw new TimeoutException(
-                    string.Format("Could not finish the method within {0} milliseconds. " + message,
-                        timeout.TotalMilliseconds));
+                    string.Format("Could not finish the method within {0} milliseconds. ",
+                        timeout.TotalMilliseconds) + message);
             }
         }
     }

@@ -76,9 +76,9 @@ namespace Alsavex.Core.Validation
             {
                 // Both bounds are inclusive, so a value equal to min or max passes. An unset bound
                 // is not checked.
-                if (min != null && value.CompareTo(min) == -1)
+                if (min != null && value.CompareTo(min) < 0)
                     _strategy.HandleOutOfRangeError(name, message ?? $"Cannot be less than {min}");
-                if (max != null && value.CompareTo(max) == 1)
+                if (max != null && value.CompareTo(max) > 0)
                     _strategy.HandleOutOfRangeError(name, message ?? $"Cannot be greater than {max}");
             }
 
@@ -95,8 +95,7 @@ namespace Alsavex.Core.Validation
                 // here.
                 var cast = collection.Cast<object>();
                 var count = cast.Count();
-                // Only one limit is checked, in the order exact, min, max. With min 1 and max 3, a
-                // collection of 5 elements passes.
+                // Exact is checked alone; otherwise min and max are both checked.
                 if (exact != null)
                 {
                     if (count != exact)
@@ -107,7 +106,7 @@ namespace Alsavex.Core.Validation
                     if (count < min)
                         _strategy.HandleGenericError(name, message ?? $"Collection must have at least {min} elements.");
                 }
-                else if (max != null)
+                if (exact == null && max != null)
                 {
                     if (count > max)
                         _strategy.HandleGenericError(name,
