@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Xml.Linq;
 using Calsato.Security.Containers;
 using InvalidCpixException = Calsato.Security.Containers.Cpix.InvalidCpixException;
 using Xunit;
@@ -30,8 +31,11 @@ namespace Alsavex.Tests.Containers
         [Fact]
         public void CpixRoundTripGivesBackTheContentKeys()
         {
-            var keys = ContentKeyContainer.FromCpix(Cpix(), TestCertificates.Recipient).ContentKeys;
+            var cpix = Cpix();
+            var keys = ContentKeyContainer.FromCpix(cpix, TestCertificates.Recipient).ContentKeys;
 
+            // The key ID is written as the CPIX standard's kid attribute.
+            Assert.Equal(Id.ToString(), XDocument.Parse(cpix).Descendants(XName.Get("ContentKey", "urn:dashif:org:cpix")).First().Attribute("kid")?.Value);
             Assert.Equal(2, keys.Count);
             Assert.Equal(Id, keys[0].Id);
             Assert.Equal(Key, keys[0].Data);

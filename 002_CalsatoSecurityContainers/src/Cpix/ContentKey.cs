@@ -13,7 +13,7 @@ namespace Calsato.Security.Containers.Cpix
         /// <summary>
         /// The ID of the content key.
         /// </summary>
-        [XmlAttribute("keyId")]
+        [XmlAttribute("kid")]
         public Guid Id { get; set; }
 
         /// <summary>
