@@ -332,6 +332,11 @@ namespace EncryptionTools
 
                     this._messageIndex = 0;
                 }
+                else
+                {
+                    // Without deleting, the 32nd message is the last one a peek can reach.
+                    this._messageIndex = 31;
+                }
             }
 
             // PeekMessages(n) returns the first n messages without dequeuing them, so the last one

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -10,6 +11,7 @@ using System.Runtime.Serialization;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Alsavex.Core.Encryption;
 using Calsato.Security.Containers;
 using EncryptionTools;
@@ -59,6 +61,49 @@ namespace Alsavex.Tests.EncryptionTools
             finally
             {
                 queue.DeleteIfExists();
+            }
+        }
+
+        [Fact]
+        public void AnsweringNoAtThe33rdAuditMessageStaysAtThe32nd()
+        {
+            // The window needs a display: a virtual one, stopped at the end.
+            var xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
+            Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
+            var queue = CloudStorageAccount.Parse("UseDevelopmentStorage=true").CreateCloudQueueClient().GetQueueReference("audit-" + Guid.NewGuid().ToString("N"));
+            var prompted = false;
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (var prompt in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Maximum messages reached").ToList())
+                {
+                    prompted = true;
+                    prompt.DialogResult = DialogResult.No;
+                }
+            };
+            try
+            {
+                queue.CreateIfNotExists();
+                using (var form = new MainForm())
+                {
+                    // As after Connect and 31 clicks on Next; the 32nd click asks to delete.
+                    const BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
+                    typeof(MainForm).GetField("_auditQueue", field).SetValue(form, queue);
+                    typeof(MainForm).GetField("_messageIndex", field).SetValue(form, 31);
+                    timer.Start();
+                    typeof(MainForm).GetMethod("nextMessageButton_Click", field).Invoke(form, new object[] { null, EventArgs.Empty });
+
+                    Assert.True(prompted);
+                    Assert.Equal(31, typeof(MainForm).GetField("_messageIndex", field).GetValue(form));
+                    Assert.Equal("no message found", ((TextBox)typeof(MainForm).GetField("connectedDecryptedMessageTextBox", field).GetValue(form)).Text);
+                }
+            }
+            finally
+            {
+                timer.Dispose();
+                queue.DeleteIfExists();
+                xvfb.Kill();
+                xvfb.WaitForExit();
             }
         }
 
