@@ -67,46 +67,49 @@ namespace Alsavex.AcquisitionWorkerRole
 			return await StartWorkIfThereIsAnyMessage(_messageDequeuer,
 														async (message, token) =>
 															{
-															var downloadedFiles = ExecuteAndRetry(() => DownloadFiles(message, token), Step.DownloadFiles, _retryLogger, "Download Files");
-															// IContentAcquired is published once the download
-															// succeeds, before preparation. Subscribers can see
-															// it for jobs that later fail in preparation or
-															// upload.
-															_publishOnlyServiceBus.Publish<IContentAcquired>(evt =>
-																							{
-																							evt.SetBasicJobProperties(message);
-																							evt.FileCount = downloadedFiles.Count;
-																							evt.TotalFilesSizeInBytes = _localStorageClient.CalculateTotalFilesSize(downloadedFiles);
-																							_transactionLogger.Trace(message, _eventMessageFormatter.Format(evt));
-																							});
+															try
+																{
+																var downloadedFiles = ExecuteAndRetry(() => DownloadFiles(message, token), Step.DownloadFiles, _retryLogger, "Download Files");
+																// IContentAcquired is published once the download
+																// succeeds, before preparation. Subscribers can see
+																// it for jobs that later fail in preparation or
+																// upload.
+																_publishOnlyServiceBus.Publish<IContentAcquired>(evt =>
+																								{
+																								evt.SetBasicJobProperties(message);
+																								evt.FileCount = downloadedFiles.Count;
+																								evt.TotalFilesSizeInBytes = _localStorageClient.CalculateTotalFilesSize(downloadedFiles);
+																								_transactionLogger.Trace(message, _eventMessageFormatter.Format(evt));
+																								});
 														
-															var preparedFiles = ExecuteAndRetry(() => PrepareFiles(message, downloadedFiles, token), Step.PrepareFiles, _retryLogger, "Prepare Files");
-															// Upload works on the prepared files returned by
-															// PrepareFiles, so the order of these steps cannot
-															// be changed.
-															var uploadedFiles = await ExecuteAndRetryAsync(() => UploadFilesToBlob(message, preparedFiles, token, _retryLogger), Step.StoreFiles, _retryLogger, "Store Files");
+																var preparedFiles = ExecuteAndRetry(() => PrepareFiles(message, downloadedFiles, token), Step.PrepareFiles, _retryLogger, "Prepare Files");
+																// Upload works on the prepared files returned by
+																// PrepareFiles, so the order of these steps cannot
+																// be changed.
+																var uploadedFiles = await ExecuteAndRetryAsync(() => UploadFilesToBlob(message, preparedFiles, token, _retryLogger), Step.StoreFiles, _retryLogger, "Store Files");
 
-															_publishOnlyServiceBus.Publish<IContentPreProcessed>(evt =>
+																_publishOnlyServiceBus.Publish<IContentPreProcessed>(evt =>
+																								{
+																								evt.SetBasicJobProperties(message);
+																								evt.VideoStream = uploadedFiles.VideoStream;
+																								evt.AudioStreams = uploadedFiles.AudioStreams;
+																								evt.SubtitleStreams = uploadedFiles.SubtitleStreams;
+																								evt.AudioLanguages = uploadedFiles.AudioStreams?.Select(audio => audio.StreamInfo.Language).ToList();
+																								evt.SubtitleLanguages = uploadedFiles.SubtitleStreams?.Select(subtitle => subtitle.StreamInfo.Language).ToList();
+																								_transactionLogger.Trace(message, _eventMessageFormatter.Format(evt));
+																								});
+																}
+															finally
+																{
+																var cleanupDirectories = new List<DirectoryInfo>
 																							{
-																							evt.SetBasicJobProperties(message);
-																							evt.VideoStream = uploadedFiles.VideoStream;
-																							evt.AudioStreams = uploadedFiles.AudioStreams;
-																							evt.SubtitleStreams = uploadedFiles.SubtitleStreams;
-																							evt.AudioLanguages = uploadedFiles.AudioStreams?.Select(audio => audio.StreamInfo.Language).ToList();
-																							evt.SubtitleLanguages = uploadedFiles.SubtitleStreams?.Select(subtitle => subtitle.StreamInfo.Language).ToList();
-																							_transactionLogger.Trace(message, _eventMessageFormatter.Format(evt));
-																							});
-
-															var cleanupDirectories = new List<DirectoryInfo>
-																						{
-																						GetDownloadFolder(message),
-																						GetExtractedStreamsFolder(message)
-																						};
-															// Cleanup runs only after IContentPreProcessed has
-															// been published. If any earlier step or publish
-															// throws, the input and extracted folders stay on
-															// disk for this job.
-															Cleanup(cleanupDirectories, _localStorageClient, cancellationToken, _retryLogger);
+																							GetDownloadFolder(message),
+																							GetExtractedStreamsFolder(message)
+																							};
+																// Runs also when a step or publish fails after the download, so the input and
+																// extracted folders never stay on disk.
+																Cleanup(cleanupDirectories, _localStorageClient, cancellationToken, _retryLogger);
+																}
 															},
 														_transactionLogger,
 														_publishOnlyServiceBus,

@@ -255,6 +255,11 @@ namespace Alsavex.Tests.Acquisition
             var error = (string) TakeEvent("finalerrorqueue", job.JobId)["ExceptionMessage"];
             Assert.Contains("'movie_de.m4a' and found no video stream, 1 audio stream(s) and 0 subtitle stream(s)", error);
             Assert.Contains("'movie_en.srt' and found no video stream, 0 audio stream(s) and 1 subtitle stream(s)", error);
+
+            // The downloaded files do not stay in the role's working folder after the failure.
+            var input = Path.Combine(Path.GetTempPath(), job.TenantId, job.JobId.ToString(), "input");
+            for (var i = 0; i < 20 && Directory.Exists(input); i++) Thread.Sleep(500);
+            Assert.False(Directory.Exists(input));
         }
     }
 }
