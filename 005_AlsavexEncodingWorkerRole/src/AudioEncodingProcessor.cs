@@ -87,8 +87,9 @@ namespace Alsavex.EncodingWorkerRole
 			}
 			finally
 			{
-				// Runs on success and failure alike, so no local audio files outlive the job.
-				Cleanup(new List<DirectoryInfo> { downloadFolder, encodingFolder }, localStorageClient, retryLogger);
+				// Runs on success and failure alike, so no local audio files outlive the job. It is
+				// awaited, so a retry does not find its files deleted; a failed deletion is not thrown.
+				await Task.WhenAny(Cleanup(new List<DirectoryInfo> { downloadFolder, encodingFolder }, localStorageClient, retryLogger));
 			}
 		}
 

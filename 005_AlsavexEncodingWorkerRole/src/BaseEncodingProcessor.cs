@@ -68,13 +68,14 @@ namespace Alsavex.EncodingWorkerRole
 			return fileStream;
 		}
 
-		protected static void Cleanup(
+		protected static Task Cleanup(
 			List<DirectoryInfo> cleanupDirectories, 
 			ILocalStorageClient localStorageClient, 
 			IRetryLogger retryLogger)
 		{
-			// We do not wait for cleanup to complete because we do not want to delay sending back response messages
-			Task.Run(
+			// Callers wait for the deletion: a retry of the encode, or the next encoding of the same
+			// job, works in the same folders.
+			return Task.Run(
 				async () =>
 					{
 						// Directories are deleted one after another; each gets its own retry, so a

@@ -94,8 +94,9 @@ namespace Alsavex.EncodingWorkerRole
 			}
 			finally
 			{
-				// Runs on both success and failure, so local files never outlive the job.
-				Cleanup(new List<DirectoryInfo> { downloadFolder, encodingFolder }, localStorageClient, retryLogger);
+				// Runs on both success and failure, so local files never outlive the job. It is awaited,
+				// so a retry does not find its files deleted; a failed deletion is not thrown.
+				await Task.WhenAny(Cleanup(new List<DirectoryInfo> { downloadFolder, encodingFolder }, localStorageClient, retryLogger));
 			}
 		}
 

@@ -6,11 +6,18 @@ using System.Linq;
 using System.Threading;
 using Microsoft.WindowsAzure.Storage;
 using Newtonsoft.Json;
+using System.Threading.Tasks;
+using Alsavex.Core.Configuration;
 using Alsavex.Core.Encryption;
 using Alsavex.Core.Extensions;
+using Alsavex.Core.Logging;
 using Alsavex.Core.MediaProcessing;
 using Alsavex.Core.Processing;
+using Alsavex.EncodingWorkerRole;
 using Alsavex.Infrastructure.Blob;
+using Alsavex.Infrastructure.Events;
+using Alsavex.Infrastructure.LocalStorage;
+using Alsavex.Infrastructure.Logging;
 using Alsavex.MediaProcessing.Metadata;
 using Alsavex.Messages;
 using Alsavex.Messages.Commands;
@@ -198,6 +205,84 @@ namespace Alsavex.Tests.EncodingWorker
             var error = StorageQueues.Take("finalerrorqueue", m => m.Contains(job.JobId.ToString()), 300);
 
             Assert.Contains("Could not encode video file", error);
+        }
+    }
+
+    /// <summary>
+    /// The audio encoding as the role's retry runs it: a failed attempt, then the next one at once,
+    /// with a deletion of the job's folders that takes a second, as large files can.
+    /// </summary>
+    public class AudioEncodingRetryTests
+    {
+        [Fact]
+        public async Task ARetryIsNotDisturbedByTheCleanupOfTheFailedAttempt()
+        {
+            AlsavexConfigurationManager.Strategy = AlsavexConfigurationManager.Strategy ?? new ConfigFileConfigurationStrategy();
+            var blobs = new AzureBlobStorageClient(StorageQueues.Connection, AzureBlobEncryptionFactory.Internal());
+            var local = new SlowlyDeletingStorage(Path.Combine(Path.GetTempPath(), "encoding-retry-" + Guid.NewGuid().ToString("N")));
+            var message = new AudioEncodingMessage { JobId = Guid.NewGuid(), TenantId = "encoding-tests", ReferenceVideoDuration = TimeSpan.FromSeconds(6) };
+            var source = new BlobFileLocation(message.TenantId, "Audio-en.wav", message.JobId.ToString(), Const.BlobPreparedFolder);
+            Storage().CreateIfNotExists();
+            using (var stream = new MemoryStream(new byte[1000]))
+                await blobs.UploadFile(source, stream, ProcessingToken.None);
+            message.Streams = new List<AudioStream>
+            {
+                new AudioStream
+                {
+                    SourceFile = source, Info = new AudioStreamInfo { Language = "en", ChannelCount = 1, Duration = TimeSpan.FromSeconds(6) },
+                    TargetFile = new BlobFileLocation(message.TenantId, "Audio-en.mp4", message.JobId.ToString(), Const.BlobEncodedAudioFolder)
+                }
+            };
+            var encoder = new EncoderFailingAtFirst();
+            Task<List<EncodedFile>> Encode() => AudioEncodingProcessor.Encode(message, blobs, local, encoder, new AudioAnalyzer(),
+                new NlogTransactionsLogger("EncodingTests", "test"), ProcessingToken.None, new NoRetryLog(), WarningsDispatcher.Instance);
+
+            await Assert.ThrowsAnyAsync<Exception>(Encode);
+            var encoded = await Encode();
+
+            Assert.Equal("Audio-en.mp4", encoded.Single().BlobFile.FileName);
+        }
+
+        private static Microsoft.WindowsAzure.Storage.Blob.CloudBlobContainer Storage() =>
+            CloudStorageAccount.Parse(StorageQueues.Connection).CreateCloudBlobClient().GetContainerReference("encoding-tests");
+
+        private sealed class SlowlyDeletingStorage : LocalStorageClient
+        {
+            public SlowlyDeletingStorage(string root) : base(root)
+            {
+            }
+
+            public override void Delete(DirectoryInfo directory)
+            {
+                Thread.Sleep(1000);
+                base.Delete(directory);
+            }
+        }
+
+        /// <summary>Fails the first attempt; later it takes two seconds and copies the source.</summary>
+        private sealed class EncoderFailingAtFirst : IAudioEncoder
+        {
+            private int _calls;
+
+            public ProcessingResult EncodeAudio(FileInfo audioStreamFile, FileInfo outputAudioFile, TimeSpan referenceDuraion, int channels, string language, ProcessingToken token)
+            {
+                if (++_calls == 1) return new ProcessingResult { Success = false };
+                Thread.Sleep(2000);
+                outputAudioFile.Directory.Create();
+                audioStreamFile.CopyTo(outputAudioFile.FullName, true);
+                return new ProcessingResult { Success = true, OutputFilePath = outputAudioFile.FullName };
+            }
+        }
+
+        private sealed class AudioAnalyzer : IMediaInfoAnalyzer
+        {
+            public List<MediaStream> Analyze(FileInfo file, ProcessingToken token) =>
+                new List<MediaStream> { new MediaStream { MediaType = MediaType.Audio, Duration = TimeSpan.FromSeconds(6) } };
+        }
+
+        private sealed class NoRetryLog : IRetryLogger
+        {
+            public IRetriedFunctionLog GetLogger() => null;
         }
     }
 }
