@@ -219,7 +219,8 @@ namespace Alsavex.Tests.EncodingWorker
         {
             AlsavexConfigurationManager.Strategy = AlsavexConfigurationManager.Strategy ?? new ConfigFileConfigurationStrategy();
             var blobs = new AzureBlobStorageClient(StorageQueues.Connection, AzureBlobEncryptionFactory.Internal());
-            var local = new SlowlyDeletingStorage(Path.Combine(Path.GetTempPath(), "encoding-retry-" + Guid.NewGuid().ToString("N")));
+            var root = Path.Combine(Path.GetTempPath(), "encoding-retry-" + Guid.NewGuid().ToString("N"));
+            var local = new SlowlyDeletingStorage(root);
             var message = new AudioEncodingMessage { JobId = Guid.NewGuid(), TenantId = "encoding-tests", ReferenceVideoDuration = TimeSpan.FromSeconds(6) };
             var source = new BlobFileLocation(message.TenantId, "Audio-en.wav", message.JobId.ToString(), Const.BlobPreparedFolder);
             Storage().CreateIfNotExists();
@@ -241,6 +242,7 @@ namespace Alsavex.Tests.EncodingWorker
             var encoded = await Encode();
 
             Assert.Equal("Audio-en.mp4", encoded.Single().BlobFile.FileName);
+            Directory.Delete(root, true);
         }
 
         private static Microsoft.WindowsAzure.Storage.Blob.CloudBlobContainer Storage() =>
