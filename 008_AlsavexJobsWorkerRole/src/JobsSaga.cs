@@ -91,9 +91,9 @@ namespace Alsavex.JobsWorkerRole
 
         private void PublishMessage(IEvent message)
         {
-            // MessagePublishers comes straight from the submitted job and is not defaulted. A job
-            // submitted without a list would make Any throw here.
-            if (!this.Data.MessagePublishers.Any())
+            // MessagePublishers comes straight from the submitted job and is not defaulted, so a
+            // job submitted without a list is treated like one with an empty list.
+            if (this.Data.MessagePublishers?.Any() != true)
             {
                 Logger.DebugFormat("The message was not sent to any publisher as there was no message publishing endpoint configured.");
                 return;
@@ -376,11 +376,12 @@ namespace Alsavex.JobsWorkerRole
 
         public void Handle(IFinalError message)
         {
-            // The notification includes both the internal and the public error text, but replaces
-            // the message body with a fixed note.
+            // The notification carries only the public error text, never the internal exception
+            // message, and replaces the message body with a fixed note. A failure without a public
+            // text is reported with a generic one.
             var finalError = new FinalError
             {
-                ExceptionMessage = $"{message.ExceptionMessage}{ Environment.NewLine }{ message.PublicMessage }",
+                ExceptionMessage = message.PublicMessage ?? "An unknown error occurred.",
                 ErrorCode = message.ErrorCode,
                 MessageBody = "Not included for security reasons. Administrators can view the full message in the audit log."
             };
@@ -420,7 +421,7 @@ namespace Alsavex.JobsWorkerRole
                 {
                     evt.SetBasicJobProperties(message);
                     evt.ExceptionMessage = ex.Message;
-                    evt.PublicMessage = ex.GetPublicMessage();
+                    evt.PublicMessage = ex.PublicMessage;
                 });
                 return false;
             }

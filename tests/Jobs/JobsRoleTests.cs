@@ -241,6 +241,32 @@ namespace Alsavex.Tests.Jobs
             Assert.False(SagaExists(job.JobId));
         }
 
+        /// <summary>
+        /// The tenant is told the public text alone, not the storage client's error behind it.
+        /// </summary>
+        [Fact]
+        public void AJobWhoseSourceRefusesTheCredentialsEndsWithAFinalErrorOfThePublicTextOnly()
+        {
+            var job = NewJob("source");
+            job.ContentAcquisition.CredentialsSecret = Convert.ToBase64String(new byte[64]);
+            _fixture.Bus.Send(job);
+
+            var error = TakeEvent("finalerrorqueue", job.JobId);
+            Assert.Equal($"Pre-validation failed. Could not connect to location \"{job.ContentAcquisition.UriPath}\".", (string)error["ExceptionMessage"]);
+        }
+
+        [Fact]
+        public void AJobWithoutMessagePublishersIsCreatedAndQueuedForAcquisition()
+        {
+            var job = NewJob("source");
+            job.MessagePublishers = null;
+            _fixture.Bus.Send(job);
+
+            Assert.Equal(job.ContentAcquisition.UriPath, TakeWork<AcquisitionMessage>(job.JobId).ContentLocation.UriPath);
+            // Only IJobCreated reports the job's own settings; a failed SubmitJob leaves the default.
+            Assert.Null(WaitForReport(job, report => report.EncodingOptimizedFor == OptimizeFor.Quality).Success);
+        }
+
         [Fact]
         public void TheWorkersEventsLeadThroughEncodingAndPackagingToSuccess()
         {

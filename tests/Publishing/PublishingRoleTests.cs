@@ -165,7 +165,8 @@ namespace Alsavex.Tests.Publishing
         /// <summary>
         /// An event that the saga cannot handle yet (video encoded before pre-processing) fails on
         /// every retry and goes to the error queue; the error handler publishes IFinalJobsError with
-        /// the job's decrypted properties, and the saga forwards it and completes.
+        /// the job's decrypted properties, and the saga forwards it, without the internal exception
+        /// text, and completes.
         /// </summary>
         [Fact]
         public void ASagaMessageThatKeepsFailingEndsTheJobWithAFinalErrorInEveryPublisher()
@@ -184,7 +185,7 @@ namespace Alsavex.Tests.Publishing
             Assert.Equal("3", (string)failed["Headers"]["NServiceBus.Retries"]);
             Assert.Equal(typeof(NullReferenceException).FullName, (string)failed["Headers"]["NServiceBus.ExceptionInfo.ExceptionType"]);
             Delivered(job, "FinalError", $"ERROR: the job '{job.JobId}' (tenant 'tenant1', external ID 'external-1'", json =>
-                Assert.StartsWith("Object reference not set to an instance of an object", (string)json["ExceptionMessage"]));
+                Assert.Equal("An unknown error occurred.", (string)json["ExceptionMessage"]));
 
             var error = JObject.Parse(File.ReadAllText(Path.Combine(FtpFolder(job), "finished.error")));
             Assert.Equal("external-1", (string)error["ExternalId"]);
