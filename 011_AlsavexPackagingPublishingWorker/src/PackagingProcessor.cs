@@ -115,7 +115,8 @@ namespace Alsavex.PackagingPublishingWorkerRole
             {
                 PackageDirectory = packagedDirectory,
                 KeyId = settings.KeyId,
-                CleanupFolders = new List<DirectoryInfo> { packagedDirectory, packTempDirectory, settings.ProtectedDirectory }
+                CleanupFolders = new List<DirectoryInfo> { packagedDirectory, packTempDirectory, settings.ProtectedDirectory,
+                    _localStorageClient.GetDirectoryInfo(message.TenantId, message.JobId, "package-downloaded") }
             };
 
             try

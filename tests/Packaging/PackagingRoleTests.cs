@@ -228,6 +228,10 @@ namespace Alsavex.Tests.Packaging
             AssertEveryStreamWithItsLanguage(manifest);
             Assert.Equal("", DrmSystems(manifest));
             Assert.Equal((int)published["FileCount"], Directory.GetFiles(Path.Combine(FileClientTests.FtpRoot, folder)).Length);
+            // The streams downloaded for packaging are cleaned up with the job's other folders.
+            var downloaded = Path.Combine(Path.GetTempPath(), job.TenantId, job.JobId.ToString(), "package-downloaded");
+            for (var i = 0; i < 40 && Directory.Exists(downloaded); i++) Thread.Sleep(250);
+            Assert.False(Directory.Exists(downloaded));
         }
 
         [Fact]
