@@ -51,6 +51,10 @@ namespace Alsavex.Tests.MediaProcessing
             Assert.Equal(25, streams[0].FrameRate);
             Assert.InRange(streams[1].Duration.TotalSeconds, 5.9, 6.1);
             Assert.Equal(1, streams[1].AudioChannelCount);
+
+            // A DASH manifest gives no stream order, so its audio streams are matched to ffprobe's by position.
+            MediaClips.Ffmpeg($"-i \"{_clips.Path("clip.mkv")}\" -map 0:0 -map 0:1 -map 0:2 -c copy -f dash \"{_clips.Path("clip.mpd")}\"");
+            Assert.Equal(new[] { 1, 2 }, Analyze("clip.mpd").Where(s => s.MediaType == MediaType.Audio).Select(s => s.Index));
         }
 
         [Fact]

@@ -101,7 +101,7 @@ namespace Alsavex.MediaProcessing.Metadata
                     string language = "";
                     var pattern = @"(-{1})(\w+)\.";
                     Regex regex = new Regex(pattern);
-                    var matches = regex.Matches(file.FullName);
+                    var matches = regex.Matches(file.Name);
                     if (matches.Count > 0)
                     {
                         // Group 0 contains '-' and group 1 is the dash itself, so only the word
@@ -372,20 +372,19 @@ namespace Alsavex.MediaProcessing.Metadata
         }
 
         /// <summary>
-        /// Same order of preference as the XML overload. StreamOrder text that cannot be parsed
-        /// becomes 0 rather than -1, so the clamped-position branch is reached only for negative
-        /// values.
+        /// Same order of preference as the XML overload. StreamOrder text that is missing or cannot
+        /// be parsed becomes -1, so the clamped-position branch picks the stream by its position.
         /// </summary>
         private int GetStreamIndex(Media track, IReadOnlyList<Stream> streamsOfSameType)
         {
-            // An XmlIndex that is missing or unparseable becomes 0.
-            var xmlIndex = GetInt(track.miGetString("XmlIndex"));
+            // The position among the streams of the same type; missing or unparseable becomes 0.
+            var xmlIndex = GetInt(track.miGetString("StreamKindID"));
             var streamOrder = track.miGetString("StreamOrder");
             // This assumes miGetString returns non-null, because Split is called on the result
             // directly.
             var streamOrderArray = streamOrder.Split('-');
             var mostLikelyIndexString = streamOrderArray.Length > 1 ? streamOrderArray.Last() : streamOrderArray.First();
-            var mostLikelyIndex = GetInt(mostLikelyIndexString);
+            var mostLikelyIndex = GetInt(mostLikelyIndexString, -1);
 
             if (streamsOfSameType.Count == 1)
             {
