@@ -133,6 +133,7 @@ namespace Alsavex.Init
             foreach (var queue in queues)
             {
                 var queueIsCreated = false;
+                var attempts = 0;
                 while (!queueIsCreated)
                 {
                     try
@@ -140,7 +141,9 @@ namespace Alsavex.Init
                         queueClient.GetQueueReference(queue).CreateIfNotExists();
                         queueIsCreated = true;
                     }
-                    catch (StorageException)
+                    // Storage that still refuses after 120 attempts, half a second apart, fails
+                    // the start with its error.
+                    catch (StorageException) when (++attempts < 120)
                     {
                         Thread.Sleep(500);
                     }

@@ -15,8 +15,13 @@ namespace Alsavex.Messages.Validation
         /// </summary>
         protected override ValidationResult IsValid(object value, ValidationContext validationContext)
         {
-            // The type is taken from the value itself, so a null value throws here instead of
-            // failing validation.
+            // A null value has no enum type to check against; whether it may be null is left to
+            // Required.
+            if (value == null)
+            {
+                return ValidationResult.Success;
+            }
+            // The type is taken from the value itself.
             Type enumType = value.GetType();
             bool enumIsDefined = Enum.IsDefined(enumType, value);
             if (!enumIsDefined)
