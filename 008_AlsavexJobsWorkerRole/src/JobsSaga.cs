@@ -421,7 +421,7 @@ namespace Alsavex.JobsWorkerRole
                 {
                     evt.SetBasicJobProperties(message);
                     evt.ExceptionMessage = ex.Message;
-                    evt.PublicMessage = ex.PublicMessage;
+                    evt.PublicMessage = ex.GetPublicMessage();
                 });
                 return false;
             }
