@@ -51,7 +51,7 @@ namespace Alsavex.Tests.Acquisition
             acquisitionQueue.CreateIfNotExists();
             acquisitionQueue.Clear();
             _roles.Add(StartRole("008_AlsavexJobsWorkerRole", "Alsavex.JobsWorkerRole", "started on queue alsavex-jobsworkerrole"));
-            _roles.Add(StartRole("003_AlsavexAcquisitionWorkerRole", "Alsavex.AcquisitionWorkerRole", "Running worker for Alsavex.AcquisitionWorkerRole"));
+            _roles.Add(StartRole("Alsavex.AcquisitionWorkerRole", "Alsavex.AcquisitionWorkerRole", "Running worker for Alsavex.AcquisitionWorkerRole"));
             Bus = InfrastructureInitializer.InitWithServiceBusForWeb("Alsavex.WebApi", new ConfigFileConfigurationStrategy()).Resolve<IFullServiceBus>();
         }
 
