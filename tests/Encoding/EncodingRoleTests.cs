@@ -50,7 +50,7 @@ namespace Alsavex.Tests.EncodingWorker
             _role = new Process
             {
                 StartInfo = new ProcessStartInfo("mono", $"\"{Path.Combine(root, "stubs", "RoleHost", "bin", binary.Parent.Name, "net48", "RoleHost.exe")}\" " +
-                                                         $"\"{Path.Combine(root, "005_AlsavexEncodingWorkerRole", "bin", binary.Parent.Name, "net48", "Alsavex.EncodingWorkerRole.dll")}\"")
+                                                         $"\"{Path.Combine(root, "Alsavex.EncodingWorkerRole", "bin", binary.Parent.Name, "net48", "Alsavex.EncodingWorkerRole.dll")}\"")
                 {
                     UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
                 }
