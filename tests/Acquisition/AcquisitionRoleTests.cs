@@ -50,7 +50,7 @@ namespace Alsavex.Tests.Acquisition
             var acquisitionQueue = CloudStorageAccount.Parse(StorageQueues.Connection).CreateCloudQueueClient().GetQueueReference("acquisitionmessage");
             acquisitionQueue.CreateIfNotExists();
             acquisitionQueue.Clear();
-            _roles.Add(StartRole("008_AlsavexJobsWorkerRole", "Alsavex.JobsWorkerRole", "started on queue alsavex-jobsworkerrole"));
+            _roles.Add(StartRole("Alsavex.JobsWorkerRole", "Alsavex.JobsWorkerRole", "started on queue alsavex-jobsworkerrole"));
             _roles.Add(StartRole("Alsavex.AcquisitionWorkerRole", "Alsavex.AcquisitionWorkerRole", "Running worker for Alsavex.AcquisitionWorkerRole"));
             Bus = InfrastructureInitializer.InitWithServiceBusForWeb("Alsavex.WebApi", new ConfigFileConfigurationStrategy()).Resolve<IFullServiceBus>();
         }

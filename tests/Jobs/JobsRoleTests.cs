@@ -43,7 +43,7 @@ namespace Alsavex.Tests.Jobs
             _role = new Process
             {
                 StartInfo = new ProcessStartInfo("mono", $"\"{Path.Combine(root, "stubs", "RoleHost", "bin", configuration, "net48", "RoleHost.exe")}\" " +
-                                                         $"\"{Path.Combine(root, "008_AlsavexJobsWorkerRole", "bin", configuration, "net48", "Alsavex.JobsWorkerRole.dll")}\"")
+                                                         $"\"{Path.Combine(root, "Alsavex.JobsWorkerRole", "bin", configuration, "net48", "Alsavex.JobsWorkerRole.dll")}\"")
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
