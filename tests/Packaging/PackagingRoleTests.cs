@@ -39,7 +39,7 @@ namespace Alsavex.Tests.Packaging
             var root = FileClientTests.RepositoryRoot();
             var configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
             _role = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(root, "stubs", "RoleHost", "bin", configuration, "net48", "RoleHost.exe")}\" " +
-                $"\"{Path.Combine(root, "011_AlsavexPackagingPublishingWorker", "bin", configuration, "net48", "Alsavex.PackagingPublishingWorkerRole.dll")}\"")
+                $"\"{Path.Combine(root, "Alsavex.PackagingPublishingWorkerRole", "bin", configuration, "net48", "Alsavex.PackagingPublishingWorkerRole.dll")}\"")
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             });
