@@ -35,13 +35,13 @@ namespace EncryptionTools
             this.tabControl = new System.Windows.Forms.TabControl();
             this.manualTab = new System.Windows.Forms.TabPage();
             this.manualEncryptionKeyTextBox = new System.Windows.Forms.TextBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.manualEncryptionKeyLabel = new System.Windows.Forms.Label();
             this.decryptedMessageLabel = new System.Windows.Forms.Label();
             this.manualDecryptedMessageTextBox = new System.Windows.Forms.TextBox();
             this.connectedTab = new System.Windows.Forms.TabPage();
             this.connectedEncryptionKeyTextBox = new System.Windows.Forms.TextBox();
-            this.label2 = new System.Windows.Forms.Label();
-            this.label3 = new System.Windows.Forms.Label();
+            this.connectedEncryptionKeyLabel = new System.Windows.Forms.Label();
+            this.connectedDecryptedMessageLabel = new System.Windows.Forms.Label();
             this.connectedDecryptedMessageTextBox = new System.Windows.Forms.TextBox();
             this.connectButton = new System.Windows.Forms.Button();
             this.previousMessageButton = new System.Windows.Forms.Button();
@@ -50,48 +50,48 @@ namespace EncryptionTools
             this.connectionStringLabel = new System.Windows.Forms.Label();
             this.generateKeyTab = new System.Windows.Forms.TabPage();
             this.randomKeyTextBox = new System.Windows.Forms.TextBox();
-            this.label4 = new System.Windows.Forms.Label();
+            this.randomKeyLabel = new System.Windows.Forms.Label();
             this.generateRandomKeyButton = new System.Windows.Forms.Button();
             this.encryptContentKeyTab = new System.Windows.Forms.TabPage();
             this.encodeKeyButton = new System.Windows.Forms.Button();
-            this.label11 = new System.Windows.Forms.Label();
+            this.separatorLabel = new System.Windows.Forms.Label();
             this.generateCpixWithKeySeedButton = new System.Windows.Forms.Button();
-            this.label9 = new System.Windows.Forms.Label();
+            this.testCertificateLabel = new System.Windows.Forms.Label();
             this.testCertificateButton = new System.Windows.Forms.Button();
             this.contentKeyResult = new System.Windows.Forms.TextBox();
-            this.label8 = new System.Windows.Forms.Label();
+            this.contentKeyResultLabel = new System.Windows.Forms.Label();
             this.generateWithKeySeedButton = new System.Windows.Forms.Button();
             this.keySeedTextBox = new System.Windows.Forms.TextBox();
-            this.label6 = new System.Windows.Forms.Label();
+            this.keySeedLabel = new System.Windows.Forms.Label();
             this.keyIdTextBox = new System.Windows.Forms.TextBox();
-            this.label5 = new System.Windows.Forms.Label();
+            this.keyIdLabel = new System.Windows.Forms.Label();
             this.keyserverTab = new System.Windows.Forms.TabPage();
             this.certThumbprintLabel = new System.Windows.Forms.Label();
-            this.label15 = new System.Windows.Forms.Label();
+            this.certThumbprintCaptionLabel = new System.Windows.Forms.Label();
             this.generateCpixKeyServerButton = new System.Windows.Forms.Button();
             this.keyServerCpixTextBox = new System.Windows.Forms.TextBox();
-            this.label14 = new System.Windows.Forms.Label();
+            this.keyServerCpixLabel = new System.Windows.Forms.Label();
             this.keySeedIdTextBox = new System.Windows.Forms.TextBox();
-            this.label13 = new System.Windows.Forms.Label();
+            this.keySeedIdLabel = new System.Windows.Forms.Label();
             this.mgmtKeyTextBox = new System.Windows.Forms.TextBox();
-            this.label12 = new System.Windows.Forms.Label();
+            this.mgmtKeyLabel = new System.Windows.Forms.Label();
             this.tenantIdTextBox = new System.Windows.Forms.TextBox();
-            this.label7 = new System.Windows.Forms.Label();
+            this.tenantIdLabel = new System.Windows.Forms.Label();
             this.baseApiUrlTextBox = new System.Windows.Forms.TextBox();
-            this.label10 = new System.Windows.Forms.Label();
+            this.baseApiUrlLabel = new System.Windows.Forms.Label();
             this.encryptCredentialsTab = new System.Windows.Forms.TabPage();
             this.protectedCredentialsResultTextBox = new System.Windows.Forms.TextBox();
-            this.label17 = new System.Windows.Forms.Label();
+            this.protectedCredentialsResultLabel = new System.Windows.Forms.Label();
             this.protectCredentialsButton = new System.Windows.Forms.Button();
             this.credentialsTextBox = new System.Windows.Forms.TextBox();
-            this.label16 = new System.Windows.Forms.Label();
+            this.credentialsLabel = new System.Windows.Forms.Label();
             this.encryptFileTab = new System.Windows.Forms.TabPage();
             this.decryptFilePasswordButton = new System.Windows.Forms.Button();
             this.encryptFileIvTextBox = new System.Windows.Forms.TextBox();
-            this.label19 = new System.Windows.Forms.Label();
+            this.encryptFileIvLabel = new System.Windows.Forms.Label();
             this.encryptFilePasswordButton = new System.Windows.Forms.Button();
             this.encryptFileKeyTextBox = new System.Windows.Forms.TextBox();
-            this.label18 = new System.Windows.Forms.Label();
+            this.encryptFileKeyLabel = new System.Windows.Forms.Label();
             this.tabControl.SuspendLayout();
             this.manualTab.SuspendLayout();
             this.connectedTab.SuspendLayout();
@@ -156,7 +156,7 @@ namespace EncryptionTools
             // manualTab
             // 
             this.manualTab.Controls.Add(this.manualEncryptionKeyTextBox);
-            this.manualTab.Controls.Add(this.label1);
+            this.manualTab.Controls.Add(this.manualEncryptionKeyLabel);
             this.manualTab.Controls.Add(this.decryptedMessageLabel);
             this.manualTab.Controls.Add(this.manualDecryptedMessageTextBox);
             this.manualTab.Controls.Add(this.manualEncryptedMessageTextBox);
@@ -179,15 +179,15 @@ namespace EncryptionTools
             this.manualEncryptionKeyTextBox.Size = new System.Drawing.Size(741, 20);
             this.manualEncryptionKeyTextBox.TabIndex = 10;
             // 
-            // label1
+            // manualEncryptionKeyLabel
             // 
-            this.label1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(8, 361);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(119, 13);
-            this.label1.TabIndex = 8;
-            this.label1.Text = "Rijndael Encryption Key";
+            this.manualEncryptionKeyLabel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.manualEncryptionKeyLabel.AutoSize = true;
+            this.manualEncryptionKeyLabel.Location = new System.Drawing.Point(8, 361);
+            this.manualEncryptionKeyLabel.Name = "manualEncryptionKeyLabel";
+            this.manualEncryptionKeyLabel.Size = new System.Drawing.Size(119, 13);
+            this.manualEncryptionKeyLabel.TabIndex = 8;
+            this.manualEncryptionKeyLabel.Text = "Rijndael Encryption Key";
             // 
             // decryptedMessageLabel
             // 
@@ -213,8 +213,8 @@ namespace EncryptionTools
             // connectedTab
             // 
             this.connectedTab.Controls.Add(this.connectedEncryptionKeyTextBox);
-            this.connectedTab.Controls.Add(this.label2);
-            this.connectedTab.Controls.Add(this.label3);
+            this.connectedTab.Controls.Add(this.connectedEncryptionKeyLabel);
+            this.connectedTab.Controls.Add(this.connectedDecryptedMessageLabel);
             this.connectedTab.Controls.Add(this.connectedDecryptedMessageTextBox);
             this.connectedTab.Controls.Add(this.connectButton);
             this.connectedTab.Controls.Add(this.previousMessageButton);
@@ -238,23 +238,23 @@ namespace EncryptionTools
             this.connectedEncryptionKeyTextBox.Size = new System.Drawing.Size(451, 20);
             this.connectedEncryptionKeyTextBox.TabIndex = 14;
             // 
-            // label2
+            // connectedEncryptionKeyLabel
             // 
-            this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point(7, 55);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(119, 13);
-            this.label2.TabIndex = 12;
-            this.label2.Text = "Rijndael Encryption Key";
+            this.connectedEncryptionKeyLabel.AutoSize = true;
+            this.connectedEncryptionKeyLabel.Location = new System.Drawing.Point(7, 55);
+            this.connectedEncryptionKeyLabel.Name = "connectedEncryptionKeyLabel";
+            this.connectedEncryptionKeyLabel.Size = new System.Drawing.Size(119, 13);
+            this.connectedEncryptionKeyLabel.TabIndex = 12;
+            this.connectedEncryptionKeyLabel.Text = "Rijndael Encryption Key";
             // 
-            // label3
+            // connectedDecryptedMessageLabel
             // 
-            this.label3.AutoSize = true;
-            this.label3.Location = new System.Drawing.Point(7, 77);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(102, 13);
-            this.label3.TabIndex = 13;
-            this.label3.Text = "Decrypted Message";
+            this.connectedDecryptedMessageLabel.AutoSize = true;
+            this.connectedDecryptedMessageLabel.Location = new System.Drawing.Point(7, 77);
+            this.connectedDecryptedMessageLabel.Name = "connectedDecryptedMessageLabel";
+            this.connectedDecryptedMessageLabel.Size = new System.Drawing.Size(102, 13);
+            this.connectedDecryptedMessageLabel.TabIndex = 13;
+            this.connectedDecryptedMessageLabel.Text = "Decrypted Message";
             // 
             // connectedDecryptedMessageTextBox
             // 
@@ -322,7 +322,7 @@ namespace EncryptionTools
             // generateKeyTab
             // 
             this.generateKeyTab.Controls.Add(this.randomKeyTextBox);
-            this.generateKeyTab.Controls.Add(this.label4);
+            this.generateKeyTab.Controls.Add(this.randomKeyLabel);
             this.generateKeyTab.Controls.Add(this.generateRandomKeyButton);
             this.generateKeyTab.Location = new System.Drawing.Point(4, 22);
             this.generateKeyTab.Name = "generateKeyTab";
@@ -341,14 +341,14 @@ namespace EncryptionTools
             this.randomKeyTextBox.Size = new System.Drawing.Size(657, 20);
             this.randomKeyTextBox.TabIndex = 13;
             // 
-            // label4
+            // randomKeyLabel
             // 
-            this.label4.AutoSize = true;
-            this.label4.Location = new System.Drawing.Point(6, 9);
-            this.label4.Name = "label4";
-            this.label4.Size = new System.Drawing.Size(328, 13);
-            this.label4.TabIndex = 12;
-            this.label4.Text = "Generate a new, random, base64-encoded Rijndael Encryption Key:";
+            this.randomKeyLabel.AutoSize = true;
+            this.randomKeyLabel.Location = new System.Drawing.Point(6, 9);
+            this.randomKeyLabel.Name = "randomKeyLabel";
+            this.randomKeyLabel.Size = new System.Drawing.Size(328, 13);
+            this.randomKeyLabel.TabIndex = 12;
+            this.randomKeyLabel.Text = "Generate a new, random, base64-encoded Rijndael Encryption Key:";
             // 
             // generateRandomKeyButton
             // 
@@ -364,17 +364,17 @@ namespace EncryptionTools
             // encryptContentKeyTab
             // 
             this.encryptContentKeyTab.Controls.Add(this.encodeKeyButton);
-            this.encryptContentKeyTab.Controls.Add(this.label11);
+            this.encryptContentKeyTab.Controls.Add(this.separatorLabel);
             this.encryptContentKeyTab.Controls.Add(this.generateCpixWithKeySeedButton);
-            this.encryptContentKeyTab.Controls.Add(this.label9);
+            this.encryptContentKeyTab.Controls.Add(this.testCertificateLabel);
             this.encryptContentKeyTab.Controls.Add(this.testCertificateButton);
             this.encryptContentKeyTab.Controls.Add(this.contentKeyResult);
-            this.encryptContentKeyTab.Controls.Add(this.label8);
+            this.encryptContentKeyTab.Controls.Add(this.contentKeyResultLabel);
             this.encryptContentKeyTab.Controls.Add(this.generateWithKeySeedButton);
             this.encryptContentKeyTab.Controls.Add(this.keySeedTextBox);
-            this.encryptContentKeyTab.Controls.Add(this.label6);
+            this.encryptContentKeyTab.Controls.Add(this.keySeedLabel);
             this.encryptContentKeyTab.Controls.Add(this.keyIdTextBox);
-            this.encryptContentKeyTab.Controls.Add(this.label5);
+            this.encryptContentKeyTab.Controls.Add(this.keyIdLabel);
             this.encryptContentKeyTab.Location = new System.Drawing.Point(4, 22);
             this.encryptContentKeyTab.Name = "encryptContentKeyTab";
             this.encryptContentKeyTab.Size = new System.Drawing.Size(753, 426);
@@ -392,15 +392,15 @@ namespace EncryptionTools
             this.encodeKeyButton.UseVisualStyleBackColor = true;
             this.encodeKeyButton.Click += new System.EventHandler(this.encodeKeyButton_Click);
             // 
-            // label11
+            // separatorLabel
             // 
-            this.label11.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) | 
+            this.separatorLabel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) | 
             System.Windows.Forms.AnchorStyles.Right)));
-            this.label11.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-            this.label11.Location = new System.Drawing.Point(0, 362);
-            this.label11.Name = "label11";
-            this.label11.Size = new System.Drawing.Size(753, 2);
-            this.label11.TabIndex = 24;
+            this.separatorLabel.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
+            this.separatorLabel.Location = new System.Drawing.Point(0, 362);
+            this.separatorLabel.Name = "separatorLabel";
+            this.separatorLabel.Size = new System.Drawing.Size(753, 2);
+            this.separatorLabel.TabIndex = 24;
             // 
             // generateCpixWithKeySeedButton
             // 
@@ -412,15 +412,15 @@ namespace EncryptionTools
             this.generateCpixWithKeySeedButton.UseVisualStyleBackColor = true;
             this.generateCpixWithKeySeedButton.Click += new System.EventHandler(this.generateCpixWithKeySeedButton_Click);
             // 
-            // label9
+            // testCertificateLabel
             // 
-            this.label9.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
-            this.label9.AutoSize = true;
-            this.label9.Location = new System.Drawing.Point(3, 378);
-            this.label9.Name = "label9";
-            this.label9.Size = new System.Drawing.Size(510, 13);
-            this.label9.TabIndex = 19;
-            this.label9.Text = "Test if a CER file can be used to encrypt a key and after that if the PFX file for" +
+            this.testCertificateLabel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.testCertificateLabel.AutoSize = true;
+            this.testCertificateLabel.Location = new System.Drawing.Point(3, 378);
+            this.testCertificateLabel.Name = "testCertificateLabel";
+            this.testCertificateLabel.Size = new System.Drawing.Size(510, 13);
+            this.testCertificateLabel.TabIndex = 19;
+            this.testCertificateLabel.Text = "Test if a CER file can be used to encrypt a key and after that if the PFX file for" +
     " it can decrypt the key again.";
             // 
             // testCertificateButton
@@ -445,14 +445,14 @@ namespace EncryptionTools
             this.contentKeyResult.Size = new System.Drawing.Size(741, 201);
             this.contentKeyResult.TabIndex = 16;
             // 
-            // label8
+            // contentKeyResultLabel
             // 
-            this.label8.AutoSize = true;
-            this.label8.Location = new System.Drawing.Point(-1, 128);
-            this.label8.Name = "label8";
-            this.label8.Size = new System.Drawing.Size(268, 13);
-            this.label8.TabIndex = 17;
-            this.label8.Text = "Result: Base64 Encoded Content Key/CPIX document:";
+            this.contentKeyResultLabel.AutoSize = true;
+            this.contentKeyResultLabel.Location = new System.Drawing.Point(-1, 128);
+            this.contentKeyResultLabel.Name = "contentKeyResultLabel";
+            this.contentKeyResultLabel.Size = new System.Drawing.Size(268, 13);
+            this.contentKeyResultLabel.TabIndex = 17;
+            this.contentKeyResultLabel.Text = "Result: Base64 Encoded Content Key/CPIX document:";
             // 
             // generateWithKeySeedButton
             // 
@@ -474,14 +474,14 @@ namespace EncryptionTools
             this.keySeedTextBox.TabIndex = 6;
             this.keySeedTextBox.Text = "8888000000000000000000000000000000000000";
             // 
-            // label6
+            // keySeedLabel
             // 
-            this.label6.AutoSize = true;
-            this.label6.Location = new System.Drawing.Point(0, 43);
-            this.label6.Name = "label6";
-            this.label6.Size = new System.Drawing.Size(92, 13);
-            this.label6.TabIndex = 7;
-            this.label6.Text = "Base64 Key Seed";
+            this.keySeedLabel.AutoSize = true;
+            this.keySeedLabel.Location = new System.Drawing.Point(0, 43);
+            this.keySeedLabel.Name = "keySeedLabel";
+            this.keySeedLabel.Size = new System.Drawing.Size(92, 13);
+            this.keySeedLabel.TabIndex = 7;
+            this.keySeedLabel.Text = "Base64 Key Seed";
             // 
             // keyIdTextBox
             // 
@@ -493,30 +493,30 @@ namespace EncryptionTools
             this.keyIdTextBox.TabIndex = 1;
             this.keyIdTextBox.Text = "7d4413fb-a250-47bf-934b-a943dc8ef314";
             // 
-            // label5
+            // keyIdLabel
             // 
-            this.label5.AutoSize = true;
-            this.label5.Location = new System.Drawing.Point(0, 3);
-            this.label5.Name = "label5";
-            this.label5.Size = new System.Drawing.Size(39, 13);
-            this.label5.TabIndex = 5;
-            this.label5.Text = "Key ID";
+            this.keyIdLabel.AutoSize = true;
+            this.keyIdLabel.Location = new System.Drawing.Point(0, 3);
+            this.keyIdLabel.Name = "keyIdLabel";
+            this.keyIdLabel.Size = new System.Drawing.Size(39, 13);
+            this.keyIdLabel.TabIndex = 5;
+            this.keyIdLabel.Text = "Key ID";
             // 
             // keyserverTab
             // 
             this.keyserverTab.Controls.Add(this.certThumbprintLabel);
-            this.keyserverTab.Controls.Add(this.label15);
+            this.keyserverTab.Controls.Add(this.certThumbprintCaptionLabel);
             this.keyserverTab.Controls.Add(this.generateCpixKeyServerButton);
             this.keyserverTab.Controls.Add(this.keyServerCpixTextBox);
-            this.keyserverTab.Controls.Add(this.label14);
+            this.keyserverTab.Controls.Add(this.keyServerCpixLabel);
             this.keyserverTab.Controls.Add(this.keySeedIdTextBox);
-            this.keyserverTab.Controls.Add(this.label13);
+            this.keyserverTab.Controls.Add(this.keySeedIdLabel);
             this.keyserverTab.Controls.Add(this.mgmtKeyTextBox);
-            this.keyserverTab.Controls.Add(this.label12);
+            this.keyserverTab.Controls.Add(this.mgmtKeyLabel);
             this.keyserverTab.Controls.Add(this.tenantIdTextBox);
-            this.keyserverTab.Controls.Add(this.label7);
+            this.keyserverTab.Controls.Add(this.tenantIdLabel);
             this.keyserverTab.Controls.Add(this.baseApiUrlTextBox);
-            this.keyserverTab.Controls.Add(this.label10);
+            this.keyserverTab.Controls.Add(this.baseApiUrlLabel);
             this.keyserverTab.Location = new System.Drawing.Point(4, 22);
             this.keyserverTab.Name = "keyserverTab";
             this.keyserverTab.Size = new System.Drawing.Size(753, 426);
@@ -533,15 +533,15 @@ namespace EncryptionTools
             this.certThumbprintLabel.Size = new System.Drawing.Size(0, 13);
             this.certThumbprintLabel.TabIndex = 25;
             // 
-            // label15
+            // certThumbprintCaptionLabel
             // 
-            this.label15.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
-            this.label15.AutoSize = true;
-            this.label15.Location = new System.Drawing.Point(110, 405);
-            this.label15.Name = "label15";
-            this.label15.Size = new System.Drawing.Size(85, 13);
-            this.label15.TabIndex = 24;
-            this.label15.Text = "Cert Thumbprint:";
+            this.certThumbprintCaptionLabel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.certThumbprintCaptionLabel.AutoSize = true;
+            this.certThumbprintCaptionLabel.Location = new System.Drawing.Point(110, 405);
+            this.certThumbprintCaptionLabel.Name = "certThumbprintCaptionLabel";
+            this.certThumbprintCaptionLabel.Size = new System.Drawing.Size(85, 13);
+            this.certThumbprintCaptionLabel.TabIndex = 24;
+            this.certThumbprintCaptionLabel.Text = "Cert Thumbprint:";
             // 
             // generateCpixKeyServerButton
             // 
@@ -565,14 +565,14 @@ namespace EncryptionTools
             this.keyServerCpixTextBox.Size = new System.Drawing.Size(741, 210);
             this.keyServerCpixTextBox.TabIndex = 21;
             // 
-            // label14
+            // keyServerCpixLabel
             // 
-            this.label14.AutoSize = true;
-            this.label14.Location = new System.Drawing.Point(0, 168);
-            this.label14.Name = "label14";
-            this.label14.Size = new System.Drawing.Size(268, 13);
-            this.label14.TabIndex = 22;
-            this.label14.Text = "Result: Base64 Encoded Content Key/CPIX document:";
+            this.keyServerCpixLabel.AutoSize = true;
+            this.keyServerCpixLabel.Location = new System.Drawing.Point(0, 168);
+            this.keyServerCpixLabel.Name = "keyServerCpixLabel";
+            this.keyServerCpixLabel.Size = new System.Drawing.Size(268, 13);
+            this.keyServerCpixLabel.TabIndex = 22;
+            this.keyServerCpixLabel.Text = "Result: Base64 Encoded Content Key/CPIX document:";
             // 
             // keySeedIdTextBox
             // 
@@ -584,14 +584,14 @@ namespace EncryptionTools
             this.keySeedIdTextBox.TabIndex = 14;
             this.keySeedIdTextBox.Text = "11111111-1111-1111-1111-111111111111";
             // 
-            // label13
+            // keySeedIdLabel
             // 
-            this.label13.AutoSize = true;
-            this.label13.Location = new System.Drawing.Point(0, 125);
-            this.label13.Name = "label13";
-            this.label13.Size = new System.Drawing.Size(67, 13);
-            this.label13.TabIndex = 15;
-            this.label13.Text = "Key Seed ID";
+            this.keySeedIdLabel.AutoSize = true;
+            this.keySeedIdLabel.Location = new System.Drawing.Point(0, 125);
+            this.keySeedIdLabel.Name = "keySeedIdLabel";
+            this.keySeedIdLabel.Size = new System.Drawing.Size(67, 13);
+            this.keySeedIdLabel.TabIndex = 15;
+            this.keySeedIdLabel.Text = "Key Seed ID";
             // 
             // mgmtKeyTextBox
             // 
@@ -603,14 +603,14 @@ namespace EncryptionTools
             this.mgmtKeyTextBox.TabIndex = 12;
             this.mgmtKeyTextBox.Text = "00000000-0000-0000-0000-000000000000";
             // 
-            // label12
+            // mgmtKeyLabel
             // 
-            this.label12.AutoSize = true;
-            this.label12.Location = new System.Drawing.Point(0, 85);
-            this.label12.Name = "label12";
-            this.label12.Size = new System.Drawing.Size(90, 13);
-            this.label12.TabIndex = 13;
-            this.label12.Text = "Management Key";
+            this.mgmtKeyLabel.AutoSize = true;
+            this.mgmtKeyLabel.Location = new System.Drawing.Point(0, 85);
+            this.mgmtKeyLabel.Name = "mgmtKeyLabel";
+            this.mgmtKeyLabel.Size = new System.Drawing.Size(90, 13);
+            this.mgmtKeyLabel.TabIndex = 13;
+            this.mgmtKeyLabel.Text = "Management Key";
             // 
             // tenantIdTextBox
             // 
@@ -622,14 +622,14 @@ namespace EncryptionTools
             this.tenantIdTextBox.TabIndex = 10;
             this.tenantIdTextBox.Text = "00000000-0000-0000-0000-000000000000";
             // 
-            // label7
+            // tenantIdLabel
             // 
-            this.label7.AutoSize = true;
-            this.label7.Location = new System.Drawing.Point(0, 44);
-            this.label7.Name = "label7";
-            this.label7.Size = new System.Drawing.Size(55, 13);
-            this.label7.TabIndex = 11;
-            this.label7.Text = "Tenant ID";
+            this.tenantIdLabel.AutoSize = true;
+            this.tenantIdLabel.Location = new System.Drawing.Point(0, 44);
+            this.tenantIdLabel.Name = "tenantIdLabel";
+            this.tenantIdLabel.Size = new System.Drawing.Size(55, 13);
+            this.tenantIdLabel.TabIndex = 11;
+            this.tenantIdLabel.Text = "Tenant ID";
             // 
             // baseApiUrlTextBox
             // 
@@ -641,22 +641,22 @@ namespace EncryptionTools
             this.baseApiUrlTextBox.TabIndex = 8;
             this.baseApiUrlTextBox.Text = "https://key-server-management.example/api";
             // 
-            // label10
+            // baseApiUrlLabel
             // 
-            this.label10.AutoSize = true;
-            this.label10.Location = new System.Drawing.Point(0, 4);
-            this.label10.Name = "label10";
-            this.label10.Size = new System.Drawing.Size(131, 13);
-            this.label10.TabIndex = 9;
-            this.label10.Text = "Key Server Base API URL";
+            this.baseApiUrlLabel.AutoSize = true;
+            this.baseApiUrlLabel.Location = new System.Drawing.Point(0, 4);
+            this.baseApiUrlLabel.Name = "baseApiUrlLabel";
+            this.baseApiUrlLabel.Size = new System.Drawing.Size(131, 13);
+            this.baseApiUrlLabel.TabIndex = 9;
+            this.baseApiUrlLabel.Text = "Key Server Base API URL";
             // 
             // encryptCredentialsTab
             // 
             this.encryptCredentialsTab.Controls.Add(this.protectedCredentialsResultTextBox);
-            this.encryptCredentialsTab.Controls.Add(this.label17);
+            this.encryptCredentialsTab.Controls.Add(this.protectedCredentialsResultLabel);
             this.encryptCredentialsTab.Controls.Add(this.protectCredentialsButton);
             this.encryptCredentialsTab.Controls.Add(this.credentialsTextBox);
-            this.encryptCredentialsTab.Controls.Add(this.label16);
+            this.encryptCredentialsTab.Controls.Add(this.credentialsLabel);
             this.encryptCredentialsTab.Location = new System.Drawing.Point(4, 22);
             this.encryptCredentialsTab.Name = "encryptCredentialsTab";
             this.encryptCredentialsTab.Size = new System.Drawing.Size(753, 426);
@@ -675,14 +675,14 @@ namespace EncryptionTools
             this.protectedCredentialsResultTextBox.Size = new System.Drawing.Size(741, 210);
             this.protectedCredentialsResultTextBox.TabIndex = 29;
             // 
-            // label17
+            // protectedCredentialsResultLabel
             // 
-            this.label17.AutoSize = true;
-            this.label17.Location = new System.Drawing.Point(1, 76);
-            this.label17.Name = "label17";
-            this.label17.Size = new System.Drawing.Size(94, 13);
-            this.label17.TabIndex = 30;
-            this.label17.Text = "Result: Encrypted ";
+            this.protectedCredentialsResultLabel.AutoSize = true;
+            this.protectedCredentialsResultLabel.Location = new System.Drawing.Point(1, 76);
+            this.protectedCredentialsResultLabel.Name = "protectedCredentialsResultLabel";
+            this.protectedCredentialsResultLabel.Size = new System.Drawing.Size(94, 13);
+            this.protectedCredentialsResultLabel.TabIndex = 30;
+            this.protectedCredentialsResultLabel.Text = "Result: Encrypted ";
             // 
             // protectCredentialsButton
             // 
@@ -703,23 +703,23 @@ namespace EncryptionTools
             this.credentialsTextBox.Size = new System.Drawing.Size(741, 20);
             this.credentialsTextBox.TabIndex = 26;
             // 
-            // label16
+            // credentialsLabel
             // 
-            this.label16.AutoSize = true;
-            this.label16.Location = new System.Drawing.Point(1, 6);
-            this.label16.Name = "label16";
-            this.label16.Size = new System.Drawing.Size(107, 13);
-            this.label16.TabIndex = 27;
-            this.label16.Text = "Credentials to protect";
+            this.credentialsLabel.AutoSize = true;
+            this.credentialsLabel.Location = new System.Drawing.Point(1, 6);
+            this.credentialsLabel.Name = "credentialsLabel";
+            this.credentialsLabel.Size = new System.Drawing.Size(107, 13);
+            this.credentialsLabel.TabIndex = 27;
+            this.credentialsLabel.Text = "Credentials to protect";
             // 
             // encryptFileTab
             // 
             this.encryptFileTab.Controls.Add(this.decryptFilePasswordButton);
             this.encryptFileTab.Controls.Add(this.encryptFileIvTextBox);
-            this.encryptFileTab.Controls.Add(this.label19);
+            this.encryptFileTab.Controls.Add(this.encryptFileIvLabel);
             this.encryptFileTab.Controls.Add(this.encryptFilePasswordButton);
             this.encryptFileTab.Controls.Add(this.encryptFileKeyTextBox);
-            this.encryptFileTab.Controls.Add(this.label18);
+            this.encryptFileTab.Controls.Add(this.encryptFileKeyLabel);
             this.encryptFileTab.Location = new System.Drawing.Point(4, 22);
             this.encryptFileTab.Name = "encryptFileTab";
             this.encryptFileTab.Padding = new System.Windows.Forms.Padding(3);
@@ -748,14 +748,14 @@ namespace EncryptionTools
             this.encryptFileIvTextBox.TabIndex = 32;
             this.encryptFileIvTextBox.Text = "AAECAwQFBgcICQoLDA0ODw==";
             // 
-            // label19
+            // encryptFileIvLabel
             // 
-            this.label19.AutoSize = true;
-            this.label19.Location = new System.Drawing.Point(3, 48);
-            this.label19.Name = "label19";
-            this.label19.Size = new System.Drawing.Size(100, 13);
-            this.label19.TabIndex = 33;
-            this.label19.Text = "Base64 IV (16 byte)";
+            this.encryptFileIvLabel.AutoSize = true;
+            this.encryptFileIvLabel.Location = new System.Drawing.Point(3, 48);
+            this.encryptFileIvLabel.Name = "encryptFileIvLabel";
+            this.encryptFileIvLabel.Size = new System.Drawing.Size(100, 13);
+            this.encryptFileIvLabel.TabIndex = 33;
+            this.encryptFileIvLabel.Text = "Base64 IV (16 byte)";
             // 
             // encryptFilePasswordButton
             // 
@@ -777,14 +777,14 @@ namespace EncryptionTools
             this.encryptFileKeyTextBox.TabIndex = 29;
             this.encryptFileKeyTextBox.Text = "AAECAwQFBgcICQoLDA0ODxAREhMUFRYXGBkaGxwdHh8=";
             // 
-            // label18
+            // encryptFileKeyLabel
             // 
-            this.label18.AutoSize = true;
-            this.label18.Location = new System.Drawing.Point(3, 7);
-            this.label18.Name = "label18";
-            this.label18.Size = new System.Drawing.Size(236, 13);
-            this.label18.TabIndex = 30;
-            this.label18.Text = "Base64 Key (e.g. 32 bytes for 256 bit length key)";
+            this.encryptFileKeyLabel.AutoSize = true;
+            this.encryptFileKeyLabel.Location = new System.Drawing.Point(3, 7);
+            this.encryptFileKeyLabel.Name = "encryptFileKeyLabel";
+            this.encryptFileKeyLabel.Size = new System.Drawing.Size(236, 13);
+            this.encryptFileKeyLabel.TabIndex = 30;
+            this.encryptFileKeyLabel.Text = "Base64 Key (e.g. 32 bytes for 256 bit length key)";
             // 
             // MainForm
             // 
@@ -828,56 +828,56 @@ namespace EncryptionTools
         private System.Windows.Forms.Label connectionStringLabel;
         private System.Windows.Forms.Button connectButton;
         private System.Windows.Forms.TextBox manualEncryptionKeyTextBox;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label manualEncryptionKeyLabel;
         private System.Windows.Forms.Label decryptedMessageLabel;
         private System.Windows.Forms.TextBox manualDecryptedMessageTextBox;
         private System.Windows.Forms.TextBox connectedEncryptionKeyTextBox;
-        private System.Windows.Forms.Label label2;
-        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.Label connectedEncryptionKeyLabel;
+        private System.Windows.Forms.Label connectedDecryptedMessageLabel;
         private System.Windows.Forms.TextBox connectedDecryptedMessageTextBox;
         private System.Windows.Forms.TabPage generateKeyTab;
         private System.Windows.Forms.TextBox randomKeyTextBox;
-        private System.Windows.Forms.Label label4;
+        private System.Windows.Forms.Label randomKeyLabel;
         private System.Windows.Forms.Button generateRandomKeyButton;
         private System.Windows.Forms.TabPage encryptContentKeyTab;
         private System.Windows.Forms.TextBox keyIdTextBox;
-        private System.Windows.Forms.Label label5;
+        private System.Windows.Forms.Label keyIdLabel;
         private System.Windows.Forms.TextBox contentKeyResult;
-        private System.Windows.Forms.Label label8;
+        private System.Windows.Forms.Label contentKeyResultLabel;
         private System.Windows.Forms.Button generateWithKeySeedButton;
         private System.Windows.Forms.TextBox keySeedTextBox;
-        private System.Windows.Forms.Label label6;
-        private System.Windows.Forms.Label label9;
+        private System.Windows.Forms.Label keySeedLabel;
+        private System.Windows.Forms.Label testCertificateLabel;
         private System.Windows.Forms.Button testCertificateButton;
         private System.Windows.Forms.Button generateCpixWithKeySeedButton;
-        private System.Windows.Forms.Label label11;
+        private System.Windows.Forms.Label separatorLabel;
         private System.Windows.Forms.Button encodeKeyButton;
         private System.Windows.Forms.TabPage keyserverTab;
         private System.Windows.Forms.Button generateCpixKeyServerButton;
         private System.Windows.Forms.TextBox keyServerCpixTextBox;
-        private System.Windows.Forms.Label label14;
+        private System.Windows.Forms.Label keyServerCpixLabel;
         private System.Windows.Forms.TextBox keySeedIdTextBox;
-        private System.Windows.Forms.Label label13;
+        private System.Windows.Forms.Label keySeedIdLabel;
         private System.Windows.Forms.TextBox mgmtKeyTextBox;
-        private System.Windows.Forms.Label label12;
+        private System.Windows.Forms.Label mgmtKeyLabel;
         private System.Windows.Forms.TextBox tenantIdTextBox;
-        private System.Windows.Forms.Label label7;
+        private System.Windows.Forms.Label tenantIdLabel;
         private System.Windows.Forms.TextBox baseApiUrlTextBox;
-        private System.Windows.Forms.Label label10;
+        private System.Windows.Forms.Label baseApiUrlLabel;
         private System.Windows.Forms.Label certThumbprintLabel;
-        private System.Windows.Forms.Label label15;
+        private System.Windows.Forms.Label certThumbprintCaptionLabel;
         private System.Windows.Forms.TabPage encryptCredentialsTab;
         private System.Windows.Forms.TextBox protectedCredentialsResultTextBox;
-        private System.Windows.Forms.Label label17;
+        private System.Windows.Forms.Label protectedCredentialsResultLabel;
         private System.Windows.Forms.Button protectCredentialsButton;
         private System.Windows.Forms.TextBox credentialsTextBox;
-        private System.Windows.Forms.Label label16;
+        private System.Windows.Forms.Label credentialsLabel;
         private System.Windows.Forms.TabPage encryptFileTab;
         private System.Windows.Forms.Button encryptFilePasswordButton;
         private System.Windows.Forms.TextBox encryptFileKeyTextBox;
-        private System.Windows.Forms.Label label18;
+        private System.Windows.Forms.Label encryptFileKeyLabel;
         private System.Windows.Forms.TextBox encryptFileIvTextBox;
-        private System.Windows.Forms.Label label19;
+        private System.Windows.Forms.Label encryptFileIvLabel;
         private System.Windows.Forms.Button decryptFilePasswordButton;
     }
 
