@@ -143,9 +143,7 @@ namespace Alsavex.WorkerRole
 
             LifecycleLogger.Info($"{RoleName} has been started");
 
-            bool result = base.OnStart();
-
-            return result;
+            return base.OnStart();
         }
 
         private void RoleEnvironmentChanging(object sender, RoleEnvironmentChangingEventArgs e)

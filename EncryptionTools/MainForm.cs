@@ -187,9 +187,9 @@ namespace EncryptionTools
             {
                 // The credentials are encrypted as their UTF-8 bytes, and the result is Base64
                 // text.
-                var contentKey = System.Text.Encoding.UTF8.GetBytes(this.credentialsTextBox.Text);
+                var credentialBytes = System.Text.Encoding.UTF8.GetBytes(this.credentialsTextBox.Text);
 
-                protectedCredentialsResultTextBox.Text = this.EncryptWithCertificate(contentKey);
+                protectedCredentialsResultTextBox.Text = this.EncryptWithCertificate(credentialBytes);
             }
             catch (Exception)
             {
@@ -367,16 +367,15 @@ namespace EncryptionTools
         {
             var keyId = new Guid(this.keyIdTextBox.Text);
             var keySeed = Convert.FromBase64String(this.keySeedTextBox.Text);
-            var contentKey = AesContentKey.Generate(keyId, keySeed).Key;
-            return contentKey;
+            return AesContentKey.Generate(keyId, keySeed).Key;
         }
 
         private void GenerateBase64Cpix(byte[] contentKey)
         {
             var keyId = new Guid(this.keyIdTextBox.Text);
             // The container holds exactly one key, under the ID from the key ID box.
-            var cckc = new ContentKeyContainer();
-            cckc.ContentKeys.Add(new ContentKey { Id = keyId, Data = contentKey });
+            var contentKeyContainer = new ContentKeyContainer();
+            contentKeyContainer.ContentKeys.Add(new ContentKey { Id = keyId, Data = contentKey });
 
             var certLocator = new FileDialogX509CertificateLocator();
             MessageBox.Show("First select the ALSAVEX public CER file. It can be found in the deployment package \"Files\" subfolder.");
@@ -388,7 +387,7 @@ namespace EncryptionTools
             var signingCert = certLocator.LoadCertificateWithPrivateKey();
             if (signingCert == null) return;
 
-            var cpixDoc = cckc.ToCpix(cpixEncCert, signingCert);
+            var cpixDoc = contentKeyContainer.ToCpix(cpixEncCert, signingCert);
             contentKeyResult.Text = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(cpixDoc));
         }
 
