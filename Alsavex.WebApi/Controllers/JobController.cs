@@ -29,7 +29,7 @@ namespace Alsavex.WebApi.Controllers
                     ExternalId = job.ExternalId,
                     ExternalType = job.ExternalType,
                     ExternalProvider = job.ExternalProvider,
-                    MessagePublishers = job.MessagePublishers?.Select((Alsavex.WebApi.Models.MessagePublisherSettings settings, int i) => settings.MapToCoreMessagePublisherSettings()).ToList<Alsavex.Messages.Core.IMessagePublisherSettings>() ?? new System.Collections.Generic.List<Alsavex.Messages.Core.IMessagePublisherSettings>(),
+                    MessagePublishers = job.MessagePublishers?.Select((settings, i) => settings.MapToCoreMessagePublisherSettings()).ToList() ?? new System.Collections.Generic.List<Alsavex.Messages.Core.IMessagePublisherSettings>(),
                     JobId = jobId,
                     ContentAcquisition = GetContentLocationSettings(job.ContentAcquisition),
                     ContentPreProcessing = new Alsavex.Messages.Core.ContentPreProcessingSettings
@@ -37,16 +37,16 @@ namespace Alsavex.WebApi.Controllers
                         VideoStreamExpression = mediaMappings?.VideoStreamExpression,
                         AudioFileLanguageExpression = mediaMappings?.AudioFileLanguageExpression,
                         SubtitleFileLanguageExpression = mediaMappings?.SubtitleFileLanguageExpression,
-                        AudioStreams = mediaMappings?.AudioStreams?.Select((Alsavex.WebApi.Models.FileToLanguageMapping m, int i) => new Alsavex.Messages.Core.MediaMapping
+                        AudioStreams = mediaMappings?.AudioStreams?.Select((m, i) => new Alsavex.Messages.Core.MediaMapping
                         {
                             Language = m.Language,
                             FileNameExpression = m.FileNameExpression
-                        }).ToList<Alsavex.Messages.Core.MediaMapping>(),
-                        SubtitleStreams = mediaMappings?.SubtitleStreams?.Select((Alsavex.WebApi.Models.FileToLanguageMapping m, int i) => new Alsavex.Messages.Core.MediaMapping
+                        }).ToList(),
+                        SubtitleStreams = mediaMappings?.SubtitleStreams?.Select((m, i) => new Alsavex.Messages.Core.MediaMapping
                         {
                             Language = m.Language,
                             FileNameExpression = m.FileNameExpression
-                        }).ToList<Alsavex.Messages.Core.MediaMapping>()
+                        }).ToList()
                     },
                     ContentProcessing = new Alsavex.Messages.Core.ContentProcessingSettings
                     {
@@ -71,7 +71,7 @@ namespace Alsavex.WebApi.Controllers
                 // The location uses submitJob.JobId, which equals jobId, so the Location header
                 // and the response body name the same job.
                 System.Uri uri = new System.Uri(base.Url.Content(string.Format("Job/{0}", submitJob.JobId)));
-                return base.Created<Alsavex.WebApi.Models.JobCreatedResponse>(uri, new Alsavex.WebApi.Models.JobCreatedResponse
+                return base.Created(uri, new Alsavex.WebApi.Models.JobCreatedResponse
                 {
                     JobId = jobId,
                     TenantId = tenantId,
@@ -80,13 +80,13 @@ namespace Alsavex.WebApi.Controllers
                     ExternalProvider = job.ExternalProvider
                 });
             }
-            catch (System.Exception arg)
+            catch (System.Exception exception)
             {
                 // Only exceptions that carry a public message have their text returned. All
                 // others, including null references from absent sections, get one generic message
                 // so internal details are not exposed.
-                Alsavex.Core.Validation.IPublicMessageException ex = arg as Alsavex.Core.Validation.IPublicMessageException;
-                return base.BadRequest((ex != null) ? ex.PublicMessage : "An API error has occurred.");
+                Alsavex.Core.Validation.IPublicMessageException publicMessageException = exception as Alsavex.Core.Validation.IPublicMessageException;
+                return base.BadRequest((publicMessageException != null) ? publicMessageException.PublicMessage : "An API error has occurred.");
             }
         }
         private void SetKeyIdAndContentKey(Alsavex.Messages.Core.ContentProcessingSettings contentProcessing, Alsavex.WebApi.Models.Processing processing, System.Collections.Generic.IEnumerable<string> trustedThumbprints)
@@ -99,7 +99,7 @@ namespace Alsavex.WebApi.Controllers
             {
                 // A content key must be exactly 16 bytes. Any other length throws, and the caller
                 // turns that into a bad request.
-                Alsavex.Core.Validation.Validator.Contract.ValidateLength(keyMaterial.ContentKey, "ContentKey", new int?(16), null, null, null);
+                Alsavex.Core.Validation.Validator.Contract.ValidateLength(keyMaterial.ContentKey, "ContentKey", 16, null, null, null);
                 contentProcessing.KeyId = keyMaterial.KeyId;
                 contentProcessing.Base64ContentKey = System.Convert.ToBase64String(keyMaterial.ContentKey);
                 return;
@@ -107,11 +107,10 @@ namespace Alsavex.WebApi.Controllers
             // With no key material and DRM not requested, KeyId and Base64ContentKey stay unset.
             if (processing.UseDrmProtection)
             {
-                Alsavex.Messages.Core.ContentProcessingSettings settings = contentProcessing;
                 System.Guid? keyId = processing.KeyId;
                 // A caller-supplied KeyId is kept even when the key itself is generated, so the
                 // key id can be known before the job runs.
-                settings.KeyId = new System.Guid?((keyId == null) ? System.Guid.NewGuid() : keyId.GetValueOrDefault());
+                contentProcessing.KeyId = (keyId == null) ? System.Guid.NewGuid() : keyId.GetValueOrDefault();
                 // The generated content key is 16 random bytes from the cryptographic generator,
                 // matching the length demanded of supplied keys.
                 byte[] key = new byte[16];
@@ -127,7 +126,7 @@ namespace Alsavex.WebApi.Controllers
         {
             // Gives a ratio only when both sides are given: 1920 and 1080 give about 1.778. A zero
             // height makes the double division return infinity or NaN rather than throw.
-            return width.HasValue && height.HasValue ? new double?(width.GetValueOrDefault() / height.GetValueOrDefault()) : default(double?);
+            return width.HasValue && height.HasValue ? width.GetValueOrDefault() / height.GetValueOrDefault() : default(double?);
         }
         private static Alsavex.Messages.Core.ContentLocationSettings GetContentLocationSettings(Alsavex.WebApi.Models.Storage storage)
         {
@@ -168,13 +167,13 @@ namespace Alsavex.WebApi.Controllers
             // so the command always carries at least the default set.
             if (processing.VideoRepresentations == null || processing.VideoRepresentations.Count == 0)
             {
-                return new Alsavex.Core.MediaProcessing.VideoRepresentations().Get(videoFormat).ToList<Alsavex.Messages.Core.VideoRepresentation>();
+                return new Alsavex.Core.MediaProcessing.VideoRepresentations().Get(videoFormat).ToList();
             }
             // Bitrates are decimal, so the division below stays exact. Each rendition's TimeFactor
             // is its bitrate relative to the lowest one: with 400, 1200 and 3000 kbps the factors
             // are 1, 3 and 7.5. A minimum of zero makes the division throw, and the request ends
             // in a bad request.
-            decimal minBitrate = processing.VideoRepresentations.Min((Alsavex.WebApi.Models.TargetVideoRepresentation rep) => rep.BitrateInKbps);
+            decimal minBitrate = processing.VideoRepresentations.Min(rep => rep.BitrateInKbps);
             return processing.VideoRepresentations.Select(delegate (Alsavex.WebApi.Models.TargetVideoRepresentation representation)
             {
                 return new Alsavex.Messages.Core.VideoRepresentation
@@ -184,7 +183,7 @@ namespace Alsavex.WebApi.Controllers
                     Height = representation.Height,
                     TimeFactor = representation.BitrateInKbps / minBitrate
                 };
-            }).ToList<Alsavex.Messages.Core.VideoRepresentation>();
+            }).ToList();
         }
     }
 }
