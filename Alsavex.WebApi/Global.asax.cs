@@ -3,10 +3,8 @@ using Alsavex.Core.Encryption;
 using Alsavex.Core.NServiceBus;
 using Alsavex.Core.Reporting;
 using Alsavex.Init;
-using Alsavex.Init.Dependencies;
 using Alsavex.WebApi.Filters;
 using Alsavex.WebApi.Security;
-using System.Collections.Generic;
 using System.Net.Http.Formatting;
 using System.Web;
 using System.Web.Http;
@@ -64,7 +62,7 @@ namespace Alsavex.WebApi
 				_resolver = InfrastructureInitializer.InitWithServiceBusForWeb(
 					typeof(Global).Namespace,
 					new ConfigFileConfigurationStrategy(),
-					(List<IResolver>)null);
+					null);
 			}
 
 			// Attribute routes must be mapped before EnsureInitialized, which freezes the

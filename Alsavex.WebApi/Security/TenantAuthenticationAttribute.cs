@@ -101,9 +101,7 @@ namespace Alsavex.WebApi.Security
 
     public async Task<System.Net.Http.HttpResponseMessage> ExecuteAsync(CancellationToken cancellationToken)
     {
-      var response = await InnerResult.ExecuteAsync(cancellationToken);
-
-      return response;
+      return await InnerResult.ExecuteAsync(cancellationToken);
     }
   }
 }

@@ -37,8 +37,7 @@ namespace Alsavex.WebApi.Swagger
 
     private static IEnumerable<PropertyInfo> GetPropertyInfoWithInternalMessagePropertyAttribute(Type type)
     {
-      var propertyInfos = type.GetProperties().Where(p => null != p.GetCustomAttributes(typeof(InternalMessagePropertyAttribute), true).FirstOrDefault());
-      return propertyInfos;
+      return type.GetProperties().Where(p => null != p.GetCustomAttributes(typeof(InternalMessagePropertyAttribute), true).FirstOrDefault());
     }
   }
 }
