@@ -28,7 +28,7 @@ namespace Alsavex.MediaProcessing
 
 		public static int GeneralPurposeMediaFormatsVersion = 6;
 		public static readonly Guid WidevineCencProtectionSystemId = new Guid("edef8ba9-79d6-4ace-a3c8-27dcd51d21ed");
-		public static readonly Guid PlayReadyCencProtectionsystemId = new Guid("9a04f079-9840-4286-ab92-e65be0885f95");
+		public static readonly Guid PlayReadyCencProtectionSystemId = new Guid("9a04f079-9840-4286-ab92-e65be0885f95");
 		/// <summary>
 		/// Fixed culture so numbers formatted into tool arguments do not depend on the machine's
 		/// locale.

@@ -48,13 +48,13 @@ namespace Alsavex.MediaProcessing.Protecting
 			//		  tag.
 
 			//Widevine Protection System XML
-			byte[] psshBoxContents = GenerateWidevinePsshBoxContents(keyId);
+			byte[] widevinePsshBoxContents = GenerateWidevinePsshBoxContents(keyId);
 
 			//PlayReady Protection System XML
 			byte[] playReadyPsshBoxContents = GeneratePlayReadyPsshBoxContents(keyId);
 
 			//Generate the CryptXml containing the encryption declaration encoded for input to MP4Box
-			string cryptXml = GenerateCryptXml(keyId, contentKey, playReadyPsshBoxContents, psshBoxContents);
+			string cryptXml = GenerateCryptXml(keyId, contentKey, playReadyPsshBoxContents, widevinePsshBoxContents);
 
 			token.SendHeartbeat();
 			var cryptXmlFile = Path.Combine(workingFolder.FullName, "crypt.xml");
@@ -88,46 +88,46 @@ namespace Alsavex.MediaProcessing.Protecting
 		public ProcessingResult UpdateDrmMetadata(FileInfo manifestFile, Guid keyId, ProcessingToken token)
 		{
 			
-			var encodingResult = new ProcessingResult {OutputFilePath = manifestFile.FullName, LogOutput = string.Empty, Success = true};
+			var result = new ProcessingResult {OutputFilePath = manifestFile.FullName, LogOutput = string.Empty, Success = true};
 			var dashDocument = XDocument.Load(manifestFile.FullName);
 
 			// Only AdaptationSets directly under a root-level Period are visited.
 			var adaptationSets = dashDocument.Root.Elements(DashConstants.PeriodName).Elements(DashConstants.AdaptationSetName).ToArray();
-			encodingResult.LogOutput += "Found {0} adaptation sets.".FormatWith(adaptationSets.Length);
+			result.LogOutput += "Found {0} adaptation sets.".FormatWith(adaptationSets.Length);
 
 			foreach (var adaptationSet in adaptationSets)
 			{
 				var existingContentProtection = adaptationSet.Elements(DashConstants.ContentProtectionName).ToArray();
 
-				encodingResult.LogOutput += "Found {0} ContentProtection elements in adaptation set.".FormatWith(existingContentProtection.Length);
+				result.LogOutput += "Found {0} ContentProtection elements in adaptation set.".FormatWith(existingContentProtection.Length);
 
 				//clear adaptation set - do nothing
 				if (existingContentProtection.Length == 0)
 				{
-					encodingResult.LogOutput += "Skipping clear adaptation set.";
+					result.LogOutput += "Skipping clear adaptation set.";
 					continue;
 				}
 
 				//Widevine Protection System XML
-				byte[] psshBoxContents = GenerateWidevinePsshBoxContents(keyId);
+				byte[] widevinePsshBoxContents = GenerateWidevinePsshBoxContents(keyId);
 
 				//PlayReady Protection System XML
 				byte[] playReadyPsshBoxContents = GeneratePlayReadyPsshBoxContents(keyId);
 
 				var firstContentProtection = existingContentProtection.First();
 
-				var widevineSignaling = CreateWidevineSignaling(psshBoxContents);
-				encodingResult.LogOutput += "Adding Widevine signaling: {0}".FormatWith(widevineSignaling);
+				var widevineSignaling = CreateWidevineSignaling(widevinePsshBoxContents);
+				result.LogOutput += "Adding Widevine signaling: {0}".FormatWith(widevineSignaling);
 				firstContentProtection.AddAfterSelf(widevineSignaling);
 
 				var playReadySignaling = CreatePlayReadySignaling(playReadyPsshBoxContents);
-				encodingResult.LogOutput += "Adding PlayReady signaling: {0}".FormatWith(playReadySignaling);
+				result.LogOutput += "Adding PlayReady signaling: {0}".FormatWith(playReadySignaling);
 				// Both are inserted directly after the first existing element, so the final order
 				// is existing, PlayReady, Widevine.
 				firstContentProtection.AddAfterSelf(playReadySignaling);
 			}
 
-			encodingResult.LogOutput += "Saving output.";
+			result.LogOutput += "Saving output.";
 
 			token.SendHeartbeat();
 			// The whole document is already in memory, so truncating the file it came from is
@@ -137,7 +137,7 @@ namespace Alsavex.MediaProcessing.Protecting
 				Encoding = Encoding.UTF8, Indent = true, IndentChars = "\t" }))
 				dashDocument.Save(xmlWriter);
 
-			return encodingResult;
+			return result;
 		}
 
 		/// <summary>
@@ -238,7 +238,7 @@ namespace Alsavex.MediaProcessing.Protecting
 
 			//PlayReady 
 			var playReadySystemId = new XElement("BS");
-			playReadySystemId.SetAttributeValue("ID128", CalsatoToolkit.ByteArrayToHexString(Constants.PlayReadyCencProtectionsystemId.ToBigEndianByteArray()));
+			playReadySystemId.SetAttributeValue("ID128", CalsatoToolkit.ByteArrayToHexString(Constants.PlayReadyCencProtectionSystemId.ToBigEndianByteArray()));
 			var playReadyPssh = new XElement("BS");
 			playReadyPssh.SetAttributeValue("data64", Convert.ToBase64String(playReadyPsshBoxContents));
 			var playReadyPsshDataBlock = new XElement("DRMInfo", playReadySystemId, playReadyPssh);
@@ -261,8 +261,8 @@ namespace Alsavex.MediaProcessing.Protecting
 		{
 			var cp = new XElement(DashConstants.ContentProtectionName);
 			cp.SetAttributeValue("value", "MSPR 2.0");
-			cp.SetAttributeValue("schemeIdUri", DashConstants.GetProtectionSystemSchemeIdUri(Constants.PlayReadyCencProtectionsystemId));
-			var boxContents = CreatePsshBox(Constants.PlayReadyCencProtectionsystemId, psshData);
+			cp.SetAttributeValue("schemeIdUri", DashConstants.GetProtectionSystemSchemeIdUri(Constants.PlayReadyCencProtectionSystemId));
+			var boxContents = CreatePsshBox(Constants.PlayReadyCencProtectionSystemId, psshData);
 			var pssh = new XElement(DashConstants.PsshName, Convert.ToBase64String(boxContents));
 			cp.Add(pssh);
 			var pro = new XElement(DashConstants.ProName, Convert.ToBase64String(psshData));
@@ -425,8 +425,8 @@ namespace Alsavex.MediaProcessing.Protecting
 			if (size == 1) throw new NotSupportedException("64-bit box size is not supported.");
 			// The position is just past the size field, so 4 is added back to measure from the box
 			// start.
-			var extraSize = dataStream.Length - dataStream.Position + 4; //Include the size length
-			if(size > extraSize) throw new InvalidDataException("Box extends past the end of the file.");
+			var remainingSize = dataStream.Length - dataStream.Position + 4; //Include the size length
+			if(size > remainingSize) throw new InvalidDataException("Box extends past the end of the file.");
 		}
 
 		/// <summary>
