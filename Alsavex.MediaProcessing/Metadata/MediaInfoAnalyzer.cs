@@ -52,18 +52,18 @@ namespace Alsavex.MediaProcessing.Metadata
                     // Width over height gives the storage ratio, for example 720/576 = 1.25.
                     // Dividing the display ratio by it gives the pixel ratio, for example
                     // 1.778/1.25 ≈ 1.42.
-                    var sampleAspectRatio = (((double) width) / height);
-                    var sampleAspectRatio2 = displayAspectRatio / sampleAspectRatio;
+                    var storageAspectRatio = (((double) width) / height);
+                    var sampleAspectRatio = displayAspectRatio / storageAspectRatio;
                     result.Add(new MediaStream
                     {
-                        Index = GetStreamIndex(stream, ffprobeResult.streams.Where(stream1 => stream1.codec_type == "video").ToList()),
+                        Index = GetStreamIndex(stream, ffprobeResult.streams.Where(ffprobeStream => ffprobeStream.codec_type == "video").ToList()),
                         MediaType = MediaType.Video,
                         Language = GetValue(stream.Language, "und"),
                         Duration = TimeSpan.FromMilliseconds(GetValue(stream.Duration, generalInfoDuration)),
                         BitRate = GetBitRateInKbytes(stream),
                         CodecName = GetValue(stream.Format, "unknown"),
                         DisplayAspectRatio = displayAspectRatio,
-                        SampleAspectRatio = sampleAspectRatio2,
+                        SampleAspectRatio = sampleAspectRatio,
                         FrameRate = stream.FrameRate,
                         IsVideoInterlaced = GetValue(stream.miGetString("ScanType"), "unknown") != "Progressive",
                         Width = width,
@@ -78,7 +78,7 @@ namespace Alsavex.MediaProcessing.Metadata
                 {
                     result.Add(new MediaStream
                     {
-                        Index = GetStreamIndex(stream, ffprobeResult.streams.Where(stream1 => stream1.codec_type == "audio").ToList()),
+                        Index = GetStreamIndex(stream, ffprobeResult.streams.Where(ffprobeStream => ffprobeStream.codec_type == "audio").ToList()),
                         MediaType = MediaType.Audio,
                         Language = GetValue(stream.Language, "und"),
                         Duration = TimeSpan.FromMilliseconds(GetValue(stream.Duration, generalInfoDuration)),
@@ -124,7 +124,7 @@ namespace Alsavex.MediaProcessing.Metadata
                 {
                     result.Add(new MediaStream()
                     {
-                        Index = GetStreamIndex(stream, ffprobeResult.streams.Where(stream1 => stream1.codec_type == "subtitle").ToList()),
+                        Index = GetStreamIndex(stream, ffprobeResult.streams.Where(ffprobeStream => ffprobeStream.codec_type == "subtitle").ToList()),
                         MediaType = MediaType.Subtitle,
                         Language = GetValue(stream.Language, "und"),
                         CodecName = stream.Format ?? string.Empty,
@@ -198,8 +198,7 @@ namespace Alsavex.MediaProcessing.Metadata
             int xmlIndex = 0;
             foreach (XElement track in allTracks)
             {
-                var value = track.Attribute("type")?.Value;
-                switch (value)
+                switch (track.Attribute("type")?.Value)
                 {
                     case "Video":
                         videoTracks.Add(new TrackItem(track, xmlIndex));
@@ -242,9 +241,9 @@ namespace Alsavex.MediaProcessing.Metadata
                 var height = t.Element.GetSubelementValue("Sampled_Height", -1);
                 if (height <= 0)
                     height = t.Element.GetSubelementValue("Height", 0);
-                var sampleAspectRatio = (((double) width) / height);
+                var storageAspectRatio = (((double) width) / height);
                 
-                var sampleAspectRatio2 = displayAspectRatio / sampleAspectRatio;
+                var sampleAspectRatio = displayAspectRatio / storageAspectRatio;
                 result.Add(new MediaStream
                                {
                                    Index = GetStreamIndex(t.Element, t.XmlIndex, ffprobeResult.streams.Where(stream => stream.codec_type == "video").ToList()),
@@ -254,7 +253,7 @@ namespace Alsavex.MediaProcessing.Metadata
                                    BitRate = GetBitRateInKbytes(t.Element),
                                    CodecName = t.Element.GetSubelementValue("Codec", "unknown"),
                                    DisplayAspectRatio = displayAspectRatio,
-                                   SampleAspectRatio = sampleAspectRatio2,
+                                   SampleAspectRatio = sampleAspectRatio,
                                    FrameRate = t.Element.GetSubelementValue("FrameRate", 0d),
                                    IsVideoInterlaced = t.Element.GetSubelementValue("ScanType", "unknown") != "Progressive",
                                    Width = width,
