@@ -37,12 +37,12 @@ namespace Alsavex.MediaProcessing.CommandlineParser
 			}
 
 			// Encoding position
-			var match = MatchTimeSpan(line, @"frame=.+size=.+time=(.*?) bitrate");
+			var position = MatchTimeSpan(line, @"frame=.+size=.+time=(.*?) bitrate");
 			// Only a position later than the last one counts, so repeated or older times are not
 			// reported.
-			if (match != null && (_match.CurrentEncodingPosition == null || match > _match.CurrentEncodingPosition))
+			if (position != null && (_match.CurrentEncodingPosition == null || position > _match.CurrentEncodingPosition))
 			{
-				_match.CurrentEncodingPosition = match;
+				_match.CurrentEncodingPosition = position;
 				return _match;
 			}
 
