@@ -62,8 +62,8 @@ namespace Alsavex.MediaProcessing
 			if (!File.Exists(path))
 				return path;
 
-			string uniqueRender = Path.GetFileNameWithoutExtension(path) + "-" + System.Guid.NewGuid() + Path.GetExtension(path);
-			return Path.Combine(Path.GetDirectoryName(path), uniqueRender);
+			string uniqueFileName = Path.GetFileNameWithoutExtension(path) + "-" + System.Guid.NewGuid() + Path.GetExtension(path);
+			return Path.Combine(Path.GetDirectoryName(path), uniqueFileName);
 		}
 	}
 }
