@@ -26,8 +26,8 @@ namespace Alsavex.MediaProcessing.AudioEncoding
             var totalSecondsFormatted = $"{totalMilliseconds/1000}.{totalMilliseconds%1000:D3}";
 
             // Capped at stereo at 64000 bit/s per channel, e.g. 6 channels gives 2 and 128000.
-            var targetChannels = Math.Min(2,channels);
-            var targetBitrate = 64000*targetChannels;
+            var targetChannels = Math.Min(Constants.MaxAudioChannels,channels);
+            var targetBitrate = Constants.AudioBitratePerChannel*targetChannels;
             // Silence from aevalsrc follows the source, and -t cuts the result to the reference
             // length, so a short source is padded.
             var encodingParameters = $"-f lavfi -analyzeduration 2147483647 -probesize 2147483647 -i \"amovie={FfmpegFilterParameterEscape(audioStreamFile.FullName)}:streams=0 [a0]; aevalsrc=0 [a1]; [a0] [a1] concat=v=0:a=1 [out0]\" -map 0:0 -vn -sn -c:a aac -ac {targetChannels} -b:a {targetBitrate} -t {totalSecondsFormatted} -nostats \"{outputAudioMp4File.FullName}\"";
