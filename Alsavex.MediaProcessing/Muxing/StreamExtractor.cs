@@ -88,8 +88,7 @@ namespace Alsavex.MediaProcessing.Muxing
 			ProcessingToken token)
 		{
 			// Ensure the target directory exists.
-			DirectoryInfo targetDirectory = targetFile.Directory;
-			IoHelper.EnsureDirectoryExists(targetDirectory);
+			IoHelper.EnsureDirectoryExists(targetFile.Directory);
 
 			// Remove target file if it exists.
 			IoHelper.EnsureTargetFileDoesNotExist(targetFile);

@@ -79,8 +79,7 @@ namespace Alsavex.MediaProcessing.Packaging
 			{
 				// Manipulate the manifest.
 				token.SendHeartbeat();
-				var manifestManipulator = new ManifestManipulator();
-				manifestManipulator.CorrectManifest(outputPath);
+				new ManifestManipulator().CorrectManifest(outputPath);
 			}
 
 			return new ProcessingResult

@@ -41,8 +41,7 @@ namespace Alsavex.MediaProcessing.Protecting
 		{
 			Validator.Argument.ValidateIsNotNull(bytes, "bytes", errorCode: ErrorCodes.ContractOperationFailed);
 			// Uppercase pairs without separators. Example: {0x0A, 0xFF} gives "0AFF".
-			var hexString = BitConverter.ToString(bytes);
-			return hexString.Replace("-", "");
+			return BitConverter.ToString(bytes).Replace("-", "");
 		}
 	}
 }

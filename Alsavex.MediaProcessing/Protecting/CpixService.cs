@@ -52,12 +52,11 @@ namespace Alsavex.MediaProcessing.Protecting
                 message: "No content keys could be extracted from the CPIX document. {0}".FormatWith(
                     "This can happen if the CPIX document was not well formed, the CPIX signature was not valid or the content key encryption was not done with the correct ALSAVEX certificate."));
             // One element per key, in container order.
-            var ret = container.ContentKeys.Select(key => new CpixElement
+            return container.ContentKeys.Select(key => new CpixElement
             {
                 KeyId = key.Id,
                 ContentKey = key.Data
             }).ToList();
-            return ret;
         }
     }
 }
