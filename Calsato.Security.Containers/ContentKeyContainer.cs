@@ -422,23 +422,23 @@ namespace Calsato.Security.Containers
                     continue;
                 }
 
-                var docKey = deliveryData.DocumentKey?.Data?.Secret?.EncryptedValue?.CipherData?.CipherValue;
+                var encryptedDocumentKey = deliveryData.DocumentKey?.Data?.Secret?.EncryptedValue?.CipherData?.CipherValue;
 
-                if (docKey == null)
+                if (encryptedDocumentKey == null)
                 {
                     continue;
                 }
 
-                var macKeyValue = deliveryData.MacKey?.Key?.CipherData?.CipherValue;
+                var encryptedMacKey = deliveryData.MacKey?.Key?.CipherData?.CipherValue;
 
-                if (macKeyValue == null)
+                if (encryptedMacKey == null)
                 {
                     continue;
                 }
 
                 // Decryption of document and MAC keys
-                documentKey = decryptionCertPrivateKey.Decrypt(docKey, fOAEP: true);
-                macKey = decryptionCertPrivateKey.Decrypt(macKeyValue, fOAEP: true);
+                documentKey = decryptionCertPrivateKey.Decrypt(encryptedDocumentKey, fOAEP: true);
+                macKey = decryptionCertPrivateKey.Decrypt(encryptedMacKey, fOAEP: true);
 
                 break;
             }
@@ -481,9 +481,7 @@ namespace Calsato.Security.Containers
                 {
                     var computedContentKeyMac = hmac.ComputeHash(contentKeyEncryptionResult);
 
-                    var macEq = computedContentKeyMac.SequenceEqual(cpixContentKeyMac);
-
-                    if (!macEq)
+                    if (!computedContentKeyMac.SequenceEqual(cpixContentKeyMac))
                     {
                         throw new InvalidCpixException($"The MAC of the encrypted content key (ID: {cpixContentKey.Id}) is invalid. " +
                                                        "The content key is tampered and cannot be trusted.");
@@ -491,7 +489,7 @@ namespace Calsato.Security.Containers
                 }
 
                 var contentKeyEncryptionIv = contentKeyEncryptionResult.Take(16).ToArray();
-                var escData = contentKeyEncryptionResult.Skip(16).ToArray();
+                var encryptedContentKeyData = contentKeyEncryptionResult.Skip(16).ToArray();
 
                 // Decryption of content key
                 byte[] contentKeyData;
@@ -507,7 +505,7 @@ namespace Calsato.Security.Containers
                 })
                 using (var decryptor = aes.CreateDecryptor())
                 {
-                    contentKeyData = decryptor.TransformFinalBlock(escData, 0, escData.Length);
+                    contentKeyData = decryptor.TransformFinalBlock(encryptedContentKeyData, 0, encryptedContentKeyData.Length);
                     aes.Clear();
                 }
 
