@@ -187,9 +187,9 @@ namespace Calsato.Security.Containers
                 }
             }
 
-            using (var _signingKey = new RSACryptoServiceProvider())
+            using (var exportedSigningKey = new RSACryptoServiceProvider())
             {
-                _signingKey.ImportParameters(signingKey.ExportParameters(true));
+                exportedSigningKey.ImportParameters(signingKey.ExportParameters(true));
                 var xmlDocument = new XmlDocument();
                 xmlDocument.LoadXml(xml);
                 var reference = new Reference()
@@ -200,7 +200,7 @@ namespace Calsato.Security.Containers
                 reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
                 var signedXml = new SignedXml(xmlDocument)
                 {
-                    SigningKey = _signingKey
+                    SigningKey = exportedSigningKey
                 };
                 signedXml.AddReference(reference);
                 signedXml.SignedInfo.SignatureMethod = Identifier.XmlDsigRsaSha512;
@@ -254,34 +254,34 @@ namespace Calsato.Security.Containers
             xmlNamespaceManager.AddNamespace(XmlPrefix.DigitalSignature, XmlNamespace.DigitalSignature);
             xmlNamespaceManager.AddNamespace(XmlPrefix.Pskc, XmlNamespace.Pskc);
             xmlNamespaceManager.AddNamespace(XmlPrefix.Encryption, XmlNamespace.Encryption);
-            var signatureXmlNode = default(XmlNodeList);
+            var signatureXmlNodes = default(XmlNodeList);
 
             try
             {
                 xmlDocument.LoadXml(pskc);
-                signatureXmlNode = xmlDocument.SelectNodes($"/{XmlPrefix.Pskc}:KeyContainer/{XmlPrefix.DigitalSignature}:Signature", xmlNamespaceManager);
+                signatureXmlNodes = xmlDocument.SelectNodes($"/{XmlPrefix.Pskc}:KeyContainer/{XmlPrefix.DigitalSignature}:Signature", xmlNamespaceManager);
             }
             catch (Exception e)
             {
                 throw new InvalidPskcException("Invalid PSKC provided.", e);
             }
 
-            if (signatureXmlNode.Count < 1)
+            if (signatureXmlNodes.Count < 1)
             {
                 throw new InvalidPskcException("The signature XML-element is missing.");
             }
-            if (signatureXmlNode.Count > 1)
+            if (signatureXmlNodes.Count > 1)
             {
                 throw new InvalidPskcException("Only 1 signature XML-element must be present.");
             }
 
-            var certificateXmlNode = signatureXmlNode[0].SelectNodes($"{XmlPrefix.DigitalSignature}:KeyInfo/{XmlPrefix.DigitalSignature}:X509Data/{XmlPrefix.DigitalSignature}:X509Certificate", xmlNamespaceManager);
+            var certificateXmlNodes = signatureXmlNodes[0].SelectNodes($"{XmlPrefix.DigitalSignature}:KeyInfo/{XmlPrefix.DigitalSignature}:X509Data/{XmlPrefix.DigitalSignature}:X509Certificate", xmlNamespaceManager);
 
-            if (certificateXmlNode.Count < 1)
+            if (certificateXmlNodes.Count < 1)
             {
                 throw new InvalidPskcException("The signature XML-element does not contain the certificate of the signer.");
             }
-            if (certificateXmlNode.Count > 1)
+            if (certificateXmlNodes.Count > 1)
             {
                 throw new InvalidPskcException("Only 1 certificate of the signer must be present in the signature XML-element.");
             }
@@ -290,7 +290,7 @@ namespace Calsato.Security.Containers
 
             try
             {
-                signingCertificate = new X509Certificate2(Convert.FromBase64String(certificateXmlNode[0].InnerText));
+                signingCertificate = new X509Certificate2(Convert.FromBase64String(certificateXmlNodes[0].InnerText));
             }
             catch (Exception e)
             {
@@ -298,7 +298,7 @@ namespace Calsato.Security.Containers
             }
 
             var signedXml = new SignedXml(xmlDocument);
-            signedXml.LoadXml((XmlElement)signatureXmlNode[0]);
+            signedXml.LoadXml((XmlElement)signatureXmlNodes[0]);
 
             if (!signedXml.CheckSignature(signingCertificate, true))
             {
