@@ -14,15 +14,15 @@ namespace Alsavex.Messages.Validation
             if (value == null)
                 return true;
 
-            var s = value as string;
+            var base64Key = value as string;
 
-            if (s == null)
+            if (base64Key == null)
                 return false;
 
             byte[] bytes;
             try
             {
-                bytes = Convert.FromBase64String(s);
+                bytes = Convert.FromBase64String(base64Key);
             }
             catch (FormatException)
             {
