@@ -101,7 +101,7 @@ namespace Alsavex.Infrastructure.Aspera
 				                                                                    {
 					                                                                    asperaException = new AsperaTransferException("Failed to establish connection, operation timed out!")
 					                                                                                      {
-						                                                                                      ErrorCode = 12
+						                                                                                      ErrorCode = AsperaTransferException.ConnectionTimeout
 					                                                                                      };
 																						
 					                                                                    _faspManager.terminateTransfer(
@@ -119,7 +119,7 @@ namespace Alsavex.Infrastructure.Aspera
 				                                                                    //stop the transfer immediately because we don't need to download that file:
 				                                                                    asperaException = new AsperaTransferException("Aborting operation on purpose!")
 					                                                                                  {
-						                                                                                  ErrorCode = 28
+						                                                                                  ErrorCode = AsperaTransferException.UserAbortedOperation
 					                                                                                  };
 																					
 				                                                                    _faspManager.terminateTransfer(session.Id);
@@ -135,13 +135,13 @@ namespace Alsavex.Infrastructure.Aspera
 
 			// No error, or the deliberate abort, means the server was reached and the path could
 			// be read.
-			if (asperaException == null || asperaException.ErrorCode == 28) //if not an exception in initialization, i.e. connectivity problem
+			if (asperaException == null || asperaException.ErrorCode == AsperaTransferException.UserAbortedOperation) //if not an exception in initialization, i.e. connectivity problem
 			{
 				return;
 			}
 
 			// Code 43 (file or directory not found) is surfaced as an IOException.
-			if (asperaException.ErrorCode == 43)
+			if (asperaException.ErrorCode == AsperaTransferException.FileOrDirectoryNotFound)
 			{
 				throw new IOException(asperaException.Message, asperaException);
 			}
