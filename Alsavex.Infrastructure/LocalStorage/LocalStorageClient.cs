@@ -128,11 +128,11 @@ namespace Alsavex.Infrastructure.LocalStorage
                 {
                     // Get the number of characters left for the filename and keep
                     // only that many of the original filename.
-                    int overBy = 257 - sanitizedDirectory.Length - extension.Length - i.ToString().Length;
+                    int charactersLeft = 257 - sanitizedDirectory.Length - extension.Length - i.ToString().Length;
                     // Thrown when the directory, extension and counter leave no room for even one
                     // character of the name.
-                    if (overBy < 1) throw new IOException("The directory structure is too deep - not possible to create a valid file name.");
-                    targetFilePath = Path.Combine(sanitizedDirectory, $"{fileName.Substring(0, overBy)}_{i}{extension}");
+                    if (charactersLeft < 1) throw new IOException("The directory structure is too deep - not possible to create a valid file name.");
+                    targetFilePath = Path.Combine(sanitizedDirectory, $"{fileName.Substring(0, charactersLeft)}_{i}{extension}");
                 }
 
                 // Advance the counter so we don't get an infinite loop if there's

@@ -24,13 +24,13 @@ namespace Alsavex.Infrastructure.Logging
         {
             var config = new LoggingConfiguration();
 
-            var levelLevel = NLog.LogLevel.Info;
+            var minLevel = NLog.LogLevel.Info;
 
             try
             {
                 // If the level name is not one NLog knows, FromString throws ArgumentException and
                 // the level stays at Info.
-                levelLevel = NLog.LogLevel.FromString(logLevel.ToString());
+                minLevel = NLog.LogLevel.FromString(logLevel.ToString());
             }
             catch (ArgumentException)
             {}
@@ -38,9 +38,9 @@ namespace Alsavex.Infrastructure.Logging
             // Drops messages from this one NServiceBus logger in all three targets; IgnoreFinal
             // also stops any later rule from writing them.
             var filter = new ConditionBasedFilter { Condition = "equals('${logger}','NServiceBus.Timeout.Hosting.Windows.TimeoutPersisterReceiver')", Action = FilterResult.IgnoreFinal };
-            DefineBlobLogging(serviceName, config, levelLevel, filter);
-            DefineFileLogging(serviceName, config, levelLevel, filter);
-            DefineConsoleLogging(config, levelLevel, filter);
+            DefineBlobLogging(serviceName, config, minLevel, filter);
+            DefineFileLogging(serviceName, config, minLevel, filter);
+            DefineConsoleLogging(config, minLevel, filter);
 
             NLog.LogManager.Configuration = config;
             // NServiceBus logging is routed through NLog only after the configuration above is in
@@ -49,7 +49,7 @@ namespace Alsavex.Infrastructure.Logging
 
         }
 
-        private static void DefineBlobLogging(string serviceName, LoggingConfiguration config, NLog.LogLevel levelLevel, ConditionBasedFilter filter)
+        private static void DefineBlobLogging(string serviceName, LoggingConfiguration config, NLog.LogLevel minLevel, ConditionBasedFilter filter)
         {
             // The blob name is fixed from the UTC date at configuration time, so a long-running
             // process keeps writing to the blob of the day it started.
@@ -62,13 +62,13 @@ namespace Alsavex.Infrastructure.Logging
             };
             config.AddTarget("blob", target);
 
-            var rule = new LoggingRule("*", levelLevel, target);
+            var rule = new LoggingRule("*", minLevel, target);
             rule.Filters.Add(filter);
 
             config.LoggingRules.Add(rule);
         }
 
-        private static void DefineFileLogging(string serviceName, LoggingConfiguration config, NLog.LogLevel levelLevel, ConditionBasedFilter filter)
+        private static void DefineFileLogging(string serviceName, LoggingConfiguration config, NLog.LogLevel minLevel, ConditionBasedFilter filter)
         {
             var target = new FileTarget
             {
@@ -81,14 +81,14 @@ namespace Alsavex.Infrastructure.Logging
             };
             config.AddTarget("file", target);
 
-            var rule = new LoggingRule("*", levelLevel, target);
+            var rule = new LoggingRule("*", minLevel, target);
             rule.Filters.Add(filter);
 
             config.LoggingRules.Add(rule);
 
         }
 
-        private static void DefineConsoleLogging(LoggingConfiguration config, NLog.LogLevel levelLevel, ConditionBasedFilter filter)
+        private static void DefineConsoleLogging(LoggingConfiguration config, NLog.LogLevel minLevel, ConditionBasedFilter filter)
         {
             var colouredConsoleTarget = new ColoredConsoleTarget
             {
@@ -96,7 +96,7 @@ namespace Alsavex.Infrastructure.Logging
             };
 
             config.AddTarget("console", colouredConsoleTarget);
-            var rule = new LoggingRule("*", levelLevel, colouredConsoleTarget);
+            var rule = new LoggingRule("*", minLevel, colouredConsoleTarget);
             rule.Filters.Add(filter);
 
             config.LoggingRules.Add(rule);

@@ -28,10 +28,10 @@ namespace Alsavex.Infrastructure.Logging
         {
             // Example: unit "Billing.Prod", instance "IN_0" and level "Info" give
             // "[Type=Lifecycle] [Lifecycle=<guid>] [Unit=Billing.Prod] [Instance=IN_0] [INFO]".
-            string m = string.Format("[Type=Lifecycle] [Lifecycle={0}] [Unit={1}] ", _lifecycleId, _processingUnit) +
+            string prefix = string.Format("[Type=Lifecycle] [Lifecycle={0}] [Unit={1}] ", _lifecycleId, _processingUnit) +
                        string.Format("[Instance={0}] [{1}]", _instanceName, level.ToUpper());
 
-            return message == null ? m : string.Format("{0} {1}", m, message);
+            return message == null ? prefix : string.Format("{0} {1}", prefix, message);
         }
 
         private void LogMessage(string level, string message = null, Exception exception = null)

@@ -42,7 +42,7 @@ namespace Alsavex.Infrastructure.MessagePublishing
                 return null;
 
             var jArray = JArray.Load(reader);
-            var newObject = new List<IMessagePublisherSettings>();
+            var messagePublishers = new List<IMessagePublisherSettings>();
 
             // Only concrete types in the same assembly as IMessagePublisherSettings are matched.
             // An item whose RealType matches none of them is skipped.
@@ -53,12 +53,12 @@ namespace Alsavex.Infrastructure.MessagePublishing
                 {
                     if (typeCandidate.FullName == realTypeName)
                     {
-                        newObject.Add((IMessagePublisherSettings)messagePublisherJson.ToObject(typeCandidate));
+                        messagePublishers.Add((IMessagePublisherSettings)messagePublisherJson.ToObject(typeCandidate));
                     }
                 }
             }
 
-            return newObject;
+            return messagePublishers;
         }
 
         public override bool CanConvert(Type objectType)

@@ -27,23 +27,23 @@ namespace Alsavex.Infrastructure.Table
             };
         }
 
-        public static JobReportingEntity Convert(JobReporting entity)
+        public static JobReportingEntity Convert(JobReporting jobReporting)
         {
             return new JobReportingEntity
             {
-                PartitionKey = entity.TenantId,
-                RowKey = entity.JobId.ToString(),
-                ExternalId = entity.ExternalId,
-                ExternalType = entity.ExternalType,
-                ExternalProvider = entity.ExternalProvider,
-                AcquiredFilesSizeInBytes = entity.AcquiredFilesSizeInBytes,
-                PublishedFilesSizeInBytes = entity.PublishedFilesSizeInBytes,
-                JobStartTime = entity.JobStartTime,
-                JobFinishedTime = entity.JobFinishedTime,
-                VideoFormat = entity.VideoFormat.ToString(),
-                OutputFormat = entity.OutputFormat.ToString(),
-                EncodingOptimizedFor = entity.EncodingOptimizedFor.ToString(),
-                Success = entity.Success
+                PartitionKey = jobReporting.TenantId,
+                RowKey = jobReporting.JobId.ToString(),
+                ExternalId = jobReporting.ExternalId,
+                ExternalType = jobReporting.ExternalType,
+                ExternalProvider = jobReporting.ExternalProvider,
+                AcquiredFilesSizeInBytes = jobReporting.AcquiredFilesSizeInBytes,
+                PublishedFilesSizeInBytes = jobReporting.PublishedFilesSizeInBytes,
+                JobStartTime = jobReporting.JobStartTime,
+                JobFinishedTime = jobReporting.JobFinishedTime,
+                VideoFormat = jobReporting.VideoFormat.ToString(),
+                OutputFormat = jobReporting.OutputFormat.ToString(),
+                EncodingOptimizedFor = jobReporting.EncodingOptimizedFor.ToString(),
+                Success = jobReporting.Success
             };
         }
     }
