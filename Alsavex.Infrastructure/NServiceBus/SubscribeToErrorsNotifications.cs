@@ -12,7 +12,6 @@ using Alsavex.Core.Extensions;
 using Alsavex.Core.Text;
 using Alsavex.Messages.Core;
 using Alsavex.Messages.Events;
-using ISendOnlyBus = NServiceBus.ISendOnlyBus;
 using IEvent = Alsavex.Messages.Events.IEvent;
 
 namespace Alsavex.Infrastructure.NServiceBus
@@ -89,7 +88,7 @@ namespace Alsavex.Infrastructure.NServiceBus
             var publishMessageBody = GetText(body, futureRemainingBytes, out futureRemainingBytes);
             var stackTrace = GetText(exception.ToExceptionString(), futureRemainingBytes, out futureRemainingBytes);
 
-            ((ISendOnlyBus)_bus).Publish<T>(evt =>
+            _bus.Publish<T>(evt =>
             {
                 evt.SetBasicJobProperties(properties);
                 evt.ExceptionMessage = message;
@@ -183,8 +182,7 @@ Software Version: {typeof(Const).Assembly.GetName().Version}
             try
             {
                 var bodyAsDictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(body);
-                var formattedBody = JsonConvert.SerializeObject(bodyAsDictionary, Formatting.Indented);
-                return formattedBody;
+                return JsonConvert.SerializeObject(bodyAsDictionary, Formatting.Indented);
             }
             catch (Exception)
             {
@@ -242,13 +240,13 @@ Software Version: {typeof(Const).Assembly.GetName().Version}
             }
 
             var newText = text;
-            var exceptionStackTraceBytesLeft = remainingBytes;
+            var trimLength = remainingBytes;
             // The trim target drops by 10 bytes each pass because encryption makes the wire size
             // larger than the plain text. The Math.Max keeps the target from going negative.
             do
             {
-                newText = newText.TrimString(Math.Max(0, exceptionStackTraceBytesLeft), "...");
-                exceptionStackTraceBytesLeft -= 10;
+                newText = newText.TrimString(Math.Max(0, trimLength), "...");
+                trimLength -= 10;
                 textSize = GetTextSizeInBytes(newText);
             }
             while (remainingBytes < textSize);
