@@ -162,15 +162,14 @@ namespace Alsavex.Infrastructure.Blob
             // folder is downloaded; if neither exists the list comes back empty.
             if (FileExists(relativePath))
             {
-                var fileInfo = DownloadSingleFile(targetDirectory, localStorageClient, token, relativePath);
-                result.Add(fileInfo);
+                result.Add(DownloadSingleFile(targetDirectory, localStorageClient, token, relativePath));
             }
             else if (DirectoryExists(relativePath))
             {
-                foreach (var filesInFolder in GetFilesInFolder(relativePath))
+                foreach (var fileName in GetFilesInFolder(relativePath))
                 {
                     // Folder entries are joined with '/' to rebuild the full blob path.
-                    result.Add(DownloadSingleFile(targetDirectory, localStorageClient, token, $"{relativePath}/{filesInFolder}"));
+                    result.Add(DownloadSingleFile(targetDirectory, localStorageClient, token, $"{relativePath}/{fileName}"));
                 }
             }
 

@@ -99,8 +99,7 @@ namespace Alsavex.Infrastructure.Ftp
 		private ExternalFileInfo GetFileInfo(string absolutePath, string remoteFileName)
 		{
 			ReconnectIfFaulty();
-			FtpItemCollection items = FtpClient.GetItems(absolutePath.AppendToUrl(remoteFileName));
-			var fileItem = items.Cast<FtpItem>().FirstOrDefault(ftpItem => ftpItem.IsFile);
+			var fileItem = FtpClient.GetItems(absolutePath.AppendToUrl(remoteFileName)).Cast<FtpItem>().FirstOrDefault(ftpItem => ftpItem.IsFile);
 
 			return fileItem == null
 				       ? null
@@ -129,9 +128,8 @@ namespace Alsavex.Infrastructure.Ftp
 					token.ThrowIfCancellationRequested();
 				};
 
-			Task<long> task = FtpClient.PutFileAsync(localFile.FullName, relativePath.AppendToUrl(fileName));
 			// On cancellation the transfer is aborted rather than left to run on.
-			task.AwaitAndSendHeartbeats(token, null, () => FtpClient.Abort()).Await();
+			FtpClient.PutFileAsync(localFile.FullName, relativePath.AppendToUrl(fileName)).AwaitAndSendHeartbeats(token, null, () => FtpClient.Abort()).Await();
 		}
 
 		public void WriteFile(string relativeFilePath, string fileContent, ProcessingToken token)
@@ -144,8 +142,7 @@ namespace Alsavex.Infrastructure.Ftp
 			try
 			{
 				File.WriteAllText(tempFile, fileContent, Encoding.UTF8);
-				Task<long> task = FtpClient.PutFileAsync(tempFile, relativeFilePath);
-				task.AwaitAndSendHeartbeats(token, null, () => FtpClient.Abort()).Await();
+				FtpClient.PutFileAsync(tempFile, relativeFilePath).AwaitAndSendHeartbeats(token, null, () => FtpClient.Abort()).Await();
 			}
 			finally
 			{
@@ -226,13 +223,11 @@ namespace Alsavex.Infrastructure.Ftp
 			if (FileExists(relativePath))
 			{
 				Tuple<string, string> pathAndFileName = GetRelativePathAndFileName(relativePath);
-				FileInfo file = DownloadSingleFile(targetDirectory, localStorageClient, progress, token, pathAndFileName.Item1, pathAndFileName.Item2);
-				downloadedFiles.Add(file);
+				downloadedFiles.Add(DownloadSingleFile(targetDirectory, localStorageClient, progress, token, pathAndFileName.Item1, pathAndFileName.Item2));
 			}
 			else if (DirectoryExists(relativePath))
 			{
-				IEnumerable<string> remoteFilesInFolder = GetFilesInFolder(relativePath);
-				foreach (string filename in remoteFilesInFolder)
+				foreach (string filename in GetFilesInFolder(relativePath))
 				{
 					downloadedFiles.Add(DownloadSingleFile(targetDirectory, localStorageClient, progress, token, relativePath, filename));
 				}
@@ -255,9 +250,8 @@ namespace Alsavex.Infrastructure.Ftp
 		private FileInfo DownloadSingleFile(DirectoryInfo targetDirectory, ILocalStorageClient localStorageClient,
 			Action<ushort, string> progress, ProcessingToken token, string relativePath, string filename)
 		{
-			FileInfo file = DownloadFile(targetDirectory, relativePath, filename, localStorageClient, token,
+			return DownloadFile(targetDirectory, relativePath, filename, localStorageClient, token,
 				p => progress(p, filename));
-			return file;
 		}
 
 		public void Dispose()
@@ -310,13 +304,11 @@ namespace Alsavex.Infrastructure.Ftp
 				{
 					if (decryptFile)
 					{
-						var decryptingFtpReader = new KeyIvCryptoService(_cryptoSettings.Key, _cryptoSettings.Iv);
-						decryptingFtpReader.DecryptStream(remoteStream, localStream, token).Await();
+						new KeyIvCryptoService(_cryptoSettings.Key, _cryptoSettings.Iv).DecryptStream(remoteStream, localStream, token).Await();
 					}
 					else
 					{
-						Task copyTask = remoteStream.CopyToAsync(localStream);
-						copyTask.AwaitAndSendHeartbeats(token, null, () => FtpClient.Abort()).Await();
+						remoteStream.CopyToAsync(localStream).AwaitAndSendHeartbeats(token, null, () => FtpClient.Abort()).Await();
 					}
 				}
 			}

@@ -23,8 +23,7 @@ namespace Alsavex.Infrastructure.Logging
         public void Log(System.Exception exception, bool isTransient = false, int retriesSoFar = 1)
         {
             // The exception is read unconditionally, so callers must pass one.
-            string message = BuildLogMessage(FunctionName, isTransient, retriesSoFar, exception.ToExceptionString());
-            _logger.Trace(message);
+            _logger.Trace(BuildLogMessage(FunctionName, isTransient, retriesSoFar, exception.ToExceptionString()));
         }
 
         private static string BuildLogMessage(string functionName, bool isTransient, int attempt, string message)

@@ -20,8 +20,8 @@ namespace Alsavex.Infrastructure.Logging
         {
             // Example: id "abc", unit "Billing.Prod", level "Info" give "[Type=Transaction]
             // [Transaction=abc] [Unit=Billing.Prod] [INFO]".
-            string m = $"[Type=Transaction] [Transaction={transactionId}] [Unit={processingUnit}] [{level.ToUpper()}]";
-            return message == null ? m : $"{m} {message}";
+            string prefix = $"[Type=Transaction] [Transaction={transactionId}] [Unit={processingUnit}] [{level.ToUpper()}]";
+            return message == null ? prefix : $"{prefix} {message}";
         }
     }
 
@@ -44,8 +44,7 @@ namespace Alsavex.Infrastructure.Logging
             // An empty job id logs nothing, but begin and finish markers are still written for it.
             if (transactionId.Equals(Guid.Empty)) return;
 
-            string transactionIdStr = transactionId.ToString();
-            string fullMessage = TransactionalLoggerFormatting.BuildLogMessage(transactionIdStr, _processingUnit, level, message);
+            string fullMessage = TransactionalLoggerFormatting.BuildLogMessage(transactionId.ToString(), _processingUnit, level, message);
 
             // Level strings are matched case-sensitively, and any other string logs nothing.
             if ("Trace".Equals(level)) Logger.Trace(fullMessage);

@@ -25,8 +25,7 @@ namespace Alsavex.Infrastructure.Queue
             var storageAccount = CloudStorageAccount.Parse(connection);
             var queueClient = storageAccount.CreateCloudQueueClient();
 
-            var queueName = GetQueueName();
-            _queue = queueClient.GetQueueReference(queueName);
+            _queue = queueClient.GetQueueReference(GetQueueName());
 
             // if the query takes more than the default x seconds, continue trying for some more time before timing out.
             _queue.ServiceClient.DefaultRequestOptions.MaximumExecutionTime = TimeSpan.FromMinutes(2);
@@ -62,13 +61,11 @@ namespace Alsavex.Infrastructure.Queue
 
             if (message != null)
             {
-                var cloudMessage = new AzureCloudMessage<T>
+                return new AzureCloudMessage<T>
                 {
                     Object = DeserializeMessage(message.AsString),
                     Message = message
                 };
-
-                return cloudMessage;
             }
             return null;
         }
@@ -154,8 +151,7 @@ namespace Alsavex.Infrastructure.Queue
                 }
             }
 
-            var message = JsonConvert.DeserializeObject<T>(content);
-            return message;
+            return JsonConvert.DeserializeObject<T>(content);
         }
 
         private async Task<bool> TryDeleteByIdAndPopReceiptWithSomeWaiting(string messageId, string popReceipt)
@@ -174,8 +170,7 @@ namespace Alsavex.Infrastructure.Queue
 
         private static string GetQueueName()
         {
-            var name = typeof(T).Name.ToLowerInvariant();
-            return name;
+            return typeof(T).Name.ToLowerInvariant();
         }
     }
 }
