@@ -5,10 +5,10 @@ using Alsavex.Core.Processing;
 namespace Alsavex.Core.MediaProcessing
 {
     /// <summary>
-    /// referenceDuraion is passed so the encoded audio can be matched to the video length.
+    /// referenceDuration is passed so the encoded audio can be matched to the video length.
     /// </summary>
     public interface IAudioEncoder
     {
-        ProcessingResult EncodeAudio(FileInfo audioStreamFile, FileInfo outputAudioFile, TimeSpan referenceDuraion, int channels, string language, ProcessingToken token);
+        ProcessingResult EncodeAudio(FileInfo audioStreamFile, FileInfo outputAudioFile, TimeSpan referenceDuration, int channels, string language, ProcessingToken token);
     }
 }

@@ -266,7 +266,7 @@ namespace Alsavex.Tests.EncodingWorker
         {
             private int _calls;
 
-            public ProcessingResult EncodeAudio(FileInfo audioStreamFile, FileInfo outputAudioFile, TimeSpan referenceDuraion, int channels, string language, ProcessingToken token)
+            public ProcessingResult EncodeAudio(FileInfo audioStreamFile, FileInfo outputAudioFile, TimeSpan referenceDuration, int channels, string language, ProcessingToken token)
             {
                 if (++_calls == 1) return new ProcessingResult { Success = false };
                 Thread.Sleep(2000);
