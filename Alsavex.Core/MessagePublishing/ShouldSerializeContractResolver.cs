@@ -18,9 +18,9 @@ namespace Alsavex.Core.MessagePublishing
             var prop = base.CreateProperty(member, memberSerialization);
 
             // ignore if attribute but also if interfaces contain the attribute
-            var internalProperties = prop.AttributeProvider.GetAttributes(typeof(InternalMessagePropertyAttribute), true);
+            var internalAttributes = prop.AttributeProvider.GetAttributes(typeof(InternalMessagePropertyAttribute), true);
             // A property found here needs no interface scan, so it returns at once.
-            if (internalProperties.Count > 0)
+            if (internalAttributes.Count > 0)
             {
                 prop.Ignored = true;
                 return prop;

@@ -24,7 +24,7 @@ namespace Alsavex.Core.MessagePublishing
                                                                 new TextEventFormatter<IJobCreated>(GetJobCreated),
                                                                 new TextEventFormatter<IVideoEncodingStarted>(
                                                                     message =>
-                                                                    $"Encoding video for bitrate(s) {message.VideoEncodingBitrates.ToSeparatedString(representation => $"{representation}Kbps", ", ")}"),
+                                                                    $"Encoding video for bitrate(s) {message.VideoEncodingBitrates.ToSeparatedString(bitrate => $"{bitrate}Kbps", ", ")}"),
                                                                 new TextEventFormatter<IAudioEncodingStarted>(
                                                                     message =>
                                                                     $"Encoding audio(s) for language(s) {message.Languages.ToSeparatedString(lang => lang, ", ")}"),
@@ -84,7 +84,7 @@ namespace Alsavex.Core.MessagePublishing
 
             // CanHandle is a plain "is T" test, so a derived event interface also matches its base
             // entry unless a more specific entry comes before it.
-            var formatter = eventFormatters.FirstOrDefault(message => message.CanHandle(@event));
+            var formatter = eventFormatters.FirstOrDefault(eventFormatter => eventFormatter.CanHandle(@event));
             return formatter == null ? string.Empty : formatter.Handle(@event);
         }
 

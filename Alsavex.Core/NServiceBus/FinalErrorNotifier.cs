@@ -20,13 +20,13 @@ namespace Alsavex.Core.NServiceBus
 
         public void Handle(IHaveBasicJobProperties item, Exception exception)
         {
-            _publishOnlyServiceBus.Publish<T>(ie =>
+            _publishOnlyServiceBus.Publish<T>(finalError =>
             {
-                ie.SetBasicJobProperties(item);
+                finalError.SetBasicJobProperties(item);
                 // The code is taken from the first "ERROR CODE - nnnn" in the public message, as
                 // written by Validator. Without one it is 0.
-                ie.ErrorCode = GetErrorCode(exception.GetPublicMessage());
-                ie.PublicMessage = exception.GetPublicMessage();
+                finalError.ErrorCode = GetErrorCode(exception.GetPublicMessage());
+                finalError.PublicMessage = exception.GetPublicMessage();
             });
         }
 
@@ -34,8 +34,8 @@ namespace Alsavex.Core.NServiceBus
         {
             // Exactly four digits are matched. "ERROR CODE - 12345" yields 1234, and a code
             // shorter than four digits is not found.
-            var r = new Regex(@"(ERROR)\s(CODE)\s\-\s[0-9]{4}");
-            var errorCode = r.Matches(publicMessage)
+            var regex = new Regex(@"(ERROR)\s(CODE)\s\-\s[0-9]{4}");
+            var errorCode = regex.Matches(publicMessage)
                 .Cast<Match>().Select(m => m.Value)
                 .ToList().FirstOrDefault()?.Split(' ').Last();
             return errorCode == null ? 0 : int.Parse(errorCode);

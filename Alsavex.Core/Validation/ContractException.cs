@@ -23,9 +23,9 @@ namespace Alsavex.Core.Validation
         {
             // If the wrapped exception has its own public message, that text comes first and the
             // new text follows on the next line.
-            var aggregatedException = exception as IPublicMessageException;
-            PublicMessage = aggregatedException != null
-                ? $"{aggregatedException.PublicMessage}{Environment.NewLine}{publicMessage}"
+            var publicMessageException = exception as IPublicMessageException;
+            PublicMessage = publicMessageException != null
+                ? $"{publicMessageException.PublicMessage}{Environment.NewLine}{publicMessage}"
                 : publicMessage;
         }
     }

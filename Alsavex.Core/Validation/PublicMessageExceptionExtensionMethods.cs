@@ -11,16 +11,16 @@ namespace Alsavex.Core.Validation
             var noRetriesException = exception as NoRetriesException;
             if (noRetriesException != null)
             {
-                var ivmse = exception.InnerException as IPublicMessageException;
-                if (ivmse != null)
-                    return $"{noRetriesException.PublicMessage} {ivmse.PublicMessage}";
+                var innerPublicMessageException = exception.InnerException as IPublicMessageException;
+                if (innerPublicMessageException != null)
+                    return $"{noRetriesException.PublicMessage} {innerPublicMessageException.PublicMessage}";
                 return noRetriesException.PublicMessage;
             }
 
-            var aggregatedException = exception as IPublicMessageException;
-            if (aggregatedException != null)
+            var publicMessageException = exception as IPublicMessageException;
+            if (publicMessageException != null)
             {
-                return aggregatedException.PublicMessage;
+                return publicMessageException.PublicMessage;
             }
             // A plain exception without an inner one yields a generic text, never its own Message.
             return exception.InnerException != null
