@@ -24,18 +24,16 @@ namespace Alsavex.Core.Processing
 
         private static CancellationToken GetToken()
         {
-            var cancelToken = new CancellationTokenSource();
-            return cancelToken.Token;
+            return new CancellationTokenSource().Token;
         }
 
         private static void ExecuteTask(Task task, TimeSpan timeout, string message)
         {
-            var cancelToken = new CancellationTokenSource();
-            var token = cancelToken.Token;
+            var cancellationTokenSource = new CancellationTokenSource();
 
             // On timeout the task is not stopped and keeps running after the exception. A fault
             // inside the task surfaces here as an AggregateException.
-            if (!task.Wait((int) timeout.TotalMilliseconds, token))
+            if (!task.Wait((int) timeout.TotalMilliseconds, cancellationTokenSource.Token))
             {
                 // The message is appended after the fixed text. A null message adds nothing.
                 throw new TimeoutException(

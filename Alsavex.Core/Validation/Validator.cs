@@ -93,8 +93,7 @@ namespace Alsavex.Core.Validation
 
                 // Counts by enumerating the whole collection, so a lazy sequence is evaluated
                 // here.
-                var cast = collection.Cast<object>();
-                var count = cast.Count();
+                var count = collection.Cast<object>().Count();
                 // Exact is checked alone; otherwise min and max are both checked.
                 if (exact != null)
                 {
