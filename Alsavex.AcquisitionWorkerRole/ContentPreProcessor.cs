@@ -141,7 +141,7 @@ namespace Alsavex.AcquisitionWorkerRole
 
             FileInfo source = _localStorageClient.GetFileInfo(mapping.FilePath);
 
-            DirectoryInfo tempDirectoy = _localStorageClient.GetDirectoryInfo(workingDirectory.FullName, "temp");
+            DirectoryInfo tempDirectory = _localStorageClient.GetDirectoryInfo(workingDirectory.FullName, "temp");
 
             ProcessingResult result;
 
@@ -168,7 +168,7 @@ namespace Alsavex.AcquisitionWorkerRole
                 // separate subtitle file; it is re-encoded to the video's duration.
                 case MappingAction.Transform:
                     if (mapping.MediaType == MediaType.Subtitle)
-                        result = textStreamEncoder.Encode(source, target, tempDirectoy, mapping.Language, mapping.CodecName, mapping.SubtitleTargetDuration, token);
+                        result = textStreamEncoder.Encode(source, target, tempDirectory, mapping.Language, mapping.CodecName, mapping.SubtitleTargetDuration, token);
                     else
                     {
                         // Audio is not given the Transform action by the mapper, so this branch

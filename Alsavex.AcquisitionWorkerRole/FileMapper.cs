@@ -235,11 +235,11 @@ namespace Alsavex.AcquisitionWorkerRole
             return bestMappingsForEveryLanguage;
         }
 
-        private static bool HasSimilarDuration(Mapping longestVideo, Mapping compareVideo)
+        private static bool HasSimilarDuration(Mapping longestMapping, Mapping otherMapping)
         {
             // Only one direction is measured, because the first argument is always the longest in
             // its list.
-            return (longestVideo.RawInfo.Duration - compareVideo.RawInfo.Duration) <= TimeSpan.FromMinutes(1);
+            return (longestMapping.RawInfo.Duration - otherMapping.RawInfo.Duration) <= TimeSpan.FromMinutes(1);
         }
 
         private static Mapping FindBestSubtitleMapping(List<Mapping> languageMappings)
@@ -373,10 +373,10 @@ namespace Alsavex.AcquisitionWorkerRole
             }
         }
 
-        private static uint GetSubtitleScore(string subtitleType)
+        private static uint GetSubtitleScore(string codecName)
         {
             // A null codec name throws here.
-            switch (subtitleType.ToLowerInvariant())
+            switch (codecName.ToLowerInvariant())
             {
                 case "srt":
                 case "subrip":

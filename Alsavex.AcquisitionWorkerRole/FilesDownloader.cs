@@ -42,14 +42,13 @@ namespace Alsavex.AcquisitionWorkerRole
             {
                 // Up to 3 attempts, 250 apart, all on the same client; the client is disposed only
                 // after the last attempt returns or throws.
-                var filesToCopy = Retry.Execute(() =>
+                return Retry.Execute(() =>
                 {
                     // Throws inside the retried call, so a factory that returns null also counts
                     // as a failed attempt.
                     Validator.Contract.ValidateIsNotNull(client, "client");
                     return client.DownloadEverything(workingDirectory, _localStorageClient, progress, token);
                 }, null, 3, 250, _retryLogger.GetLogger());
-                return filesToCopy;
             }
         }
     }
