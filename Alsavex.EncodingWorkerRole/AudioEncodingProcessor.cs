@@ -27,7 +27,7 @@ namespace Alsavex.EncodingWorkerRole
 	internal class AudioEncodingProcessor : BaseEncodingProcessor
 	{
 		internal static async Task<List<EncodedFile>> Encode(
-			AudioEncodingMessage encodeAudio,
+			AudioEncodingMessage audioMessage,
 			IBlobStorageClient blobStorageClient,
 			ILocalStorageClient localStorageClient,
 			IAudioEncoder audioEncoder,
@@ -37,28 +37,28 @@ namespace Alsavex.EncodingWorkerRole
 			IRetryLogger retryLogger,
 			IWarningDispatcher warningDispatcher)
 		{
-			var downloadFolder = localStorageClient.GetDirectoryInfo(encodeAudio.TenantId, encodeAudio.JobId, "audio-downloaded");
-			var encodingFolder = localStorageClient.GetDirectoryInfo(encodeAudio.TenantId, encodeAudio.JobId, "audio-encoded");
+			var downloadFolder = localStorageClient.GetDirectoryInfo(audioMessage.TenantId, audioMessage.JobId, "audio-downloaded");
+			var encodingFolder = localStorageClient.GetDirectoryInfo(audioMessage.TenantId, audioMessage.JobId, "audio-encoded");
 
 			try
 			{
 				jobLogger.Info(
-					encodeAudio,
+					audioMessage,
 					"Starting audio encoding with {0} streams.".FormatWith(
-						encodeAudio.Streams.Count));
+						audioMessage.Streams.Count));
 
 				var blobs = new List<EncodedFile>();
 
-				foreach (var audioStream in encodeAudio.Streams)
+				foreach (var audioStream in audioMessage.Streams)
 				{
-					jobLogger.Info(encodeAudio, "Starting audio encoding for language {0}.".FormatWith(audioStream.Info.Language));
+					jobLogger.Info(audioMessage, "Starting audio encoding for language {0}.".FormatWith(audioStream.Info.Language));
 
 					var downloadedFile = await DownloadFile(
 						audioStream.SourceFile, downloadFolder, localStorageClient, blobStorageClient, token, retryLogger);
 
 					// All streams are encoded against the reference video duration rather than
 					// their own length.
-					var encodedFile = EncodeAudio(audioStream, encodeAudio.ReferenceVideoDuration, downloadedFile, encodingFolder, localStorageClient, audioEncoder, token, retryLogger);
+					var encodedFile = EncodeAudio(audioStream, audioMessage.ReferenceVideoDuration, downloadedFile, encodingFolder, localStorageClient, audioEncoder, token, retryLogger);
 
 					ValidateAudio(encodedFile, audioStream.Info, mediaInfoAnalyzer, token, warningDispatcher);
 
@@ -70,7 +70,7 @@ namespace Alsavex.EncodingWorkerRole
 					// carries this list.
 					blobs.Add(new EncodedFile { BlobFile = uploadedBlobFile, Language = audioStream.Info.Language });
 
-					jobLogger.Info(encodeAudio, "Finished audio encoding for language {0}.".FormatWith(audioStream.Info.Language));
+					jobLogger.Info(audioMessage, "Finished audio encoding for language {0}.".FormatWith(audioStream.Info.Language));
 				}
 
 				// An empty Streams list returns an empty list without downloading anything.
@@ -79,7 +79,7 @@ namespace Alsavex.EncodingWorkerRole
 			catch (Exception exception)
 			{
 				jobLogger.Error(
-					job: encodeAudio, 
+					job: audioMessage, 
 					message: "Audio encoding exception '{0}'.".FormatWith(exception.Message), 
 					exception: exception);
 				// Rethrown after logging so the caller's retry and error notification still apply.

@@ -27,16 +27,16 @@ namespace Alsavex.EncodingWorkerRole
 		/// by the next one.
 		/// </summary>
 		protected static async Task<FileInfo> DownloadFile(
-			BlobFileLocation fileStream, DirectoryInfo downloadFolder, 
+			BlobFileLocation sourceBlob, DirectoryInfo downloadFolder, 
 			ILocalStorageClient localStorageClient, IBlobStorageClient blobStorageClient, 
 			ProcessingToken token, IRetryLogger retryLogger)
 		{
-			var downloadFile = localStorageClient.GetNewFileInfo(downloadFolder, fileStream.FileName);
+			var downloadFile = localStorageClient.GetNewFileInfo(downloadFolder, sourceBlob.FileName);
 
 			await Retry.ExecuteAsync(
 				async () =>
 					{
-						await blobStorageClient.DownloadFile(fileStream, downloadFile.FullName, token);
+						await blobStorageClient.DownloadFile(sourceBlob, downloadFile.FullName, token);
 					}, 
 				logger: retryLogger.GetLogger());
 
@@ -45,7 +45,7 @@ namespace Alsavex.EncodingWorkerRole
 		}
 
 		protected static async Task<BlobFileLocation> UploadEncodedFile(
-			BlobFileLocation fileStream, 
+			BlobFileLocation targetBlob, 
 			FileInfo encodedFile, 
 			ILocalStorageClient localStorageClient,
 			IBlobStorageClient blobStorageClient,
@@ -59,13 +59,13 @@ namespace Alsavex.EncodingWorkerRole
 						// leaves a half-read stream for the next try.
 						using (var uploadStream = localStorageClient.GetReadStream(encodedFile))
 						{
-							await blobStorageClient.UploadFile(fileStream, uploadStream, token);
+							await blobStorageClient.UploadFile(targetBlob, uploadStream, token);
 						}
 					}, 
 				logger: retryLogger.GetLogger());
 
 			// Returns the location passed in so callers can record where the file was uploaded.
-			return fileStream;
+			return targetBlob;
 		}
 
 		protected static Task Cleanup(

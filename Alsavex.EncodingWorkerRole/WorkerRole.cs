@@ -50,7 +50,7 @@ namespace Alsavex.EncodingWorkerRole
             var bus = DependencyResolver.Resolve<IPublishOnlyServiceBus>();
             var blobClient = DependencyResolver.Resolve<IBlobStorageClient>();
             var localStorageClient = DependencyResolver.Resolve<ILocalStorageClient>();
-            var encodingQueueClient = DependencyResolver.Resolve<IMessageQueuer<VideoEncodingMessage>>();
+            var videoEncodingQueueClient = DependencyResolver.Resolve<IMessageQueuer<VideoEncodingMessage>>();
             var audioEncodingQueueClient = DependencyResolver.Resolve<IMessageQueuer<AudioEncodingMessage>>();
             var videoEncoder = DependencyResolver.Resolve<IVideoEncoder>();
             var audioEncoder = DependencyResolver.Resolve<IAudioEncoder>();
@@ -67,7 +67,7 @@ namespace Alsavex.EncodingWorkerRole
             this.IdleInstanceManager.Logger = LifecycleLogger;
 
             return new EncodingWorker(
-                encodingQueueClient,
+                videoEncodingQueueClient,
                 audioEncodingQueueClient,
                 blobClient,
                 localStorageClient,
