@@ -13,12 +13,11 @@ namespace Alsavex.JobsWorkerRole
         {
             // With a concurrency level of 1, messages are handled one after another, so handlers
             // here never run in parallel. Throughput is capped at 1000 messages per second.
-            var config = new TransportConfig
+            return new TransportConfig
             {
                 MaximumConcurrencyLevel = 1,
                 MaximumMessageThroughputPerSecond = 1000
             };
-            return config;
 
         }
 
@@ -38,7 +37,7 @@ namespace Alsavex.JobsWorkerRole
             // The first six mappings point at this worker. The rest use literal endpoint names,
             // which must match the names the acquisition, encoding and packaging workers actually
             // run under.
-            var config = new UnicastBusConfig
+            return new UnicastBusConfig
             {
                 
                 MessageEndpointMappings = new MessageEndpointMappingCollection
@@ -137,7 +136,6 @@ namespace Alsavex.JobsWorkerRole
                     },
                 }
             };
-            return config;
         }
     }
 }

@@ -104,8 +104,7 @@ namespace Alsavex.JobsWorkerRole
             try
             {
                 var messagePublisherTypesText = this.MessagePublisher.Publish(message, this.Data.MessagePublishers);
-                string logMessage = $"Message of type \"{message.GetType().Name}\" was successfully sent to the defined message publishing endpoint(s): {messagePublisherTypesText}";
-                Logger.Info(logMessage);
+                Logger.Info($"Message of type \"{message.GetType().Name}\" was successfully sent to the defined message publishing endpoint(s): {messagePublisherTypesText}");
             }
             catch (Exception ex)
             {
@@ -138,8 +137,7 @@ namespace Alsavex.JobsWorkerRole
             // The job settings are stored before validation, so a failed pre-validation still
             // leaves the saga holding them. In that case no acquisition is queued and IJobCreated
             // is not published.
-            var preValidated = PreValidate(message);
-            if (!preValidated) return;
+            if (!PreValidate(message)) return;
 
             var acquisition = new AcquisitionMessage();
             acquisition.SetBasicJobProperties(message);
@@ -193,8 +191,8 @@ namespace Alsavex.JobsWorkerRole
             // Intermediate blobs are registered for deletion as soon as they are known, so they
             // are removed whether the job succeeds or fails.
             Data.CleanupData.Add(message.VideoStream.Blob);
-            Data.CleanupData.AddRange(message.AudioStreams.Select(audioEncoding => audioEncoding.Blob));
-            Data.CleanupData.AddRange(message.SubtitleStreams.Select(audioEncoding => audioEncoding.Blob));
+            Data.CleanupData.AddRange(message.AudioStreams.Select(audioStream => audioStream.Blob));
+            Data.CleanupData.AddRange(message.SubtitleStreams.Select(subtitleStream => subtitleStream.Blob));
 
             PublishMessage(message);
 
@@ -337,7 +335,7 @@ namespace Alsavex.JobsWorkerRole
             publishing.KeyId = Data.ContentProcessing.KeyId;
             publishing.VideoFiles = Data.EncodedVideoFiles;
             publishing.AudioFiles = Data.EncodedAudioFiles;
-            publishing.SubtitleFiles = Data.ProcessedSubtitleStreams.Select(blob => new EncodedFile{ BlobFile = blob.Blob, Language = blob.StreamInfo.Language }).ToList();
+            publishing.SubtitleFiles = Data.ProcessedSubtitleStreams.Select(subtitleStream => new EncodedFile{ BlobFile = subtitleStream.Blob, Language = subtitleStream.StreamInfo.Language }).ToList();
             publishing.SourceVideoStreamInfo = Data.SourceVideoStreamInfo;
             publishing.SourceAudioStreamInfos = Data.SourceAudioStreamInfos;
 
