@@ -122,8 +122,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
             try
             {
                 _transactionLogger.Info(message, $"Starting packaging {settings.VideoFiles.Count} video stream(s), {settings.AudioFiles.Count} audio stream(s) and {settings.SubtitleFiles?.Count ?? 0} subtitle stream(s).");
-                var manifestFileName = PackageStreams(settings.VideoFiles, settings.AudioFiles, settings.SubtitleFiles, packagedDirectory, packTempDirectory, settings.KeyId, message, token);
-                packagingResult.ManifestFileName = manifestFileName;
+                packagingResult.ManifestFileName = PackageStreams(settings.VideoFiles, settings.AudioFiles, settings.SubtitleFiles, packagedDirectory, packTempDirectory, settings.KeyId, message, token);
                 return packagingResult;
             }
             catch (Exception exception)
@@ -197,16 +196,16 @@ namespace Alsavex.PackagingPublishingWorkerRole
 
             // The manifest path is known only from the packager result, which is why the DRM
             // update has to come after packaging.
-            var manifestFilePath = _localStorageClient.GetFileInfo(packagerResult.OutputFilePath);
+            var manifestFile = _localStorageClient.GetFileInfo(packagerResult.OutputFilePath);
 
             if (message.UseDrmProtection())
             {
                 // The manifest is rewritten in place with protection data for the same key id that
                 // was carried in the settings.
-                var protectionResult = Retry.Execute(() => _protector.UpdateDrmMetadata(manifestFilePath, keyId, token), null, logger: _retryLogger.GetLogger());
+                var protectionResult = Retry.Execute(() => _protector.UpdateDrmMetadata(manifestFile, keyId, token), null, logger: _retryLogger.GetLogger());
                 if (!protectionResult.Success)
                 {
-                    throw new EnvironmentException($"Could not update manifest file \"{manifestFilePath}\" with protection information.", protectionResult);
+                    throw new EnvironmentException($"Could not update manifest file \"{manifestFile}\" with protection information.", protectionResult);
                 }
 
                 packagerResult.LogOutput += protectionResult.LogOutput;
@@ -222,8 +221,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
                 _transactionLogger.Info(message, $"Applied DRM fixes to the manifest and m4s files.");
             }
 
-            var manifestFileName = manifestFilePath.Name;
-            return manifestFileName;
+            return manifestFile.Name;
         }
     }
 

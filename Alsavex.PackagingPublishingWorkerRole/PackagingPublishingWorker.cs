@@ -92,11 +92,11 @@ namespace Alsavex.PackagingPublishingWorkerRole
 				{
 					InitGlobalTransactionId(message);
 
-					var packager = new PackagingProcessor(_blobStorageClient, _localStorageClient, _protector, _packager, _transactionLogger, _retryLogger);
+					var packagingProcessor = new PackagingProcessor(_blobStorageClient, _localStorageClient, _protector, _packager, _transactionLogger, _retryLogger);
 
 					// The result carries the key id used by the DRM check and the packaging step
 					// below.
-					var packagingSettings = await ExecuteAndRetryAsync(() => packager.DownloadAndProtectIfNeeded(message, token), 1, _retryLogger, "Package Video");
+					var packagingSettings = await ExecuteAndRetryAsync(() => packagingProcessor.DownloadAndProtectIfNeeded(message, token), 1, _retryLogger, "Package Video");
 
 					if (message.UseDrmProtection())
 					{
@@ -122,7 +122,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
 
 					// Packaging runs even without DRM, so packagingSettings must be valid in both
 					// cases.
-					var packagingResult = ExecuteAndRetry(() => packager.Package(message, packagingSettings, token), 1, _retryLogger, "Package Files");
+					var packagingResult = ExecuteAndRetry(() => packagingProcessor.Package(message, packagingSettings, token), 1, _retryLogger, "Package Files");
 
 					// Throws on a missing video stream or a stream count or language mismatch,
 					// which aborts the job before anything is published.

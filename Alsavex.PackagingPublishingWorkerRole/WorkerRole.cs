@@ -40,9 +40,9 @@ namespace Alsavex.PackagingPublishingWorkerRole
 		{
 			var transactionLogger = DependencyResolver.Resolve<ITransactionLogger>();
 			var publishOnlyServiceBus = DependencyResolver.Resolve<IPublishOnlyServiceBus>();
-			var blobStorageclient = DependencyResolver.Resolve<IBlobStorageClient>();
-			var localStorageclient = DependencyResolver.Resolve<ILocalStorageClient>();
-			var backendMessageQueuerDequeuer = DependencyResolver.Resolve<IMessageQueuer<PackagingPublishingMessage>>();
+			var blobStorageClient = DependencyResolver.Resolve<IBlobStorageClient>();
+			var localStorageClient = DependencyResolver.Resolve<ILocalStorageClient>();
+			var packagingPublishingMessageQueue = DependencyResolver.Resolve<IMessageQueuer<PackagingPublishingMessage>>();
 			var fileStorageFactory = DependencyResolver.Resolve<IFileStorageFactory>();
 			var packager = DependencyResolver.Resolve<IPackager>();
 			var protector = DependencyResolver.Resolve<IProtector>();
@@ -58,7 +58,7 @@ namespace Alsavex.PackagingPublishingWorkerRole
 			IdleInstanceManager = DependencyResolver.Resolve<Core.CloudManagement.IIdleInstanceManager>();
 			IdleInstanceManager.Logger = LifecycleLogger;
 
-			return new PackagingPublishingWorker(backendMessageQueuerDequeuer, blobStorageclient, localStorageclient, fileStorageFactory, packager, protector,
+			return new PackagingPublishingWorker(packagingPublishingMessageQueue, blobStorageClient, localStorageClient, fileStorageFactory, packager, protector,
 				publishOnlyServiceBus, mediaInfoAnalyzer, transactionLogger, finalErrorNotifier, retryLogger, warningDispatcher);
 		}
 	}
