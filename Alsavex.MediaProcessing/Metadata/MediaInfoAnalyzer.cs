@@ -226,9 +226,9 @@ namespace Alsavex.MediaProcessing.Metadata
                 {
                    // double.Parse throws if either side of ':' is not a number in
                    // Constants.DefaultCulture.
-                   double num1 = double.Parse(words[0], Constants.DefaultCulture);
-                   double num2 = double.Parse(words[1], Constants.DefaultCulture);
-                   displayAspectRatio = num1 / num2;
+                   double ratioWidth = double.Parse(words[0], Constants.DefaultCulture);
+                   double ratioHeight = double.Parse(words[1], Constants.DefaultCulture);
+                   displayAspectRatio = ratioWidth / ratioHeight;
                 }
                 else
                 {
