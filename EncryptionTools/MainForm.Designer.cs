@@ -86,10 +86,10 @@ namespace EncryptionTools
             this.credentialsTextBox = new System.Windows.Forms.TextBox();
             this.credentialsLabel = new System.Windows.Forms.Label();
             this.encryptFileTab = new System.Windows.Forms.TabPage();
-            this.decryptFilePasswordButton = new System.Windows.Forms.Button();
+            this.decryptFileButton = new System.Windows.Forms.Button();
             this.encryptFileIvTextBox = new System.Windows.Forms.TextBox();
             this.encryptFileIvLabel = new System.Windows.Forms.Label();
-            this.encryptFilePasswordButton = new System.Windows.Forms.Button();
+            this.encryptFileButton = new System.Windows.Forms.Button();
             this.encryptFileKeyTextBox = new System.Windows.Forms.TextBox();
             this.encryptFileKeyLabel = new System.Windows.Forms.Label();
             this.tabControl.SuspendLayout();
@@ -288,7 +288,7 @@ namespace EncryptionTools
             this.previousMessageButton.TabIndex = 3;
             this.previousMessageButton.Text = "Previous";
             this.previousMessageButton.UseVisualStyleBackColor = true;
-            this.previousMessageButton.Click += new System.EventHandler(this.previousButton_Click);
+            this.previousMessageButton.Click += new System.EventHandler(this.previousMessageButton_Click);
             // 
             // nextMessageButton
             // 
@@ -714,10 +714,10 @@ namespace EncryptionTools
             // 
             // encryptFileTab
             // 
-            this.encryptFileTab.Controls.Add(this.decryptFilePasswordButton);
+            this.encryptFileTab.Controls.Add(this.decryptFileButton);
             this.encryptFileTab.Controls.Add(this.encryptFileIvTextBox);
             this.encryptFileTab.Controls.Add(this.encryptFileIvLabel);
-            this.encryptFileTab.Controls.Add(this.encryptFilePasswordButton);
+            this.encryptFileTab.Controls.Add(this.encryptFileButton);
             this.encryptFileTab.Controls.Add(this.encryptFileKeyTextBox);
             this.encryptFileTab.Controls.Add(this.encryptFileKeyLabel);
             this.encryptFileTab.Location = new System.Drawing.Point(4, 22);
@@ -728,15 +728,15 @@ namespace EncryptionTools
             this.encryptFileTab.Text = "Encrypt File";
             this.encryptFileTab.UseVisualStyleBackColor = true;
             // 
-            // decryptFilePasswordButton
+            // decryptFileButton
             // 
-            this.decryptFilePasswordButton.Location = new System.Drawing.Point(112, 99);
-            this.decryptFilePasswordButton.Name = "decryptFilePasswordButton";
-            this.decryptFilePasswordButton.Size = new System.Drawing.Size(101, 23);
-            this.decryptFilePasswordButton.TabIndex = 34;
-            this.decryptFilePasswordButton.Text = "Decrypt File";
-            this.decryptFilePasswordButton.UseVisualStyleBackColor = true;
-            this.decryptFilePasswordButton.Click += new System.EventHandler(this.decryptFilePasswordButton_Click);
+            this.decryptFileButton.Location = new System.Drawing.Point(112, 99);
+            this.decryptFileButton.Name = "decryptFileButton";
+            this.decryptFileButton.Size = new System.Drawing.Size(101, 23);
+            this.decryptFileButton.TabIndex = 34;
+            this.decryptFileButton.Text = "Decrypt File";
+            this.decryptFileButton.UseVisualStyleBackColor = true;
+            this.decryptFileButton.Click += new System.EventHandler(this.decryptFileButton_Click);
             // 
             // encryptFileIvTextBox
             // 
@@ -757,15 +757,15 @@ namespace EncryptionTools
             this.encryptFileIvLabel.TabIndex = 33;
             this.encryptFileIvLabel.Text = "Base64 IV (16 byte)";
             // 
-            // encryptFilePasswordButton
+            // encryptFileButton
             // 
-            this.encryptFilePasswordButton.Location = new System.Drawing.Point(5, 99);
-            this.encryptFilePasswordButton.Name = "encryptFilePasswordButton";
-            this.encryptFilePasswordButton.Size = new System.Drawing.Size(101, 23);
-            this.encryptFilePasswordButton.TabIndex = 31;
-            this.encryptFilePasswordButton.Text = "Encrypt File";
-            this.encryptFilePasswordButton.UseVisualStyleBackColor = true;
-            this.encryptFilePasswordButton.Click += new System.EventHandler(this.encryptFilePasswordButton_Click);
+            this.encryptFileButton.Location = new System.Drawing.Point(5, 99);
+            this.encryptFileButton.Name = "encryptFileButton";
+            this.encryptFileButton.Size = new System.Drawing.Size(101, 23);
+            this.encryptFileButton.TabIndex = 31;
+            this.encryptFileButton.Text = "Encrypt File";
+            this.encryptFileButton.UseVisualStyleBackColor = true;
+            this.encryptFileButton.Click += new System.EventHandler(this.encryptFileButton_Click);
             // 
             // encryptFileKeyTextBox
             // 
@@ -873,12 +873,12 @@ namespace EncryptionTools
         private System.Windows.Forms.TextBox credentialsTextBox;
         private System.Windows.Forms.Label credentialsLabel;
         private System.Windows.Forms.TabPage encryptFileTab;
-        private System.Windows.Forms.Button encryptFilePasswordButton;
+        private System.Windows.Forms.Button encryptFileButton;
         private System.Windows.Forms.TextBox encryptFileKeyTextBox;
         private System.Windows.Forms.Label encryptFileKeyLabel;
         private System.Windows.Forms.TextBox encryptFileIvTextBox;
         private System.Windows.Forms.Label encryptFileIvLabel;
-        private System.Windows.Forms.Button decryptFilePasswordButton;
+        private System.Windows.Forms.Button decryptFileButton;
     }
 
 }

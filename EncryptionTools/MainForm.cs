@@ -72,7 +72,7 @@ namespace EncryptionTools
             this.ShowMessage();
         }
 
-        private void previousButton_Click(object sender, EventArgs e)
+        private void previousMessageButton_Click(object sender, EventArgs e)
         {
             // Clamped so that paging back never asks for a negative position.
             this._messageIndex = Math.Max(0, this._messageIndex - 1);
@@ -391,7 +391,7 @@ namespace EncryptionTools
             contentKeyResult.Text = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(cpixDoc));
         }
 
-        private void encryptFilePasswordButton_Click(object sender, EventArgs e)
+        private void encryptFileButton_Click(object sender, EventArgs e)
         {
             // Only empty text is rejected. Malformed Base64 fails later in FromBase64String.
             if (string.IsNullOrEmpty(this.encryptFileKeyTextBox.Text))
@@ -451,7 +451,7 @@ namespace EncryptionTools
             MessageBox.Show("Done.");
         }
 
-        private void decryptFilePasswordButton_Click(object sender, EventArgs e)
+        private void decryptFileButton_Click(object sender, EventArgs e)
         {
             if (string.IsNullOrEmpty(this.encryptFileKeyTextBox.Text))
             {
