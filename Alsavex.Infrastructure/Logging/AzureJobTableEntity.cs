@@ -19,7 +19,7 @@ namespace Alsavex.Infrastructure.Logging
             // Counts ticks down from DateTime.MaxValue, padded to 19 digits, so the newest rows
             // sort first. The GUID keeps two rows written in the same tick distinct. For example,
             // if a later write has 5 fewer ticks remaining, its key sorts 5 ticks earlier.
-            RowKey = RowKey = $"{((DateTime.MaxValue.Ticks - DateTime.UtcNow.Ticks).ToString("d19"))}__{Guid.NewGuid()}";
+            RowKey = $"{((DateTime.MaxValue.Ticks - DateTime.UtcNow.Ticks).ToString("d19"))}__{Guid.NewGuid()}";
             PreciseTimeStamp = DateTimeOffset.UtcNow;
         }
 
