@@ -25,9 +25,9 @@ namespace Alsavex.WebApi.Swagger
       {
         var schema = definition.Value;
 
-        FixInterfaceInheritenceForBasicJobProperties(schema);
+        FixInterfaceInheritanceForBasicJobProperties(schema);
 
-        FixMessagePublisherSettingsInheritence(schemaRegistry, definition, schema);
+        FixMessagePublisherSettingsInheritance(schemaRegistry, definition, schema);
       }
     }
 
@@ -56,7 +56,7 @@ namespace Alsavex.WebApi.Swagger
     /// An interface schema has none of the inherited properties, so the five shared job fields are
     /// added to every schema marked by CustomSchemaFilter.
     /// </summary>
-    private static void FixInterfaceInheritenceForBasicJobProperties(Schema schema)
+    private static void FixInterfaceInheritanceForBasicJobProperties(Schema schema)
     {
       if (schema.vendorExtensions.ContainsKey(nameof(IHaveBasicJobProperties)))
       {
@@ -106,7 +106,7 @@ namespace Alsavex.WebApi.Swagger
     /// Rewrites a settings subtype as allOf: its own properties plus a reference to the base
     /// MessagePublisherSettings schema.
     /// </summary>
-    private static void FixMessagePublisherSettingsInheritence(SchemaRegistry schemaRegistry, KeyValuePair<string, Schema> definition, Schema schema)
+    private static void FixMessagePublisherSettingsInheritance(SchemaRegistry schemaRegistry, KeyValuePair<string, Schema> definition, Schema schema)
     {
       if (definition.Value.vendorExtensions.ContainsKey(nameof(MessagePublisherSettings)))
       {
