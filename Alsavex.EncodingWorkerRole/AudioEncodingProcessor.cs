@@ -88,8 +88,8 @@ namespace Alsavex.EncodingWorkerRole
 			finally
 			{
 				// Runs on success and failure alike, so no local audio files outlive the job. It is
-				// awaited, so a retry does not find its files deleted; a failed deletion is not thrown.
-				await Task.WhenAny(Cleanup(new List<DirectoryInfo> { downloadFolder, encodingFolder }, localStorageClient, retryLogger));
+				// awaited, so a retry does not find its files deleted.
+				await Cleanup(new List<DirectoryInfo> { downloadFolder, encodingFolder }, localStorageClient, retryLogger);
 			}
 		}
 

@@ -74,8 +74,9 @@ namespace Alsavex.EncodingWorkerRole
 			IRetryLogger retryLogger)
 		{
 			// Callers wait for the deletion: a retry of the encode, or the next encoding of the same
-			// job, works in the same folders.
-			return Task.Run(
+			// job, works in the same folders. The returned task does not fault, so a failed deletion
+			// is not thrown to them.
+			return Task.WhenAny(Task.Run(
 				async () =>
 					{
 						// Directories are deleted one after another; each gets its own retry, so a
@@ -94,7 +95,7 @@ namespace Alsavex.EncodingWorkerRole
 									}, 
 								logger: retryLogger.GetLogger());
 						}
-					});
+					}));
 		}
 
 		#endregion

@@ -95,8 +95,8 @@ namespace Alsavex.EncodingWorkerRole
 			finally
 			{
 				// Runs on both success and failure, so local files never outlive the job. It is awaited,
-				// so a retry does not find its files deleted; a failed deletion is not thrown.
-				await Task.WhenAny(Cleanup(new List<DirectoryInfo> { downloadFolder, encodingFolder }, localStorageClient, retryLogger));
+				// so a retry does not find its files deleted.
+				await Cleanup(new List<DirectoryInfo> { downloadFolder, encodingFolder }, localStorageClient, retryLogger);
 			}
 		}
 
